@@ -21,14 +21,20 @@ namespace MonsterDataTypes
         public class Edge
         {
             /// <summary>
-            /// The byte is cast without range checking, so values above 2 become unnamed Type
-            /// values.
+            /// The byte is cast without range checking, so values above 5 become unnamed Type
+            /// values. The racing code names the first three Asphalt, Invert and Snow.
             /// </summary>
             public enum Type
             {
                 Normal,
                 InvertNormalNoTrees,
                 NoTrees,
+                Ice,
+                LEFT,
+                RIGHT,
+                Asphalt = Normal,
+                Invert = InvertNormalNoTrees,
+                Snow = NoTrees,
             }
 
             public readonly Vector2 P0;

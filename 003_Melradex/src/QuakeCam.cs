@@ -64,7 +64,7 @@ namespace Melradex
 
         public void HandleInput(Buttons b, Utils.Input.PressOrRelease pressOrRelease)
         {
-            if (pressOrRelease == Utils.Input.PressOrRelease.Press)
+            if (pressOrRelease == Utils.Input.PressOrRelease.Pressed)
             {
                 // Rolls by 0.05 rad about lookDir on press only.
                 var rot = b == Buttons.RightShoulder ? 1 :

@@ -23,6 +23,8 @@ namespace Racing2
 	/// </summary>
 	public class Main : RacingGame
 	{
+		public Main() : base(null) { }
+
 		#region Car handling
 
 		enum SpecID

@@ -1,7 +1,7 @@
 using System;
 using System.Collections.Generic;
-using Utils;
-using Utils.Input;
+using static Melradex.Utils;
+using static Melradex.Utils.Input;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
 

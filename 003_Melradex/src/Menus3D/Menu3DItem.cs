@@ -147,7 +147,7 @@ namespace Melradex.Menus3D
         /// before any second pass. parentMenuTransition from 0 to 1 slides and turns the panel into
         /// place.
         /// </summary>
-        public virtual void DrawPass(float parentMenuTransition, float scaleWidth, bool isFirstPass)
+        public virtual void DrawPass(float parentMenuTransition, float scaleWidth, bool isFirstPass = true)
         {
             if (Empty) { return; }
             BasicEffect effect = Menu3DManager.Instance.Effect;

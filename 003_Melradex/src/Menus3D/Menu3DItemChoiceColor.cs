@@ -4,7 +4,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using MelradexGame;
+using static Melradex.MelradexGame;
 
 namespace Melradex.Menus3D
 {

@@ -1,7 +1,7 @@
 using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Input;
-using Utils.Input;
+using static Melradex.Utils.Input;
 
 namespace Melradex.Menus3D {
   public class Menu3DPause : Menu3D {

@@ -5,9 +5,6 @@ using Microsoft.Xna.Framework.Audio;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
 
-using Melradex.Databases;
-using Melradex.Cameras;
-using Melradex.CarEditor;
 using Melradex.Racing;
 using Melradex.Networking;
 using Melradex.Menus3D;

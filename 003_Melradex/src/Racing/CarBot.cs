@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using LibMelradexDataTypes;
 using Melradex.Menus3D;
 using Melradex.Networking;
 

@@ -1,7 +1,5 @@
-using Melradex.Extensions.Xna.Game;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
-using MonsterTools;
 
 namespace Melradex.Racing
 {

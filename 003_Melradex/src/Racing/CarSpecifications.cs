@@ -3,7 +3,7 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelradexDataTypes;
-using Drawing3D_V2;
+using static Melradex.Drawing3D_V2;
 
 namespace Melradex.Racing
 {

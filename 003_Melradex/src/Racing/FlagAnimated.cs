@@ -37,8 +37,8 @@ namespace Melradex.Racing
 
 		public FlagAnimated(Texture2D flagTex, double lifetime, int Width, int Height) : base(Width, Height)
 		{
-			Transition = new ObjDrawUpdateWithTransitionAutoHide(0.25f, lifetime);
-			waveRatio = new RatioAutoUpdate();
+			Transition = new ObjDrawUpdateWithTransitionAutoHide(0.25f, lifetime, false, true, false);
+			waveRatio = new RatioAutoUpdate(1f);
 			this.flagTex = flagTex;
 
 			if (vertices == null)

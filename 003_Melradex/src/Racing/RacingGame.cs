@@ -8,11 +8,7 @@ using Microsoft.Xna.Framework.Input;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.GamerServices;
 using Melradex;
-using Melradex.UI;
-using Melradex.Audio;
 using Melradex.DebugTools;
-using Melradex.Racing.Monster.Boxes;
-using Melradex.Racing.UI;
 using Melradex.Menus3D;
 using Melradex.Racing.Monster;
 
@@ -264,7 +260,7 @@ namespace Melradex.Racing
 
 
 			if (Melradex.Menus3D.Menu3DManager.DeferredRender) Melradex.Menus3D.Menu3DManager.Instance.PreRender();
-			if (Melradex.Racing.UI.Progression.DeferredRender) Melradex.Racing.UI.Progression.Instance.PreRender();
+			if (Progression.DeferredRender) Progression.Instance.PreRender();
 
 			GraphicsDevice.Clear(Color.CornflowerBlue);
 
@@ -278,9 +274,9 @@ namespace Melradex.Racing
 					CounterTower.Instance.Draw(true, TechniqueLambert, TechniqueLambert);
 					DrawEdges(CounterTower.Instance.TargetNormalDepth, 0.6f, 50f);
 
-					Melradex.Racing.UI.Tachometer.Instance.Render(false, TechniqueNormalDepth);
-					Melradex.Racing.UI.Tachometer.Instance.Render(true, TechniqueToon);
-					DrawEdges(Melradex.Racing.UI.Tachometer.Instance.RenderNormalDepth, 0.6f, 0.1f);
+					Tachometer.Instance.Render(false, TechniqueNormalDepth);
+					Tachometer.Instance.Render(true, TechniqueToon);
+					DrawEdges(Tachometer.Instance.RenderNormalDepth, 0.6f, 0.1f);
 				}
 
 				PreRenderTarget.RenderAll();
@@ -329,7 +325,7 @@ namespace Melradex.Racing
 				Draw2D.Device.Clear(Color.Transparent);
 				if (!QuakeCam.Enabled)
 				{
-					Melradex.Racing.UI.UI.DrawFixedResolution();
+					UI.DrawFixedResolution();
 					if (MelradexGame.Id == ID.Racing3MonsterTruck)
 					{
 						if (MelradexGame.DebugLoaded)

@@ -4,7 +4,6 @@ using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using MelradexDataTypes;
-using Monster;
 
 namespace Melradex.Racing
 {

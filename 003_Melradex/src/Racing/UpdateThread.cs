@@ -236,7 +236,7 @@ namespace Melradex.Racing
 
                     // Engine slots go out in list order until MaxEngines is reached. The running
                     // count is the slot index.
-                    if (numberOfAudibleCars < Melradex.CarAudio.MaxEngines)
+                    if (numberOfAudibleCars < CarAudio.MaxEngines)
                         c.UpdateAudio(numberOfAudibleCars++);
 
                     if (visible) numberOfVisibleCars++;

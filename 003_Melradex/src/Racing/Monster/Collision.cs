@@ -1,11 +1,9 @@
 using Melradex;
-using Melradex.Extensions.Xna.Game;
 using MonsterDataTypes;
 using System;
 using System.Linq;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using MonsterTools;
 
 
 namespace Melradex.Racing.Monster

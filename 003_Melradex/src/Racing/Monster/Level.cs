@@ -1,8 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 using MonsterDataTypes;
-using Melradex.Keyboard;
-using Melradex_Tools;
 
 using LevelEdge=MonsterDataTypes.LevelData.Edge;
 
@@ -16,7 +14,7 @@ using BoundingBox=Microsoft.Xna.Framework.BoundingBox;
 using VertexPositionNormalTexture=Microsoft.Xna.Framework.Graphics.VertexPositionNormalTexture;
 using VertexBuffer=Microsoft.Xna.Framework.Graphics.VertexBuffer;
 using BufferUsage=Microsoft.Xna.Framework.Graphics.BufferUsage;
-using MyMath=Melradex.Utils.MyMath;
+using MyMath=Melradex.MyMath;
 
 
 namespace Melradex.Racing.Monster

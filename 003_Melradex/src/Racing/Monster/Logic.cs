@@ -3,10 +3,10 @@ using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
-using ManagedThread = Melradex.Racing.Threading.ManagedThread;
+using ManagedThread = Melradex.Threading.ManagedThread;
 using Melradex.Menus3D;
 
-using PressOrRelease = Melradex.Racing.Utils.Input.PressOrRelease;
+using PressOrRelease = Melradex.Utils.Input.PressOrRelease;
 
 namespace Melradex.Racing.Monster
 {

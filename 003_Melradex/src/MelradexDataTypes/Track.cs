@@ -1,0 +1,21 @@
+using System;
+using System.Collections.Generic;
+using System.Collections.ObjectModel;
+using System.IO;
+using System.Text;
+using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
+using Microsoft.Xna.Framework.Input;
+using Microsoft.Xna.Framework.Content;
+
+namespace MelradexDataTypes
+{
+	public class Track
+	{
+		public List<Vector3> botlinelow;
+		public List<Vector3> botlinetop;
+		public List<Vector3> low;
+		public string Name;
+		public List<Vector3> top;
+	}
+}
