@@ -1,5 +1,6 @@
 #region Using Statements
 using System;
+using System.Collections.Generic;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 using Melradex;
@@ -23,7 +24,24 @@ namespace Racing2
 	/// </summary>
 	public class Main : RacingGame
 	{
-		public Main() : base(null) { }
+		public Main()
+			: base(new GameSpecifics(MelradexGame.ID.Racing2, "Racing2", false, 10, false, true,
+				new List<RaceLogic.NameAndNumber>
+				{
+					new RaceLogic.NameAndNumber(1, "PLAYER"), new RaceLogic.NameAndNumber(2, "ACE"),
+					new RaceLogic.NameAndNumber(3, "BLAZE"), new RaceLogic.NameAndNumber(4, "COLT"),
+					new RaceLogic.NameAndNumber(5, "DUKE"), new RaceLogic.NameAndNumber(6, "FLINT"),
+					new RaceLogic.NameAndNumber(7, "GRIT"), new RaceLogic.NameAndNumber(8, "HAWK"),
+					new RaceLogic.NameAndNumber(9, "JET"), new RaceLogic.NameAndNumber(10, "RUSTY"),
+				},
+				AllocateSpecData, CarConstructor,
+				Vector3.Normalize(new Vector3(-1f, -2f, -1f)), Vector3.One * 0.8f, Vector3.One * 0.3f,
+				new List<string> { "song1" }, new List<int> { 3, 5, 10 },
+				new Progression.LockCondition[] { new Progression.LockCondition(true) },
+				"road", CarHandling.DirtHandling, "wheel", "Tracks", new List<int> { 0, 1, 2 },
+				new Color(60, 40, 20), BlendState.AlphaBlend, 1f, GameSpecifics.BotRacingLine_DirtTrack,
+				"MAINBODY", Vector3.One))
+		{ }
 
 		#region Car handling
 
