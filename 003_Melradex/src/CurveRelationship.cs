@@ -1,21 +1,62 @@
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace Melradex
 {
+	public delegate float RelationShipCB(float x);
+
+	/// <summary>
+	/// A curve y = CB(x) over x in 0..1, sampled about every precision (the step is rounded to
+	/// divide 1) and read back by linear interpolation; outside 0..1 the callback itself answers.
+	/// </summary>
 	public class CurveRelationship
 	{
-		public CurveRelationship(RelationShipCB CB, float precision) { }
-		public CurveRelationship(RelationShipCB CB, float precision, Rectangle drawLocation, Color drawColor, Color bgCol) { }
-		public virtual float Evaluate(float x) { throw new NotImplementedException(); }
-		public float MaximumIndex { get; set; }
+		readonly RelationShipCB CB;
+		readonly int steps;
+		readonly float[] samples;
+
+		public CurveRelationship(RelationShipCB CB, float precision)
+		{
+			this.CB = CB;
+			steps = Math.Max(1, (int)Math.Round(1 / precision));
+			samples = new float[steps + 1];
+			int maxAt = 0;
+			for (int i = 0; i <= steps; i++)
+			{
+				samples[i] = CB((float)i / steps);
+				if (samples[i] > samples[maxAt])
+					maxAt = i;
+			}
+			MaximumIndex = (float)maxAt / steps;
+		}
+
+		/// <summary>
+		/// Same curve, with where and in which colours a plot of it goes.
+		/// </summary>
+		public CurveRelationship(RelationShipCB CB, float precision, Rectangle drawLocation, Color drawColor, Color bgCol)
+			: this(CB, precision)
+		{
+			DrawLocation = drawLocation;
+			DrawColor = drawColor;
+			BackgroundColor = bgCol;
+		}
+
+		public Rectangle DrawLocation { get; }
+		public Color DrawColor { get; }
+		public Color BackgroundColor { get; }
+
+		/// <summary>
+		/// The x (not the slot) where the sampled curve is highest.
+		/// </summary>
+		public float MaximumIndex { get; }
+
+		public virtual float Evaluate(float x)
+		{
+			if (x < 0 || x > 1)
+				return CB(x);
+			float slot = x * steps;
+			int i = Math.Min((int)slot, steps - 1);
+			return MathHelper.Lerp(samples[i], samples[i + 1], slot - i);
+		}
 	}
-	public delegate float RelationShipCB(float x);
 }

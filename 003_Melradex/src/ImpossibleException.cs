@@ -1,17 +1,12 @@
 using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace Melradex
 {
-	public class ImpossibleException : System.Exception
+	/// <summary>
+	/// Thrown where the code's own rules say execution cannot get.
+	/// </summary>
+	public class ImpossibleException : Exception
 	{
-		public ImpossibleException() { }
+		public ImpossibleException() : base("This cannot happen.") { }
 	}
 }

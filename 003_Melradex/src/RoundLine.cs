@@ -1,19 +1,23 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace Melradex
 {
+	/// <summary>
+	/// A segment from P0 to P1 drawn with round ends (a capsule); a disc when both ends meet.
+	/// </summary>
 	public class RoundLine
 	{
-		public RoundLine(Vector2 p0, Vector2 p1) { }
-		public RoundLine(float x0, float y0, float x1, float y1) { }
+		public RoundLine(Vector2 p0, Vector2 p1)
+		{
+			P0 = p0;
+			P1 = p1;
+		}
+
+		public RoundLine(float x0, float y0, float x1, float y1)
+			: this(new Vector2(x0, y0), new Vector2(x1, y1))
+		{
+		}
+
 		public Vector2 P0 { get; set; }
 		public Vector2 P1 { get; set; }
 	}

@@ -1,25 +1,65 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
 using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace Melradex
 {
+	/// <summary>
+	/// A span of game time: started at a time of TotalGameTime, running for a duration. A timer
+	/// that is not started counts as finished.
+	/// </summary>
 	public class Timer
 	{
-		public Timer(bool start) { }
-		public Timer(float startTimeSeconds, float durationSeconds) { }
-		public double ElapsedRatio(GameTime gameTime) { throw new NotImplementedException(); }
-		public bool IsFinished(GameTime gameTime) { throw new NotImplementedException(); }
-		public static double Ratio(GameTime gameTime, double startTimeSeconds, double durationSeconds) { throw new NotImplementedException(); }
-		public double RemainingRatio(GameTime gameTime) { throw new NotImplementedException(); }
-		public void Reset(GameTime gameTime, float durationSeconds) { throw new NotImplementedException(); }
-		public bool Started { get; set; }
-		public void Stop() { throw new NotImplementedException(); }
+		double startTimeSeconds;
+		double durationSeconds;
+
+		public Timer(bool start)
+		{
+			Started = start;
+		}
+
+		public Timer(float startTimeSeconds, float durationSeconds)
+		{
+			this.startTimeSeconds = startTimeSeconds;
+			this.durationSeconds = durationSeconds;
+			Started = true;
+		}
+
+		public bool Started { get; private set; }
+
+		/// <summary>
+		/// How far gameTime is into the span, clamped to 0..1; a span of no length is over at once.
+		/// </summary>
+		public static double Ratio(GameTime gameTime, double startTimeSeconds, double durationSeconds)
+		{
+			if (durationSeconds <= 0)
+				return 1;
+			return Utils.clampRatio((gameTime.TotalGameTime.TotalSeconds - startTimeSeconds) / durationSeconds);
+		}
+
+		public void Reset(GameTime gameTime, float durationSeconds)
+		{
+			startTimeSeconds = gameTime.TotalGameTime.TotalSeconds;
+			this.durationSeconds = durationSeconds;
+			Started = true;
+		}
+
+		public void Stop()
+		{
+			Started = false;
+		}
+
+		public double ElapsedRatio(GameTime gameTime)
+		{
+			return Started ? Ratio(gameTime, startTimeSeconds, durationSeconds) : 1;
+		}
+
+		public double RemainingRatio(GameTime gameTime)
+		{
+			return 1 - ElapsedRatio(gameTime);
+		}
+
+		public bool IsFinished(GameTime gameTime)
+		{
+			return ElapsedRatio(gameTime) >= 1;
+		}
 	}
 }

@@ -1,30 +1,87 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace Melradex
 {
+	/// <summary>
+	/// A framed 2D box drawn with the shared SpriteBatch at a layer depth (between Begin and End).
+	/// The frame is BorderSize pixels inside rect; insideRect is what it encloses. transitionRatio
+	/// fades the box in (0 hidden, 1 shown).
+	/// </summary>
 	public class UIBox
 	{
-		public UIBox(Rectangle rect, float depth) { }
-		public static Texture2D blankTex;
-		protected float depth;
-		public virtual void Draw() { throw new NotImplementedException(); }
-		public static void Initialize(Drawing2D draw2D) { throw new NotImplementedException(); }
-		protected Rectangle insideRect;
+		const int BorderSize = 2;
+
 		public static SpriteBatch sb;
-		protected float transitionRatio;
+		public static Texture2D blankTex;
+
+		readonly Rectangle rect;
+		protected Rectangle insideRect;
+		protected float depth;
+		protected float transitionRatio = 1;
+
+		public UIBox(Rectangle rect, float depth)
+		{
+			this.rect = rect;
+			this.depth = depth;
+			insideRect = rect;
+			insideRect.Inflate(-BorderSize, -BorderSize);
+		}
+
+		public static void Initialize(Drawing2D draw2D)
+		{
+			sb = draw2D.SpriteBatch;
+			blankTex = draw2D.BlankTex;
+		}
+
+		public virtual void Draw()
+		{
+			Color c = Color.White * transitionRatio;
+			DrawBar(new Rectangle(rect.X, rect.Y, rect.Width, BorderSize), c);
+			DrawBar(new Rectangle(rect.X, rect.Bottom - BorderSize, rect.Width, BorderSize), c);
+			DrawBar(new Rectangle(rect.X, insideRect.Y, BorderSize, insideRect.Height), c);
+			DrawBar(new Rectangle(rect.Right - BorderSize, insideRect.Y, BorderSize, insideRect.Height), c);
+		}
+
+		protected void DrawBar(Rectangle r, Color c)
+		{
+			sb.Draw(blankTex, r, null, c, 0f, Vector2.Zero, SpriteEffects.None, depth);
+		}
 	}
-	public class UIBoxRatio
+
+	/// <summary>
+	/// A box filled from the left in proportion to Ratio (0..1).
+	/// </summary>
+	public class UIBoxRatio : UIBox
 	{
+		public float Ratio;
+
+		public UIBoxRatio(Rectangle rect, float depth) : base(rect, depth) { }
+
+		public override void Draw()
+		{
+			base.Draw();
+			DrawBar(new Rectangle(insideRect.X, insideRect.Y, (int)(insideRect.Width * Utils.clampRatio(Ratio)), insideRect.Height), Color.White * transitionRatio);
+		}
 	}
-	public class UIBoxRatio_DoubleSided
+
+	/// <summary>
+	/// A box filled from its middle, to the right for a positive Ratio and to the left for a
+	/// negative one (-1..1).
+	/// </summary>
+	public class UIBoxRatio_DoubleSided : UIBox
 	{
+		public float Ratio;
+
+		public UIBoxRatio_DoubleSided(Rectangle rect, float depth) : base(rect, depth) { }
+
+		public override void Draw()
+		{
+			base.Draw();
+			int half = insideRect.Width / 2;
+			int width = (int)(half * MathHelper.Clamp(Ratio, -1f, 1f));
+			int x = insideRect.X + half + System.Math.Min(0, width);
+			DrawBar(new Rectangle(x, insideRect.Y, System.Math.Abs(width), insideRect.Height), Color.White * transitionRatio);
+		}
 	}
 }
