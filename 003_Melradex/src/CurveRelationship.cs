@@ -31,19 +31,10 @@ namespace Melradex
 		}
 
 		/// <summary>
-		/// Same curve, with where and in which colours a plot of it goes.
+		/// Same curve; no caller draws the plot that the location and colours describe.
 		/// </summary>
 		public CurveRelationship(RelationShipCB CB, float precision, Rectangle drawLocation, Color drawColor, Color bgCol)
-			: this(CB, precision)
-		{
-			DrawLocation = drawLocation;
-			DrawColor = drawColor;
-			BackgroundColor = bgCol;
-		}
-
-		public Rectangle DrawLocation { get; }
-		public Color DrawColor { get; }
-		public Color BackgroundColor { get; }
+			: this(CB, precision) { }
 
 		/// <summary>
 		/// The x (not the slot) where the sampled curve is highest.

@@ -6,7 +6,7 @@ using Microsoft.Xna.Framework.Graphics;
 namespace Melradex
 {
 	/// <summary>
-	/// 2D sprite particles: each AddParticles call fires a burst of particles that move, turn,
+	/// 2D sprite particles: each burst fires particles that move, turn,
 	/// grow and fade over their lifetime. Room is made for howManyEffects bursts at once. A
 	/// subclass sets the ranges below in InitializeConstants. As a game component it is updated and
 	/// drawn by the game; with dontBeAComponent the owner calls Initialize, Update and Draw itself.
@@ -63,16 +63,6 @@ namespace Melradex
 			texture = Game.Content.Load<Texture2D>(textureFilename);
 			origin = new Vector2(texture.Width / 2, texture.Height / 2);
 			base.LoadContent();
-		}
-
-		/// <summary>
-		/// Fires one burst at where; particles beyond the free ones are not fired.
-		/// </summary>
-		public void AddParticles(Vector2 where)
-		{
-			int count = random.Next(minNumParticles, maxNumParticles + 1);
-			for (int i = 0; i < count && freeParticles.Count > 0; i++)
-				InitializeParticle(freeParticles.Dequeue(), where);
 		}
 
 		float RandomBetween(float min, float max)

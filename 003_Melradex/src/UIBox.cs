@@ -49,39 +49,13 @@ namespace Melradex
 		}
 	}
 
-	/// <summary>
-	/// A box filled from the left in proportion to Ratio (0..1).
-	/// </summary>
 	public class UIBoxRatio : UIBox
 	{
-		public float Ratio;
-
 		public UIBoxRatio(Rectangle rect, float depth) : base(rect, depth) { }
-
-		public override void Draw()
-		{
-			base.Draw();
-			DrawBar(new Rectangle(insideRect.X, insideRect.Y, (int)(insideRect.Width * Utils.clampRatio(Ratio)), insideRect.Height), Color.White * transitionRatio);
-		}
 	}
 
-	/// <summary>
-	/// A box filled from its middle, to the right for a positive Ratio and to the left for a
-	/// negative one (-1..1).
-	/// </summary>
 	public class UIBoxRatio_DoubleSided : UIBox
 	{
-		public float Ratio;
-
 		public UIBoxRatio_DoubleSided(Rectangle rect, float depth) : base(rect, depth) { }
-
-		public override void Draw()
-		{
-			base.Draw();
-			int half = insideRect.Width / 2;
-			int width = (int)(half * MathHelper.Clamp(Ratio, -1f, 1f));
-			int x = insideRect.X + half + System.Math.Min(0, width);
-			DrawBar(new Rectangle(x, insideRect.Y, System.Math.Abs(width), insideRect.Height), Color.White * transitionRatio);
-		}
 	}
 }
