@@ -14,15 +14,15 @@ public class ContentTests
 	[Fact]
 	public void LevelHoldsItsSourceFloorWithUpwardNormals()
 	{
-		// Levels/L03.level: floor 0 0 60 0 75 5 90 5 105 0 160 0 212 0
+		// Levels/L03.level: floor 0 0 60 0 75 3.5 90 3.5 105 0 160 0 212 0
 		LevelData level = BuiltContent().Load<LevelData>("Levels/L03");
 		Assert.Equal(new Vector2(192, 0), level.EndPos);
 		Assert.Equal(new Vector2(212, 100), level.WorldSize);
 		Assert.Equal(6, level.Edges.Count);
 		LevelData.Edge ramp = level.Edges[1];
-		Assert.Equal(new Vector2(75, 5), ramp.P1);
+		Assert.Equal(new Vector2(75, 3.5f), ramp.P1);
 		Assert.Equal(LevelData.Edge.Type.Normal, ramp.type);
-		Vector2 rampNormal = Vector2.Normalize(new Vector2(-5, 15));
+		Vector2 rampNormal = Vector2.Normalize(new Vector2(-3.5f, 15));
 		Assert.Equal(rampNormal, ramp.NormalEdge);
 		Assert.Equal(Vector2.Normalize(rampNormal + Vector2.UnitY), ramp.NormalP1);
 		Assert.Equal(ramp.NormalP1, level.Edges[2].NormalP0);
