@@ -9,7 +9,7 @@ namespace Melradex.Menus3D
 	/// Owns every Menu3D: menu IDs are indexes into its list. Only the focused menu gets input, and
 	/// all menus still on screen are drawn into Texture, the 3D menu overlay.
 	/// </summary>
-	public class Menu3DManager
+	public class Menu3DManager : ObjUpdate
 	{
 		public delegate void ItemCallback(int itemCallbackID);
 		public delegate void SFXCallback();
@@ -67,7 +67,9 @@ namespace Melradex.Menus3D
 		public int CurrentMenuSelectionCallbackID { get { return Focused.CurrentSelectionCallbackID; } }
 
 		private Menu3DManager(ItemCallback itemCallback, Point uiSize, Point borderSize, string pressAText, SFXCallback sfxCallback)
+			: base(true)
 		{
+			PauseWithGameplay = false;
 			this.itemCallback = itemCallback;
 			this.sfxCallback = sfxCallback;
 			BorderSize = borderSize;
@@ -197,6 +199,16 @@ namespace Melradex.Menus3D
 				sfxCallback();
 		}
 
+		/// <summary>
+		/// Each frame, the shown menu marks its selected item, which then lights up.
+		/// </summary>
+		public override void Update(GameTime gameTime)
+		{
+			pressAMenu.Update();
+			foreach (Menu3D menu in menus)
+				menu.Update();
+		}
+
 		#endregion
 
 		#region rendering
@@ -234,9 +246,9 @@ namespace Melradex.Menus3D
 			Effect.Projection = projection;
 			Effect.Alpha = 1f;
 
-			UpdateAndDraw(pressAMenu);
+			DrawIfOnScreen(pressAMenu);
 			foreach (Menu3D menu in menus)
-				UpdateAndDraw(menu);
+				DrawIfOnScreen(menu);
 			GameplayIndicator.DrawAllPass();
 			GameplayPrompt.DrawAllPass();
 			IndicatorTexture.DrawAllPass();
@@ -245,9 +257,8 @@ namespace Melradex.Menus3D
 			device.SetRenderTarget(null);
 		}
 
-		private static void UpdateAndDraw(Menu3D menu)
+		private static void DrawIfOnScreen(Menu3D menu)
 		{
-			menu.Update();
 			if (menu.Transition > 0f)
 				menu.Draw();
 		}
