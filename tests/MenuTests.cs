@@ -20,7 +20,7 @@ public class MenuTests
 {
 	class TestGame : MelradexGame
 	{
-		public TestGame() : base(ID.Racing3MonsterTruck, 1280, "", null, 16f / 9, false, true, false, false, false, false, false, null) { }
+		public TestGame() : base(ID.Racing3MonsterTruck, 1280, "", null, 16f / 9, false, true, false, false, false, false, false, new Camera3D.Setup(1f, 16f / 9, 0.01f, 600f)) { }
 		public void Load() => LoadContent();
 	}
 
@@ -93,6 +93,7 @@ public class MenuTests
 		{
 			int main = MainMenu(m, Item(ItemID.MainRace, "RACE TRACK"), Item(ItemID.MainUnlock, "UNLOCK FULL GAME"), Item(ItemID.MainAbout, "ABOUT"));
 			m.SetVisible(main, (int)ItemID.MainUnlock, false);
+			Frame();
 			Down(m);
 			Assert.Equal((int)ItemID.MainAbout, m.CurrentMenuSelectionCallbackID);
 			Down(m);

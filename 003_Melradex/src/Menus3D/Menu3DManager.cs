@@ -73,7 +73,7 @@ namespace Melradex.Menus3D
 			this.itemCallback = itemCallback;
 			this.sfxCallback = sfxCallback;
 			BorderSize = borderSize;
-			CamPos = new Vector3(0f, 0f, 2.2f);
+			CamPos = new Vector3(0f, 0f, 2.7f);
 			projection = Matrix.CreatePerspectiveFieldOfView(MathHelper.PiOver4, (float)uiSize.X / uiSize.Y, 0.1f, 100f);
 			renderTarget = Drawing3D_V2.NewRenderTarget(uiSize.X, uiSize.Y);
 			Effect = new BasicEffect(MelradexGame.Draw2D.Device);
