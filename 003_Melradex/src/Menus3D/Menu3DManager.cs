@@ -236,7 +236,7 @@ namespace Melradex.Menus3D
 			device.SetRenderTarget(renderTarget);
 			device.Clear(Color.Transparent);
 			device.BlendState = BlendState.AlphaBlend;
-			// Items draw back faces first, then text faces over them, in list order; panels turned
+			// Items draw their backgrounds, then their text faces over them, in list order; panels turned
 			// away from the camera (transition 0) are culled.
 			device.DepthStencilState = DepthStencilState.None;
 			device.RasterizerState = RasterizerState.CullCounterClockwise;
