@@ -1,17 +1,12 @@
-using System;
-using System.Collections.Generic;
-using System.Collections.ObjectModel;
-using System.IO;
-using System.Text;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
 
 namespace MelradexDataTypes
 {
+	/// <summary>
+	/// One frame of an Animation2D.
+	/// </summary>
 	public class Layer
 	{
-		public Texture2D Tex { get; set; }
+		public Texture2D Tex;
 	}
 }
