@@ -12,8 +12,11 @@ namespace Melradex.Racing
 	/// </summary>
 	public static class Drafting
 	{
-		/// <summary>Draft right behind a car: ComputeActualDrag multiplies it by up to 12.</summary>
-		public const float MaxDraft = 0.08f;
+		/// <summary>
+		/// Draft right behind a car, the scale of Car.ComputeActualDrag's example (0.1 cuts the drag by
+		/// 60% on easy); cars cannot overlap, so at most about 0.075 is reached.
+		/// </summary>
+		public const float MaxDraft = 0.1f;
 		/// <summary>The slipstream ends this many car lengths behind a car (centre to centre).</summary>
 		const float MaxDistanceInCarLengths = 4f;
 		/// <summary>Cosine of the largest angle between the two cars' directions (about 25 degrees).</summary>
