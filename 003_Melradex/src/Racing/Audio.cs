@@ -22,11 +22,13 @@ namespace Melradex.Racing
 		readonly SoundEffectInstance[] instances;
 
 		/// <summary>
-		/// The instances start looping at once, silent until a volume is set.
+		/// The instances start looping at once, silent until a volume is set. They follow their
+		/// states during pauses too, so a sound set to silence on pause goes silent.
 		/// </summary>
 		public Audio(int instanceCount, string assetName)
 			: base(true)
 		{
+			PauseWithGameplay = false;
 			SoundEffect sound = MelradexGame.ContentManager.Load<SoundEffect>(assetName);
 			engineStates = new EngineState[instanceCount];
 			instances = new SoundEffectInstance[instanceCount];
@@ -107,6 +109,7 @@ namespace Melradex.Racing
 				public Player()
 					: base(true)
 				{
+					PauseWithGameplay = false;
 				}
 
 				public override void Update(GameTime gameTime)
