@@ -11,62 +11,18 @@ using Melradex.Racing;
 using MelradexDataTypes;
 using Xunit;
 
+[Collection("Graphics")]
 public class RacingTests
 {
-	class NoGraphics : IGraphicsDeviceService, IServiceProvider
-	{
-		public GraphicsDevice GraphicsDevice => null;
-		public event EventHandler<EventArgs> DeviceCreated, DeviceDisposing, DeviceReset, DeviceResetting;
-		public object GetService(Type t) => t == typeof(IGraphicsDeviceService) ? this : null;
-	}
-
-	/// <summary>Writes an uncompressed XNB of one object read by the named reader.</summary>
-	static void WriteXnb(string dir, string asset, string reader, Action<BinaryWriter> payload)
-	{
-		var body = new MemoryStream();
-		var w = new BinaryWriter(body);
-		w.Write7BitEncodedInt(1); w.Write(reader); w.Write(0);
-		w.Write7BitEncodedInt(0); w.Write7BitEncodedInt(1);
-		payload(w);
-		using var f = new BinaryWriter(File.Create(Path.Combine(dir, asset + ".xnb")));
-		f.Write(new[] { (byte)'X', (byte)'N', (byte)'B', (byte)'w', (byte)5, (byte)0 });
-		f.Write((int)body.Length + 10);
-		f.Write(body.ToArray());
-	}
-
-	static void WriteFloats(BinaryWriter w, params float[] values) { foreach (float v in values) w.Write(v); }
-
+	/// <summary>The infield placements written by the pipeline's writer, read back by the runtime reader.</summary>
 	[Fact]
-	public void ReadersReadThePayloadsTheyAgreeOn()
+	public void InfieldPlacementsReadBackFromTheBuiltContent()
 	{
-		string dir = Directory.CreateTempSubdirectory().FullName;
-		WriteXnb(dir, "boxes", "MelradexDataTypes.BoundingBoxesReader, Melradex", w => WriteFloats(w, -1, -2, -3, 1, 2, 3, 0, 0, 0, 4, 5, 6));
-		WriteXnb(dir, "track", "MelradexDataTypes.TrackReader, Melradex", w =>
-		{
-			w.Write("OVAL");
-			foreach (int count in new[] { 2, 1, 0, 3 })
-			{
-				w.Write(count);
-				for (int i = 0; i < count; i++) WriteFloats(w, count, i, -i);
-			}
-		});
-		WriteXnb(dir, "placements", "MelradexDataTypes.ModelTransformsOnlyReader, Melradex", w =>
-		{
-			w.Write(2);
-			WriteFloats(w, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1);
-			WriteFloats(w, 1, 0, 0, 0, 0, 1, 0, 0, 0, 0, 1, 0, 7, 8, 9, 1);
-		});
-		var content = new ContentManager(new NoGraphics(), dir);
-
-		var boxes = content.Load<BoundingBoxes>("boxes");
-		Assert.Equal(new BoundingBox(new Vector3(-1, -2, -3), new Vector3(1, 2, 3)), boxes.BBoxOriginal);
-		Assert.Equal(new Vector3(4, 5, 6), boxes.BBoxTransformed.Max);
-		var track = content.Load<Track>("track");
-		Assert.Equal("OVAL", track.Name);
-		Assert.Equal(new[] { 2, 1, 0, 3 }, new[] { track.low.Count, track.top.Count, track.botlinelow.Count, track.botlinetop.Count });
-		Assert.Equal(new Vector3(3, 2, -2), track.botlinetop[2]);
-		var placements = content.Load<ModelTransformsOnly>("placements");
-		Assert.Equal(Matrix.CreateTranslation(7, 8, 9), placements.BoneTransforms[1]);
+		// Content/Models/Environment/Tracks/infieldPlacements1.bones: root, PAD, SHED at 1.05 0.15 0.44, SKIPMARKER
+		var placements = LevelReaderTests.NewContentManager(Path.Combine(AppContext.BaseDirectory, "Content"))
+			.Load<ModelTransformsOnly>("Models/Environment/Tracks/infieldPlacements1");
+		Assert.Equal(4, placements.BoneTransforms.Length);
+		Assert.Equal(Matrix.CreateTranslation(1.05f, 0.15f, 0.44f), placements.BoneTransforms[2]);
 	}
 
 	[Fact]
@@ -105,8 +61,9 @@ public class RacingTests
 	[Fact]
 	public void SaveLoadRestoresSettingsPaintAndUnlockedCars()
 	{
-		MelradexGame.ID gameID = MelradexGame.Id;
-		MelradexGame.Id = MelradexGame.ID.Racing2;
+		PropertyInfo id = typeof(MelradexGame).GetProperty(nameof(MelradexGame.Id));
+		object gameID = id.GetValue(null);
+		id.SetValue(null, MelradexGame.ID.Racing2);
 		Car car = Bare<Car>();
 		Car.Items.Add(car);
 		Car.PlayerCarIDs = new Point(0, -1);
@@ -147,7 +104,62 @@ public class RacingTests
 		{
 			Storage.RemoveSave(SaveLoad.FileName);
 			Car.Items.Remove(car);
-			MelradexGame.Id = gameID;
+			id.SetValue(null, gameID);
+		}
+	}
+
+	class Wheels : ModelInstance
+	{
+		public Wheels(Model model) : base(model) { }
+		public Matrix Bone(ModelMesh mesh) => transforms[mesh.ParentBone.Index];
+		public void Spin(string bone, float angle) => AddRotation(FindBoneIndex(bone), Vector3.UnitY * angle);
+	}
+
+	/// <summary>
+	/// The built Racing2 car through CarSpecifications, the way CarConstructor and Car join them.
+	/// </summary>
+	[Fact]
+	public void CarModelJoinsItsSpecificationsCollisionBoxAndBones()
+	{
+		using var game = new Game();
+		((IGraphicsDeviceManager)new GraphicsDeviceManager(game) { GraphicsProfile = GraphicsProfile.HiDef }).CreateDevice();
+		var content = new ContentManager(game.Services, Path.Combine(AppContext.BaseDirectory, "Content"));
+		Model model = content.Load<Model>("Models/Cars/Dirt/02_SPRINT");
+		ModelMesh misc = model.Meshes["MISC"];
+		Texture2D palette = ((BasicEffect)misc.Effects[0]).Texture;
+		Effect toon = content.Load<Effect>("Effects/CartoonEffect");
+		Drawing3D_V2.ChangeEffectUsedByModel(model, toon);
+		Assert.NotSame(toon, misc.Effects[0]);
+		Assert.Same(palette, misc.Effects[0].Parameters["Texture"].GetValueTexture2D());
+
+		GameSpecifics data = GameSpecifics.Data;
+		CarHandling handling = CarHandling.Current;
+		try
+		{
+			new GameSpecifics(MelradexGame.ID.Racing2, "", false, 1, false, false, null, null, null, Vector3.Zero, Vector3.Zero, Vector3.Zero, null, null, null,
+				null, CarHandling.DirtHandling, null, null, null, Color.Black, null, 1f, null, "MAINBODY", Vector3.One);
+			var specs = new CarSpecifications(0, model, Matrix.Identity, 0.1f, 0.2f, Vector3.Zero);
+			// Content/Models/Cars/Dirt/02_SPRINT.boxes: MAINBODY 0.2 long, 0.09 wide; FLWHEEL 0.05 high.
+			Assert.Equal(0.2f, specs.Length, 5);
+			Assert.Equal(0.09f, specs.Width, 5);
+			Assert.Equal(0.05f * MathHelper.Pi, specs.FrontWheelDiameter, 5);
+			Vector3[] bottom = specs.boundingBoxData.BottomBoxVertices;
+			Assert.Equal(specs.LengthPower2, Vector3.DistanceSquared(bottom[1], bottom[2]), 5);
+			Assert.Equal(specs.WidthPower2, Vector3.DistanceSquared(bottom[1], bottom[0]), 5);
+
+			var car = new Wheels(model);
+			ModelMesh wheel = model.Meshes["FLWHEEL"];
+			Matrix rest = car.Bone(wheel);
+			// Drawn where the physics puts the front axle.
+			Assert.Equal(-specs.Offset_CenterModel_to_FrontAxisPivot, Vector3.Transform(wheel.BoundingSphere.Center, rest).Z, 5);
+			car.Spin("FLWHEEL", 1f);
+			Assert.NotEqual(rest, car.Bone(wheel));
+			Assert.Equal(rest.Translation, car.Bone(wheel).Translation);
+		}
+		finally
+		{
+			GameSpecifics.Data = data;
+			CarHandling.Current = handling;
 		}
 	}
 }
