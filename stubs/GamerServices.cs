@@ -1,105 +1,212 @@
+// Stand-in for the Xbox sign-in, avatar and marketplace service (Microsoft.Xna.Framework.GamerServices):
+// no one signs in here, avatars are never drawn, and the game stays unpaid (trial).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Text;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
+using System.Threading;
 
 namespace Microsoft.Xna.Framework.GamerServices
 {
 	public static class Guide
 	{
-		public static bool IsTrialMode { get; set; }
-		public static bool SimulateTrialMode { get; set; }
-		public static void ShowMarketplace(PlayerIndex player) { throw new NotImplementedException(); }
+		// No licence can be bought here; only a test may set this to false.
+		public static bool SimulateTrialMode { get; set; } = true;
+		public static bool IsTrialMode { get { return SimulateTrialMode; } }
+
+		// As in XNA, the player must be signed in; the store shown buys nothing.
+		public static void ShowMarketplace(PlayerIndex player)
+		{
+			foreach (SignedInGamer gamer in Gamer.SignedInGamers)
+			{
+				if (gamer.PlayerIndex == player)
+				{
+					return;
+				}
+			}
+			throw new GamerPrivilegeException("No gamer is signed in on controller " + player + ".");
+		}
 	}
-	public class AvatarAnimation : IAvatarAnimation
+
+	public class GamerPrivilegeException : Exception
 	{
-		public AvatarAnimation(AvatarAnimationPreset preset) { }
-		public ReadOnlyCollection<Matrix> BoneTransforms { get; set; }
-		public TimeSpan CurrentPosition { get; set; }
-		public AvatarExpression Expression { get; set; }
-		public TimeSpan Length { get; set; }
-		public void Update(TimeSpan elapsedAnimationTime, bool loop) { throw new NotImplementedException(); }
+		public GamerPrivilegeException(string message) : base(message) { }
 	}
-	public enum AvatarAnimationPreset
+
+	// An asynchronous call that is already done: the callback runs on the thread pool once Begin... has returned.
+	internal sealed class CompletedAsyncResult : IAsyncResult
 	{
-		Celebrate, Clap
+		public CompletedAsyncResult(AsyncCallback callback, object asyncState)
+		{
+			AsyncState = asyncState;
+			if (callback != null)
+			{
+				ThreadPool.QueueUserWorkItem(_ => callback(this));
+			}
+		}
+
+		public object AsyncState { get; }
+		public WaitHandle AsyncWaitHandle { get; } = new ManualResetEvent(true);
+		public bool CompletedSynchronously { get { return false; } }
+		public bool IsCompleted { get { return true; } }
 	}
-	public enum AvatarBone
-	{
-		Neck
-	}
-	public class AvatarDescription
-	{
-		public static IAsyncResult BeginGetFromGamer(Gamer gamer, AsyncCallback callback, object state) { throw new NotImplementedException(); }
-		public static AvatarDescription CreateRandom() { throw new NotImplementedException(); }
-		public static AvatarDescription EndGetFromGamer(IAsyncResult result) { throw new NotImplementedException(); }
-	}
-	public class AvatarRenderer : IDisposable
-	{
-		public void Dispose() { }
-		public AvatarRenderer(AvatarDescription avatarDescription) { }
-		public AvatarRenderer(AvatarDescription avatarDescription, bool useLoadingEffect) { }
-		public Vector3 AmbientLightColor { get; set; }
-		public ReadOnlyCollection<Matrix> BindPose { get; set; }
-		public void Draw(IAvatarAnimation animation) { throw new NotImplementedException(); }
-		public void Draw(IList<Matrix> bones, AvatarExpression expression) { throw new NotImplementedException(); }
-		public Vector3 LightColor { get; set; }
-		public Vector3 LightDirection { get; set; }
-		public ReadOnlyCollection<int> ParentBones { get; set; }
-		public Matrix Projection { get; set; }
-		public AvatarRendererState State { get; set; }
-		public Matrix View { get; set; }
-		public Matrix World { get; set; }
-	}
-	public enum AvatarRendererState
-	{
-		Ready, Unavailable
-	}
+
 	public abstract class Gamer
 	{
-		public string Gamertag { get; set; }
-		public static SignedInGamerCollection SignedInGamers { get; set; }
+		static readonly SignedInGamerCollection signedInGamers = new SignedInGamerCollection();
+
+		public string Gamertag { get; protected set; }
+		public static SignedInGamerCollection SignedInGamers { get { return signedInGamers; } }
 		public object Tag { get; set; }
 	}
+
 	public class GamerCollection<T> : ReadOnlyCollection<T> where T : Gamer
 	{
-		public GamerCollection(IList<T> list) : base(list) { }
+		internal GamerCollection(IList<T> list) : base(list) { }
 	}
+
+	public sealed class SignedInGamerCollection : GamerCollection<SignedInGamer>
+	{
+		internal SignedInGamerCollection() : base(new List<SignedInGamer>()) { }
+	}
+
+	// Never created: no one signs in here.
+	public sealed class SignedInGamer : Gamer
+	{
+		SignedInGamer() { }
+
+		public bool IsGuest { get; }
+		public bool IsSignedInToLive { get; }
+		public PlayerIndex PlayerIndex { get; }
+		public GamerPrivileges Privileges { get; }
+		public GamerProfile GetProfile() { return new GamerProfile(); }
+	}
+
 	public enum GamerPrivilegeSetting
 	{
 		Blocked
 	}
+
 	public sealed class GamerPrivileges
 	{
-		public GamerPrivilegeSetting AllowCommunication { get; set; }
-		public bool AllowOnlineSessions { get; set; }
+		public GamerPrivilegeSetting AllowCommunication { get; }
+		public bool AllowOnlineSessions { get; }
 	}
-	public sealed class GamerProfile : IDisposable
+
+	public sealed class GamerProfile
 	{
-		public void Dispose() { }
-		public Stream GetGamerPicture() { throw new NotImplementedException(); }
+		internal GamerProfile() { }
+
+		// No picture is stored for a profile here.
+		public Stream GetGamerPicture() { return Stream.Null; }
 	}
-	public sealed class SignedInGamer : Gamer
+
+	public class AvatarDescription
 	{
-		public GamerProfile GetProfile() { throw new NotImplementedException(); }
-		public bool IsGuest { get; set; }
-		public bool IsSignedInToLive { get; set; }
-		public PlayerIndex PlayerIndex { get; set; }
-		public GamerPrivileges Privileges { get; set; }
+		AvatarDescription() { }
+
+		public static AvatarDescription CreateRandom() { return new AvatarDescription(); }
+
+		public static IAsyncResult BeginGetFromGamer(Gamer gamer, AsyncCallback callback, object state)
+		{
+			return new CompletedAsyncResult(callback, state);
+		}
+
+		public static AvatarDescription EndGetFromGamer(IAsyncResult result) { return new AvatarDescription(); }
 	}
-	public sealed class SignedInGamerCollection : GamerCollection<SignedInGamer>
+
+	// XNA's avatar skeleton has 71 bones; here every bone hangs from the root with an identity pose.
+	static class AvatarSkeleton
 	{
-		public SignedInGamerCollection() : base(new List<SignedInGamer>()) { }
+		public const int BoneCount = 71;
+		public static readonly ReadOnlyCollection<Matrix> IdentityPose = new ReadOnlyCollection<Matrix>(Fill(Matrix.Identity));
+		public static readonly ReadOnlyCollection<int> ParentBones = new ReadOnlyCollection<int>(Parents());
+
+		static T[] Fill<T>(T value)
+		{
+			T[] array = new T[BoneCount];
+			Array.Fill(array, value);
+			return array;
+		}
+
+		static int[] Parents()
+		{
+			int[] parents = Fill(0);
+			parents[0] = -1;
+			return parents;
+		}
 	}
+
+	// Ready at once; draws nothing.
+	public class AvatarRenderer
+	{
+		public AvatarRenderer(AvatarDescription avatarDescription) { }
+		public AvatarRenderer(AvatarDescription avatarDescription, bool useLoadingEffect) { }
+
+		public AvatarRendererState State { get { return AvatarRendererState.Ready; } }
+		public ReadOnlyCollection<Matrix> BindPose { get { return AvatarSkeleton.IdentityPose; } }
+		public ReadOnlyCollection<int> ParentBones { get { return AvatarSkeleton.ParentBones; } }
+		public Vector3 AmbientLightColor { get; set; }
+		public Vector3 LightColor { get; set; }
+		public Vector3 LightDirection { get; set; }
+		public Matrix World { get; set; }
+		public Matrix View { get; set; }
+		public Matrix Projection { get; set; }
+
+		public void Draw(IAvatarAnimation animation) { }
+		public void Draw(IList<Matrix> bones, AvatarExpression expression) { }
+	}
+
+	public enum AvatarRendererState
+	{
+		Ready, Unavailable
+	}
+
 	public interface IAvatarAnimation
 	{
 	}
+
 	public struct AvatarExpression
 	{
+	}
+
+	public enum AvatarBone
+	{
+		Neck = 14
+	}
+
+	public enum AvatarAnimationPreset
+	{
+		Stand0, Stand1, Stand2, Stand3, Stand4, Stand5, Stand6, Stand7, Clap, Wave, Celebrate,
+		FemaleIdleCheckNails, FemaleIdleLookAround, FemaleIdleShiftWeight, FemaleIdleFixShoe, FemaleAngry,
+		FemaleConfused, FemaleLaugh, FemaleCry, FemaleShocked, FemaleYawn,
+		MaleIdleLookAround, MaleIdleStretch, MaleIdleShiftWeight, MaleIdleCheckHand, MaleAngry,
+		MaleConfused, MaleLaugh, MaleCry, MaleSurprised, MaleYawn
+	}
+
+	// Every preset lasts two seconds and holds the identity pose.
+	public class AvatarAnimation : IAvatarAnimation
+	{
+		public AvatarAnimation(AvatarAnimationPreset preset) { }
+
+		public TimeSpan Length { get { return TimeSpan.FromSeconds(2); } }
+		public TimeSpan CurrentPosition { get; set; }
+		public ReadOnlyCollection<Matrix> BoneTransforms { get { return AvatarSkeleton.IdentityPose; } }
+		public AvatarExpression Expression { get { return new AvatarExpression(); } }
+
+		public void Update(TimeSpan elapsedAnimationTime, bool loop)
+		{
+			long ticks = (CurrentPosition + elapsedAnimationTime).Ticks;
+			long length = Length.Ticks;
+			if (loop)
+			{
+				ticks = ((ticks % length) + length) % length;
+			}
+			else
+			{
+				ticks = Math.Clamp(ticks, 0, length);
+			}
+			CurrentPosition = TimeSpan.FromTicks(ticks);
+		}
 	}
 }

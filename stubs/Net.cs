@@ -1,94 +1,195 @@
+// Stand-in for the Xbox network service (Microsoft.Xna.Framework.Net): a session holds the signed-in gamers of
+// this machine only, and data sent reaches them. As in XNA, a session needs a signed-in gamer; no one signs in
+// here, so creating, finding or joining one fails with GamerPrivilegeException.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
 using System.IO;
-using System.Text;
-using Microsoft.Xna.Framework;
-using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Input;
-using Microsoft.Xna.Framework.Content;
+using System.Linq;
 using Microsoft.Xna.Framework.GamerServices;
 
 namespace Microsoft.Xna.Framework.Net
 {
-	public sealed class AvailableNetworkSession
-	{
-		public int CurrentGamerCount { get; set; }
-	}
-	public sealed class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
-	{
-		public AvailableNetworkSessionCollection() : base(new List<AvailableNetworkSession>()) { }
-		public void Dispose() { throw new NotImplementedException(); }
-	}
-	public class GamerJoinedEventArgs : EventArgs
-	{
-	}
-	public class GamerLeftEventArgs : EventArgs
-	{
-	}
-	public class InviteAcceptedEventArgs : EventArgs
-	{
-		public bool IsCurrentSession { get; set; }
-	}
-	public sealed class LocalNetworkGamer : NetworkGamer
-	{
-		public bool IsDataAvailable { get; set; }
-		public int ReceiveData(PacketReader data, out NetworkGamer sender) { throw new NotImplementedException(); }
-		public void SendData(PacketWriter data, SendDataOptions options) { throw new NotImplementedException(); }
-		public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient) { throw new NotImplementedException(); }
-	}
-	public class NetworkGamer : Gamer
-	{
-		public byte Id { get; set; }
-		public bool IsHost { get; set; }
-		public bool IsLocal { get; set; }
-		public bool IsReady { get; set; }
-	}
-	public sealed class NetworkSession : IDisposable
-	{
-		public GamerCollection<NetworkGamer> AllGamers { get; set; }
-		public bool AllowHostMigration { get; set; }
-		public bool AllowJoinInProgress { get; set; }
-		public static IAsyncResult BeginCreate(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers, AsyncCallback callback, object asyncState) { throw new NotImplementedException(); }
-		public static IAsyncResult BeginFind(NetworkSessionType sessionType, int maxLocalGamers, NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState) { throw new NotImplementedException(); }
-		public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback, object asyncState) { throw new NotImplementedException(); }
-		public void Dispose() { throw new NotImplementedException(); }
-		public static NetworkSession EndCreate(IAsyncResult result) { throw new NotImplementedException(); }
-		public static AvailableNetworkSessionCollection EndFind(IAsyncResult result) { throw new NotImplementedException(); }
-		public static NetworkSession EndJoin(IAsyncResult result) { throw new NotImplementedException(); }
-		public event EventHandler<GamerJoinedEventArgs> GamerJoined;
-		public event EventHandler<GamerLeftEventArgs> GamerLeft;
-		public NetworkGamer Host { get; set; }
-		public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
-		public bool IsDisposed { get; set; }
-		public bool IsEveryoneReady { get; set; }
-		public bool IsHost { get; set; }
-		public static NetworkSession JoinInvited(int maxLocalGamers) { throw new NotImplementedException(); }
-		public GamerCollection<LocalNetworkGamer> LocalGamers { get; set; }
-		public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
-		public void Update() { throw new NotImplementedException(); }
-	}
-	public class NetworkSessionEndedEventArgs : EventArgs
-	{
-	}
 	public enum NetworkSessionType
 	{
-		
 	}
-	public class PacketReader : System.IO.BinaryReader
-	{
-		public PacketReader() : base(new MemoryStream()) { }
-	}
-	public class PacketWriter : System.IO.BinaryWriter
-	{
-		public PacketWriter() : base(new MemoryStream()) { }
-		public void Write(Vector3 value) { throw new NotImplementedException(); }
-	}
+
 	public enum SendDataOptions
 	{
 		ReliableInOrder
 	}
+
 	public sealed class NetworkSessionProperties
 	{
+	}
+
+	public class GamerJoinedEventArgs : EventArgs
+	{
+	}
+
+	public class GamerLeftEventArgs : EventArgs
+	{
+	}
+
+	public class NetworkSessionEndedEventArgs : EventArgs
+	{
+	}
+
+	public class InviteAcceptedEventArgs : EventArgs
+	{
+		public bool IsCurrentSession { get; }
+	}
+
+	// Never created: no session of another machine can be found.
+	public sealed class AvailableNetworkSession
+	{
+		AvailableNetworkSession() { }
+
+		public int CurrentGamerCount { get; }
+	}
+
+	public sealed class AvailableNetworkSessionCollection : ReadOnlyCollection<AvailableNetworkSession>, IDisposable
+	{
+		internal AvailableNetworkSessionCollection() : base(new List<AvailableNetworkSession>()) { }
+
+		public void Dispose() { }
+	}
+
+	public class PacketWriter : BinaryWriter
+	{
+		public PacketWriter() : base(new MemoryStream()) { }
+
+		public void Write(Vector3 value)
+		{
+			Write(value.X);
+			Write(value.Y);
+			Write(value.Z);
+		}
+	}
+
+	public class PacketReader : BinaryReader
+	{
+		public PacketReader() : base(new MemoryStream()) { }
+	}
+
+	public class NetworkGamer : Gamer
+	{
+		internal NetworkGamer(SignedInGamer gamer, byte id)
+		{
+			Gamertag = gamer.Gamertag;
+			Id = id;
+		}
+
+		public byte Id { get; }
+		public bool IsHost { get { return Id == 0; } }
+		public bool IsLocal { get { return true; } }
+		public bool IsReady { get; set; }
+	}
+
+	public sealed class LocalNetworkGamer : NetworkGamer
+	{
+		readonly NetworkSession session;
+		readonly Queue<(byte[] Data, NetworkGamer Sender)> received = new Queue<(byte[], NetworkGamer)>();
+
+		internal LocalNetworkGamer(SignedInGamer gamer, byte id, NetworkSession session) : base(gamer, id)
+		{
+			this.session = session;
+		}
+
+		public bool IsDataAvailable { get { return received.Count > 0; } }
+
+		// Sending to everyone reaches the sender too, as in XNA; the writer is emptied.
+		public void SendData(PacketWriter data, SendDataOptions options)
+		{
+			foreach (LocalNetworkGamer gamer in session.LocalGamers)
+			{
+				gamer.received.Enqueue((((MemoryStream)data.BaseStream).ToArray(), this));
+			}
+			((MemoryStream)data.BaseStream).SetLength(0);
+		}
+
+		public void SendData(PacketWriter data, SendDataOptions options, NetworkGamer recipient)
+		{
+			((LocalNetworkGamer)recipient).received.Enqueue((((MemoryStream)data.BaseStream).ToArray(), this));
+			((MemoryStream)data.BaseStream).SetLength(0);
+		}
+
+		// The packet replaces what the reader held.
+		public int ReceiveData(PacketReader data, out NetworkGamer sender)
+		{
+			(byte[] packet, NetworkGamer from) = received.Dequeue();
+			MemoryStream stream = (MemoryStream)data.BaseStream;
+			stream.SetLength(0);
+			stream.Write(packet, 0, packet.Length);
+			stream.Position = 0;
+			sender = from;
+			return packet.Length;
+		}
+	}
+
+	public sealed class NetworkSession : IDisposable
+	{
+		NetworkSession()
+		{
+			if (Gamer.SignedInGamers.Count == 0)
+			{
+				throw new GamerPrivilegeException("A signed-in gamer is required for a network session.");
+			}
+			List<LocalNetworkGamer> gamers = Gamer.SignedInGamers.Select((g, i) => new LocalNetworkGamer(g, (byte)i, this)).ToList();
+			LocalGamers = new GamerCollection<LocalNetworkGamer>(gamers);
+			AllGamers = new GamerCollection<NetworkGamer>(gamers.ToList<NetworkGamer>());
+		}
+
+#pragma warning disable CS0067 // no invite arrives, no gamer joins or leaves, the session ends only when disposed
+		public static event EventHandler<InviteAcceptedEventArgs> InviteAccepted;
+		public event EventHandler<GamerJoinedEventArgs> GamerJoined;
+		public event EventHandler<GamerLeftEventArgs> GamerLeft;
+		public event EventHandler<NetworkSessionEndedEventArgs> SessionEnded;
+#pragma warning restore CS0067
+
+		public GamerCollection<NetworkGamer> AllGamers { get; }
+		public GamerCollection<LocalNetworkGamer> LocalGamers { get; }
+		public NetworkGamer Host { get { return AllGamers[0]; } }
+		public bool IsHost { get { return true; } }
+		public bool IsEveryoneReady { get { return AllGamers.All(g => g.IsReady); } }
+		public bool IsDisposed { get; private set; }
+		public bool AllowHostMigration { get; set; }
+		public bool AllowJoinInProgress { get; set; }
+
+		public static IAsyncResult BeginCreate(NetworkSessionType sessionType, int maxLocalGamers, int maxGamers, AsyncCallback callback, object asyncState)
+		{
+			return new CompletedAsyncResult(callback, asyncState);
+		}
+
+		public static NetworkSession EndCreate(IAsyncResult result) { return new NetworkSession(); }
+
+		// Finds no session: there is no other machine.
+		public static IAsyncResult BeginFind(NetworkSessionType sessionType, int maxLocalGamers, NetworkSessionProperties searchProperties, AsyncCallback callback, object asyncState)
+		{
+			return new CompletedAsyncResult(callback, asyncState);
+		}
+
+		public static AvailableNetworkSessionCollection EndFind(IAsyncResult result)
+		{
+			if (Gamer.SignedInGamers.Count == 0)
+			{
+				throw new GamerPrivilegeException("A signed-in gamer is required to find a network session.");
+			}
+			return new AvailableNetworkSessionCollection();
+		}
+
+		public static IAsyncResult BeginJoin(AvailableNetworkSession availableSession, AsyncCallback callback, object asyncState)
+		{
+			return new CompletedAsyncResult(callback, asyncState);
+		}
+
+		public static NetworkSession EndJoin(IAsyncResult result) { return new NetworkSession(); }
+
+		public static NetworkSession JoinInvited(int maxLocalGamers) { return new NetworkSession(); }
+
+		// Data is delivered as it is sent, so there is nothing to pump.
+		public void Update() { }
+
+		public void Dispose() { IsDisposed = true; }
 	}
 }
