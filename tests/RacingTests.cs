@@ -64,6 +64,7 @@ public class RacingTests
 		PropertyInfo id = typeof(MelradexGame).GetProperty(nameof(MelradexGame.Id));
 		object gameID = id.GetValue(null);
 		id.SetValue(null, MelradexGame.ID.Racing2);
+		(RaceLogic, Progression, Point, int) before = (RaceLogic.Instance, Progression.Instance, Car.PlayerCarIDs, Car.NumberOfDifferentCarModels);
 		Car car = Bare<Car>();
 		Car.Items.Add(car);
 		Car.PlayerCarIDs = new Point(0, -1);
@@ -105,6 +106,7 @@ public class RacingTests
 			Storage.RemoveSave(SaveLoad.FileName);
 			Car.Items.Remove(car);
 			id.SetValue(null, gameID);
+			(RaceLogic.Instance, Progression.Instance, Car.PlayerCarIDs, Car.NumberOfDifferentCarModels) = before;
 		}
 	}
 

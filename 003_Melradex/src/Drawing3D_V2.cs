@@ -12,29 +12,18 @@ namespace Melradex
 		static GraphicsDevice Device { get { return MelradexGame.Draw2D.Device; } }
 
 		/// <summary>
-		/// Gives every part of the model its own clone of the effect, carrying over the part's texture
-		/// and texture flag.
+		/// Gives every part of the model (as loaded, with BasicEffects) its own clone of the effect,
+		/// carrying over the part's texture and texture flag.
 		/// </summary>
 		public static void ChangeEffectUsedByModel(Model model, Effect effect)
 		{
 			foreach (ModelMesh mesh in model.Meshes)
 				foreach (ModelMeshPart part in mesh.MeshParts)
 				{
-					Texture2D texture;
-					bool textureEnabled;
-					if (part.Effect is BasicEffect basic)
-					{
-						texture = basic.Texture;
-						textureEnabled = basic.TextureEnabled;
-					}
-					else
-					{
-						texture = part.Effect.Parameters["Texture"].GetValueTexture2D();
-						textureEnabled = part.Effect.Parameters["TextureEnabled"].GetValueBoolean();
-					}
+					BasicEffect basic = (BasicEffect)part.Effect;
 					Effect clone = effect.Clone();
-					clone.Parameters["Texture"].SetValue(texture);
-					clone.Parameters["TextureEnabled"].SetValue(textureEnabled);
+					clone.Parameters["Texture"].SetValue(basic.Texture);
+					clone.Parameters["TextureEnabled"].SetValue(basic.TextureEnabled);
 					part.Effect = clone;
 				}
 		}

@@ -82,7 +82,7 @@ namespace Melradex.Racing
 			int strongest = -1;
 			if (MelradexGame.UpdateGameplay)
 			{
-				player.GetDraftInfo(out Vector3 center, out Vector3 direction, out Vector3 right);
+				player.GetDraftInfo(out Vector3 center, out Vector3 direction, out _);
 				float best = 0f;
 				foreach (Car leader in Car.Items)
 				{
