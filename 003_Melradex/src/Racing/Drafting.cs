@@ -36,7 +36,6 @@ namespace Melradex.Racing
 		{
 			effect = Drawing3D_V2.NewDefaultEffect;
 			effect.VertexColorEnabled = true;
-			effect.World = Matrix.Identity;
 			vertices = new VertexPositionColor[2 * 2 * (Segments + 1)];
 			Reset();
 		}
