@@ -29,13 +29,17 @@ namespace Melradex
 		}
 
 		/// <summary>
-		/// A camera pose. Up defaults to Vector3.Up.
+		/// A camera pose. Up defaults to Vector3.Up. A value never set (default) has no Frustum,
+		/// like the display buffers before the update thread's first camera update.
 		/// </summary>
-		public class PosLookAtUp
+		public struct PosLookAtUp
 		{
-			public Vector3 Pos { get; }
+			public readonly Vector3 Pos;
 			internal readonly Vector3 LookAt, Up;
-			BoundingFrustum frustum;
+			/// <summary>
+			/// The view frustum of this pose with the game camera's projection.
+			/// </summary>
+			public readonly BoundingFrustum Frustum;
 
 			public PosLookAtUp(Vector3 pos, Vector3 lookAt) : this(pos, lookAt, Vector3.Up) { }
 
@@ -44,14 +48,11 @@ namespace Melradex
 				Pos = pos;
 				LookAt = lookAt;
 				Up = up;
+				Camera3D camera = MelradexGame.Instance == null ? null : MelradexGame.Instance.Camera;
+				Frustum = camera == null ? null : new BoundingFrustum(Matrix.CreateLookAt(pos, lookAt, up) * camera.Proj);
 			}
 
 			internal Matrix View => Matrix.CreateLookAt(Pos, LookAt, Up);
-
-			/// <summary>
-			/// The view frustum of this pose with the game camera's projection, built on first use.
-			/// </summary>
-			public BoundingFrustum Frustum => frustum ?? (frustum = new BoundingFrustum(View * MelradexGame.Instance.Camera.Proj));
 		}
 
 		public delegate PosLookAtUp CameraUpdateDelegate();

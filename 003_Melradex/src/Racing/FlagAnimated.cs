@@ -52,7 +52,7 @@ namespace Melradex.Racing
 				
 				vertices = new VertexBuffer(MelradexGame.Draw2D.Device, typeof(VertexPositionNormalTexture), resolution * resolution, BufferUsage.None);
 				// 99 x 99 cells, two triangles each, 3 indices per triangle: 99 * 99 * 6 = 58806.
-				indices = new IndexBuffer(MelradexGame.Draw2D.Device, typeof(int), 58806, BufferUsage.None);
+				indices = new IndexBuffer(MelradexGame.Draw2D.Device, IndexElementSize.ThirtyTwoBits, 58806, BufferUsage.None);
 				int[] indicesTemp = new int[indices.IndexCount];
 				primitiveCount = indices.IndexCount / 3;
 				

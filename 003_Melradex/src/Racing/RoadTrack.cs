@@ -710,7 +710,7 @@ namespace Melradex.Racing
 			this.BarrierVertexBuffer = new VertexBuffer(MelradexGame.Draw2D.Device, typeof(VertexPositionNormalTexture), barrierVertices.Count, BufferUsage.None);
 			this.BarrierVertexBuffer.SetData<VertexPositionNormalTexture>(barrierVertices.ToArray());
 
-			this.BarrierIndexBuffer = new IndexBuffer(MelradexGame.Draw2D.Device, typeof(int), barrierIndices.Count, BufferUsage.None);
+			this.BarrierIndexBuffer = new IndexBuffer(MelradexGame.Draw2D.Device, IndexElementSize.ThirtyTwoBits, barrierIndices.Count, BufferUsage.None);
 			this.BarrierIndexBuffer.SetData<int>(barrierIndices.ToArray());
 
 			this.BarrierVerticesCount = barrierVertices.Count;
