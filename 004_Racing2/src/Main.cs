@@ -35,7 +35,7 @@ namespace Racing2
 					new RaceLogic.NameAndNumber(9, "JET"), new RaceLogic.NameAndNumber(10, "RUSTY"),
 				},
 				AllocateSpecData, CarConstructor,
-				Vector3.Normalize(new Vector3(-1f, -2f, -1f)), Vector3.One * 0.8f, Vector3.One * 0.3f,
+				Vector3.Normalize(new Vector3(1f, 2f, 1f)), Vector3.One * 0.8f, Vector3.One * 0.3f,
 				new List<string> { "song1" }, new List<int> { 3, 5, 10 },
 				new Progression.LockCondition[] { new Progression.LockCondition(true) },
 				"road", CarHandling.DirtHandling, "wheel", "Tracks", new List<int> { 0, 1, 2 },
