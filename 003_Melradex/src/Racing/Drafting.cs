@@ -152,10 +152,13 @@ namespace Melradex.Racing
 
 		/// <summary>
 		/// Draws the vortices of the display data being drawn, over the scene, as translucent ribbons
-		/// winding round the wake and fading towards its end.
+		/// winding round the wake and fading towards its end. A game without racing loads no
+		/// drafting and draws none.
 		/// </summary>
 		public static void DrawEffect()
 		{
+			if (effect == null)
+				return;
 			CarDisplayData.Instance display = Car.DisplayData.CurrentDraw;
 			if (display.DraftVortexTransition <= 0f)
 				return;
