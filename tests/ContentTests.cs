@@ -34,9 +34,9 @@ public class ContentTests
 		Track track = BuiltContent().Load<Track>("Models/Environment/Tracks/track1");
 		Assert.Equal("DIRT", track.Name);
 		Assert.Equal(16, track.low.Count);
-		Assert.Equal(new Vector3(3.5f, 0, 0), track.low[0]);
-		Assert.Equal(new Vector3(4.3f, 0, 0), track.top[0]);
+		Assert.Equal(new Vector3(3.4825f, 0, -0.3494f), track.low[0]);
+		Assert.Equal(new Vector3(4.2785f, 0, -0.4293f), track.top[0]);
 		Assert.Equal(16, track.botlinetop.Count);
-		Assert.Equal(new Vector3(0, 0, 2.44f), track.botlinelow[12]);
+		Assert.Equal(new Vector3(0.2436f, 0, 2.4278f), track.botlinelow[12]);
 	}
 }
