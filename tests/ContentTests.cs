@@ -1,7 +1,9 @@
 using System;
 using System.IO;
+using Melradex;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
+using Microsoft.Xna.Framework.Graphics;
 using MelradexDataTypes;
 using MonsterDataTypes;
 using Xunit;
@@ -38,5 +40,42 @@ public class ContentTests
 		Assert.Equal(new Vector3(4.2785f, 0, -0.4293f), track.top[0]);
 		Assert.Equal(16, track.botlinetop.Count);
 		Assert.Equal(new Vector3(0.2436f, 0, 2.4278f), track.botlinelow[12]);
+	}
+}
+
+/// <summary>Built box models whose bones the game turns.</summary>
+[Collection("Graphics")]
+public class ContentBoneTests
+{
+	class Bones : ModelInstance
+	{
+		public Bones(Model model) : base(model) { }
+		/// <summary>Where the bone's spin about its Y, then its turn about its Z, take a model-space direction.</summary>
+		public Vector3 Turned(string bone, float spin, float steer, Vector3 direction)
+		{
+			int i = FindBoneIndex(bone);
+			Matrix rest = transforms[i];
+			AddRotation(i, Vector3.UnitY * spin);
+			SetRotationZ(i, steer);
+			return Vector3.TransformNormal(direction, Matrix.Invert(rest) * transforms[i]);
+		}
+	}
+
+	[Fact]
+	public void WheelsRollForwardAboutTheirAxlesAndSteerAboutUp()
+	{
+		using var game = new Game();
+		((IGraphicsDeviceManager)new GraphicsDeviceManager(game) { GraphicsProfile = GraphicsProfile.HiDef }).CreateDevice();
+		var content = new ContentManager(game.Services, Path.Combine(AppContext.BaseDirectory, "Content"));
+		// Racing2 car: +X forward, Z lateral (Car.Update_Bones_and_World); its wheel's top rolls forward.
+		var car = new Bones(content.Load<Model>("Models/Cars/Dirt/02_SPRINT"));
+		Assert.Equal(1, car.Turned("RLWHEEL", 1, 0, Vector3.UnitZ).Z, 5);
+		Assert.True(car.Turned("RRWHEEL", 0.1f, 0, Vector3.UnitY).X > 0.09f);
+		// A right turn has a negative angle (dirt FrontWheelTurnMax < 0): forward turns to the right, +Z.
+		Assert.True(car.Turned("FLWHEEL", 0, -0.1f, Vector3.UnitX).Z > 0.09f);
+		// Monster truck: -Z forward, X lateral (Monster.Car.UpdateBones).
+		var truck = new Bones(content.Load<Model>("Cars/car_main"));
+		Assert.Equal(1, truck.Turned("AXLE_SHAFT_FRONT", 1, 0, Vector3.UnitX).X, 5);
+		Assert.True(truck.Turned("AXLE_SHAFT_REAR", 0.1f, 0, Vector3.UnitY).Z < -0.09f);
 	}
 }

@@ -11,8 +11,13 @@ namespace Melradex.ContentPipeline
 	/// <summary>
 	/// Placeholder geometry made of boxes. Source lines:
 	///   texture FILE                         the texture of every mesh, relative to the source file
-	///   box NAME PARENT cx cy cz sx sy sz    a mesh and bone NAME under PARENT ('-' = root), centred
-	///                                        on (cx,cy,cz) in model space, sizes along X, Y and Z
+	///   box NAME PARENT cx cy cz sx sy sz [rx ry rz]
+	///                                        a mesh and bone NAME under PARENT ('-' = root), centred
+	///                                        on (cx,cy,cz) in model space, sizes along its bone's X, Y
+	///                                        and Z, which are the model's axes turned rx, ry, rz degrees
+	///                                        about X, then Y, then Z (none given: not turned)
+	///   quad NAME PARENT cx cy cz sx sz      a one-sided box face in the bone's XZ plane, facing -Y,
+	///                                        u along +X, v = 0 at +Z
 	/// Each mesh's vertices are centred on its own origin; its bone carries the offset from the parent.
 	/// </summary>
 	[ContentImporter(".boxes", DisplayName = "Box Model - Melradex", DefaultProcessor = nameof(BoxModelProcessor))]
@@ -22,9 +27,7 @@ namespace Melradex.ContentPipeline
 		{
 			var identity = new ContentIdentity(filename);
 			var root = new NodeContent { Name = Path.GetFileNameWithoutExtension(filename), Identity = identity };
-			var centres = new Dictionary<string, Vector3>();
 			var nodes = new Dictionary<string, NodeContent> { { "-", root } };
-			centres["-"] = Vector3.Zero;
 			string texture = null;
 
 			foreach (SourceLine line in SourceLine.Read(filename))
@@ -34,9 +37,11 @@ namespace Melradex.ContentPipeline
 					line.Expect(2);
 					texture = Path.Combine(Path.GetDirectoryName(filename), line.Words[1]);
 				}
-				else if (line.Words[0] == "box")
+				else if (line.Words[0] == "box" || line.Words[0] == "quad")
 				{
-					line.Expect(9);
+					bool quad = line.Words[0] == "quad";
+					if (quad || line.Words.Length != 12)
+						line.Expect(quad ? 8 : 9);
 					string name = line.Words[1], parent = line.Words[2];
 					if (texture == null)
 						throw line.Error("a texture line must come before the first box");
@@ -44,18 +49,24 @@ namespace Melradex.ContentPipeline
 						throw line.Error("unknown parent " + parent);
 					if (nodes.ContainsKey(name))
 						throw line.Error("duplicate name " + name);
-					Vector3 centre = line.Vector3(3), size = line.Vector3(6);
-					if (size.X <= 0 || size.Y <= 0 || size.Z <= 0)
+					Vector3 centre = line.Vector3(3);
+					Vector3 size = quad ? new Vector3(line.Float(6), 0, line.Float(7)) : line.Vector3(6);
+					if (size.X <= 0 || (size.Y <= 0 && !quad) || size.Z <= 0)
 						throw line.Error("sizes must be positive");
+					Matrix rotation = Matrix.Identity;
+					if (line.Words.Length == 12)
+					{
+						Vector3 r = line.Vector3(9) * MathHelper.Pi / 180;
+						rotation = Matrix.CreateRotationX(r.X) * Matrix.CreateRotationY(r.Y) * Matrix.CreateRotationZ(r.Z);
+					}
 
 					var material = new BasicMaterialContent { Name = name };
 					material.Texture = new ExternalReference<TextureContent>(texture, identity);
-					MeshContent mesh = BuildBox(name, size, material);
+					MeshContent mesh = BuildBox(name, size, material, quad ? FacesQuad : FacesBox);
 					mesh.Identity = identity;
-					mesh.Transform = Matrix.CreateTranslation(centre - centres[parent]);
+					mesh.Transform = rotation * Matrix.CreateTranslation(centre) * Matrix.Invert(nodes[parent].AbsoluteTransform);
 					nodes[parent].Children.Add(mesh);
 					nodes[name] = mesh;
-					centres[name] = centre;
 				}
 				else
 					throw line.Error("unknown statement " + line.Words[0]);
@@ -63,8 +74,11 @@ namespace Melradex.ContentPipeline
 			return root;
 		}
 
-		/// <summary>24 vertices (4 per face, own normal) and 12 clockwise triangles.</summary>
-		static MeshContent BuildBox(string name, Vector3 size, MaterialContent material)
+		/// <summary>Face numbers: 2 × axis + (0 for the + side, 1 for the - side); a quad is the -Y face.</summary>
+		static readonly int[] FacesBox = { 0, 1, 2, 3, 4, 5 }, FacesQuad = { 3 };
+
+		/// <summary>4 vertices per face (own normal) and 2 clockwise triangles per face.</summary>
+		static MeshContent BuildBox(string name, Vector3 size, MaterialContent material, int[] faces)
 		{
 			MeshBuilder builder = MeshBuilder.StartMesh(name);
 			int normalChannel = builder.CreateVertexChannel<Vector3>(VertexChannelNames.Normal());
@@ -78,7 +92,7 @@ namespace Melradex.ContentPipeline
 			// MeshBuilder wants every position before the first triangle.
 			var normals = new Vector3[6];
 			var corners = new int[6, 4];
-			for (int face = 0; face < 6; face++)
+			foreach (int face in faces)
 			{
 				// u x v equals the outward normal, so corners in u,v order wind counter-clockwise
 				// seen from outside; 'order' reverses them into XNA's clockwise front faces.
@@ -92,7 +106,7 @@ namespace Melradex.ContentPipeline
 					corners[face, c] = builder.CreatePosition((normals[face] + u * du + v * dv) * half);
 				}
 			}
-			for (int face = 0; face < 6; face++)
+			foreach (int face in faces)
 				foreach (int c in order)
 				{
 					builder.SetVertexChannelData(normalChannel, normals[face]);
