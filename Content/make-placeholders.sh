@@ -4,6 +4,8 @@
 set -euo pipefail
 cd "$(dirname "$0")"
 png() { mkdir -p "$(dirname "$1")"; convert -size "$2" "xc:$3" "PNG24:$1"; }
+# A frame of colour $3 and width $4 on a transparent inside (tinted by the code that draws it).
+frame() { w=${2%x*}; h=${2#*x}; convert -size "$2" xc:none -fill none -stroke "$3" -strokewidth "$4" -draw "rectangle 0,0 $((w - 1)),$((h - 1))" "PNG32:$1"; }
 for i in $(seq 0 14); do png Textures/Decals/top/decal$i.png 64x64 "hsl($((i * 24)),60%,50%)"; done
 png Models/palette.png 256x64 '#b0b0b0'
 png Textures/road.png 64x64 '#7a5a3a'
@@ -30,10 +32,11 @@ png Textures/avatarCamFG.png 128x128 '#506070'
 png Textures/towerBG.png 128x256 '#202020'
 png UI/controls.png 256x128 '#404040'
 png UI/chronoBG.png 256x64 '#303050'
-png UI/levelBG.png 128x128 '#405030'
-png UI/levelBorder.png 128x128 '#a0a0a0'
-png UI/starBG.png 32x32 '#606060'
-png UI/star.png 32x32 '#ffd700'
+# A level cell: the choice screen spaces the 12 cells 200 x 101 pixels apart.
+png UI/levelBG.png 160x90 '#405030'
+frame UI/levelBorder.png 160x90 '#ffffff' 6
+frame UI/starBG.png 20x20 '#606060' 3
+png UI/star.png 20x20 '#ffd700'
 png UI/developerPicture.png 64x64 '#806040'
 wav() { mkdir -p SFX; ffmpeg -loglevel error -y -f lavfi -i "$2" -ac 1 -ar 22050 -c:a pcm_s16le "SFX/$1.wav"; }
 freq=300
