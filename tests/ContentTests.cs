@@ -1,6 +1,8 @@
 using System;
 using System.IO;
+using System.Reflection;
 using Melradex;
+using Melradex.Racing.Monster;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
@@ -40,6 +42,23 @@ public class ContentTests
 		Assert.Equal(new Vector3(4.2785f, 0, -0.4293f), track.top[0]);
 		Assert.Equal(16, track.botlinetop.Count);
 		Assert.Equal(new Vector3(0.2436f, 0, 2.4278f), track.botlinelow[12]);
+	}
+
+	/// <summary>A level's two developer ghosts, parsed as GhostReplay.LoadData parses them.</summary>
+	[Fact]
+	public void DeveloperGhostsFinishTheThreeStarOneFirst()
+	{
+		const BindingFlags hidden = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+		int RaceEnd(string asset)
+		{
+			object ghost = typeof(GhostReplay).GetMethod("FromBytes", hidden).Invoke(null, new object[] { BuiltContent().Load<byte[]>(asset) });
+			int raceEnd = (int)typeof(GhostReplay).GetField("raceEndIndex", hidden).GetValue(ghost);
+			// Set (drawn, and a star target), with frames on past the finish for Draw.
+			Assert.True(((GhostReplay)ghost).IsSet);
+			Assert.True((int)typeof(GhostReplay).GetField("index", hidden).GetValue(ghost) > raceEnd + 1);
+			return raceEnd;
+		}
+		Assert.True(RaceEnd("GhostsDeveloper/ghostGamer11") < RaceEnd("GhostsDeveloper/1STAR/ghostGamer11"));
 	}
 }
 
