@@ -1,5 +1,7 @@
 // Stand-in for the Xbox sign-in, avatar and marketplace service (Microsoft.Xna.Framework.GamerServices):
-// no one signs in here, avatars are never drawn, and the game stays unpaid (trial).
+// one profile, named after the machine's user, is signed in to Live on controller one from the start; its
+// picture is a blank placeholder, avatars are never drawn, and the store buys nothing, so the game stays
+// unpaid (trial).
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
@@ -14,7 +16,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 		public static bool SimulateTrialMode { get; set; } = true;
 		public static bool IsTrialMode { get { return SimulateTrialMode; } }
 
-		// As in XNA, the player must be signed in; the store shown buys nothing.
+		// As in XNA, the player must be signed in; the store opened for them buys nothing.
 		public static void ShowMarketplace(PlayerIndex player)
 		{
 			foreach (SignedInGamer gamer in Gamer.SignedInGamers)
@@ -53,7 +55,7 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 	public abstract class Gamer
 	{
-		static readonly SignedInGamerCollection signedInGamers = new SignedInGamerCollection();
+		static readonly SignedInGamerCollection signedInGamers = new SignedInGamerCollection(new SignedInGamer(Environment.UserName, PlayerIndex.One));
 
 		public string Gamertag { get; protected set; }
 		public static SignedInGamerCollection SignedInGamers { get { return signedInGamers; } }
@@ -67,38 +69,53 @@ namespace Microsoft.Xna.Framework.GamerServices
 
 	public sealed class SignedInGamerCollection : GamerCollection<SignedInGamer>
 	{
-		internal SignedInGamerCollection() : base(new List<SignedInGamer>()) { }
+		internal SignedInGamerCollection(params SignedInGamer[] gamers) : base(new List<SignedInGamer>(gamers)) { }
 	}
 
-	// Never created: no one signs in here.
+	// A profile signed in to Live, not a guest, allowed online sessions and communication.
 	public sealed class SignedInGamer : Gamer
 	{
-		SignedInGamer() { }
+		internal SignedInGamer(string gamertag, PlayerIndex playerIndex)
+		{
+			Gamertag = gamertag;
+			PlayerIndex = playerIndex;
+		}
 
-		public bool IsGuest { get; }
-		public bool IsSignedInToLive { get; }
+		public bool IsGuest { get { return false; } }
+		public bool IsSignedInToLive { get { return true; } }
 		public PlayerIndex PlayerIndex { get; }
-		public GamerPrivileges Privileges { get; }
+		public GamerPrivileges Privileges { get; } = new GamerPrivileges();
 		public GamerProfile GetProfile() { return new GamerProfile(); }
 	}
 
 	public enum GamerPrivilegeSetting
 	{
-		Blocked
+		Blocked, Everyone
 	}
 
 	public sealed class GamerPrivileges
 	{
-		public GamerPrivilegeSetting AllowCommunication { get; }
-		public bool AllowOnlineSessions { get; }
+		public GamerPrivilegeSetting AllowCommunication { get { return GamerPrivilegeSetting.Everyone; } }
+		public bool AllowOnlineSessions { get { return true; } }
 	}
 
 	public sealed class GamerProfile
 	{
 		internal GamerProfile() { }
 
-		// No picture is stored for a profile here.
-		public Stream GetGamerPicture() { return Stream.Null; }
+		// A blank 64x64 grey PNG.
+		static readonly byte[] blankPicture =
+		{
+			0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A, 0x00, 0x00, 0x00, 0x0D, 0x49, 0x48, 0x44, 0x52,
+			0x00, 0x00, 0x00, 0x40, 0x00, 0x00, 0x00, 0x40, 0x08, 0x00, 0x00, 0x00, 0x00, 0x8F, 0x02, 0x2E,
+			0x02, 0x00, 0x00, 0x00, 0x29, 0x49, 0x44, 0x41, 0x54, 0x78, 0xDA, 0xED, 0xCC, 0x41, 0x11, 0x00,
+			0x00, 0x0C, 0x02, 0x20, 0xA3, 0x1B, 0xDD, 0x10, 0xFB, 0xED, 0x20, 0x00, 0xE9, 0x51, 0x04, 0x02,
+			0x81, 0x40, 0x20, 0x10, 0x08, 0x04, 0x02, 0x81, 0x40, 0x20, 0x10, 0x7C, 0x0F, 0x06, 0xDF, 0x6D,
+			0x00, 0x79, 0x70, 0xBA, 0x79, 0xFA, 0x00, 0x00, 0x00, 0x00, 0x49, 0x45, 0x4E, 0x44, 0xAE, 0x42,
+			0x60, 0x82
+		};
+
+		public Stream GetGamerPicture() { return new MemoryStream(blankPicture, false); }
 	}
 
 	public class AvatarDescription

@@ -1,6 +1,6 @@
 // Stand-in for the Xbox network service (Microsoft.Xna.Framework.Net): a session holds the signed-in gamers of
-// this machine only, and data sent reaches them. As in XNA, a session needs a signed-in gamer; no one signs in
-// here, so creating, finding or joining one fails with GamerPrivilegeException.
+// this machine only, and data sent reaches them. As in XNA, a session needs a signed-in gamer; the sign-in
+// stand-in has one, so creating a session makes this machine its host, and finding one finds none.
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;

@@ -59,8 +59,8 @@ public class HelpersTests
 	{
 		Assert.True(Trial.IsTrial);
 		Utils.ShowMarketPlace_DontRaiseException(PlayerIndex.One);
-		Assert.True(Trial.IsTrial);
-		Assert.False(Trial.IsTrialAndCanPurchase(PlayerIndex.One));
+		Assert.True(Trial.IsTrialAndCanPurchase(PlayerIndex.One));
+		Assert.False(Trial.IsTrialAndCanPurchase(PlayerIndex.Two));
 	}
 
 	[Fact]
