@@ -17,8 +17,10 @@ namespace Melradex.ContentPipeline
 	///                                        and Z, which are the model's axes turned rx, ry, rz degrees
 	///                                        about X, then Y, then Z (none given: not turned)
 	///   quad NAME PARENT cx cy cz sx sz      a one-sided box face in the bone's XZ plane, facing -Y,
-	///                                        u along +X, v = 0 at +Z
-	/// Each mesh's vertices are centred on its own origin; its bone carries the offset from the parent.
+	///                                        u along +X, v = 0 at +Z, its vertices centred on
+	///                                        (cx,cy,cz) of its own space (menus draw a mesh part
+	///                                        without its bone)
+	/// A box's vertices are centred on its own origin; its bone carries the offset from the parent.
 	/// </summary>
 	[ContentImporter(".boxes", DisplayName = "Box Model - Melradex", DefaultProcessor = nameof(BoxModelProcessor))]
 	public class BoxModelImporter : ContentImporter<NodeContent>
@@ -62,9 +64,9 @@ namespace Melradex.ContentPipeline
 
 					var material = new BasicMaterialContent { Name = name };
 					material.Texture = new ExternalReference<TextureContent>(texture, identity);
-					MeshContent mesh = BuildBox(name, size, material, quad ? FacesQuad : FacesBox);
+					MeshContent mesh = BuildBox(name, quad ? centre : Vector3.Zero, size, material, quad ? FacesQuad : FacesBox);
 					mesh.Identity = identity;
-					mesh.Transform = rotation * Matrix.CreateTranslation(centre) * Matrix.Invert(nodes[parent].AbsoluteTransform);
+					mesh.Transform = rotation * Matrix.CreateTranslation(quad ? Vector3.Zero : centre) * Matrix.Invert(nodes[parent].AbsoluteTransform);
 					nodes[parent].Children.Add(mesh);
 					nodes[name] = mesh;
 				}
@@ -78,7 +80,7 @@ namespace Melradex.ContentPipeline
 		static readonly int[] FacesBox = { 0, 1, 2, 3, 4, 5 }, FacesQuad = { 3 };
 
 		/// <summary>4 vertices per face (own normal) and 2 clockwise triangles per face.</summary>
-		static MeshContent BuildBox(string name, Vector3 size, MaterialContent material, int[] faces)
+		static MeshContent BuildBox(string name, Vector3 centre, Vector3 size, MaterialContent material, int[] faces)
 		{
 			MeshBuilder builder = MeshBuilder.StartMesh(name);
 			int normalChannel = builder.CreateVertexChannel<Vector3>(VertexChannelNames.Normal());
@@ -103,7 +105,7 @@ namespace Melradex.ContentPipeline
 				for (int c = 0; c < 4; c++)
 				{
 					float du = (c == 1 || c == 2) ? 1 : -1, dv = c >= 2 ? 1 : -1;
-					corners[face, c] = builder.CreatePosition((normals[face] + u * du + v * dv) * half);
+					corners[face, c] = builder.CreatePosition(centre + (normals[face] + u * du + v * dv) * half);
 				}
 			}
 			foreach (int face in faces)
