@@ -180,7 +180,8 @@ namespace Melradex.Racing
     public double GetCurrentSplitTimeInfo(out int splitIndex)
     {
       splitIndex = State.splitIndex;
-      return SplitTimeInfo[splitIndex].time;
+      // Off every split (index -1) there is no time: -1, as for a split not yet passed.
+      return splitIndex < 0 ? -1 : SplitTimeInfo[splitIndex].time;
     }
     public double GetThisSplitTimeInfo(int splitIndex)
     {

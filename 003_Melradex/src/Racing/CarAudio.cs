@@ -43,6 +43,7 @@ namespace Melradex.Racing
             // "SFX/greenflag".
             int I = 0; while (Enum.IsDefined(typeof(SFXID), (SFXID)(I++))) { SFX.Add(MelradexGame.ContentManager.Load<SoundEffect>("SFX/" + ((SFXID)(I - 1)).ToString().ToLower())); }
 
+            new SFXPlayer();
             Engines = new Audio(MaxEngines, "SFX/engine"); // min one engine per player/loaded car - or else: we have 4 instances, then user does 2 player, sound suddenly cuts - not nice ! [not perfect as it assumes every player with different car with different sounds etc]
             Draft = new Audio(1, "SFX/draft");
             Skids = new Audio(1, "SFX/skid");
@@ -72,7 +73,33 @@ namespace Melradex.Racing
             // A volume of zero or below plays nothing.
             if (volumeRatio > 0)
             {
-                SFX[(int)id].Play(Utils.clampRatio( volumeRatio ), 0, 0);
+                // MonoGame's sounds may only be played from the game thread, and the update
+                // threads raise flags and shift gears: the effect waits there for the next frame.
+                lock (pendingSFX)
+                    pendingSFX.Add((SFX[(int)id], Utils.clampRatio( volumeRatio )));
+            }
+        }
+        static readonly List<(SoundEffect Sound, float Volume)> pendingSFX = new List<(SoundEffect, float)>();
+
+        /// <summary>
+        /// Plays, on the game thread, the effects asked for since the previous frame.
+        /// </summary>
+        class SFXPlayer : ObjUpdate
+        {
+            public SFXPlayer()
+                : base(true)
+            {
+                PauseWithGameplay = false;
+            }
+
+            public override void Update(GameTime gameTime)
+            {
+                lock (pendingSFX)
+                {
+                    foreach (var (sound, volume) in pendingSFX)
+                        sound.Play(volume, 0, 0);
+                    pendingSFX.Clear();
+                }
             }
         }
         public static float VolumeRatioFromPosition(Vector3? position)

@@ -202,7 +202,12 @@ namespace Melradex.Racing
 
 
 				if (GameSpecifics.Data.BufferedUpdate)
+				{
+					// Raised before the signal, so the next update waits for this frame's work even
+					// when the thread has not woken yet.
+					UpdateThread.UpdateWorldWorking = true;
 					UpdateThread.WaitHandleUpdateWorldStart.Set(); //start the other update thread now
+				}
 #endif
 			}
 		}

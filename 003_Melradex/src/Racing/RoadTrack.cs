@@ -904,7 +904,8 @@ namespace Melradex.Racing
 				//We cannot use the perimeter to find where the pos is exactly, on curved track, the difference betwene the side lengths is significant
 				float dA = planeStartLine.DotCoordinate(pos);
 				float dB = planeEndLine.DotCoordinate(pos);
-				return dA < 0 && dB > 0;
+				// A point on a start line (a front-row grid slot) belongs to the area it starts.
+				return dA <= 0 && dB > 0;
 			}
 		}
 
