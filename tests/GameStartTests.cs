@@ -4,6 +4,8 @@ using Melradex;
 using Melradex.Menus3D;
 using Melradex.Racing;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Input;
 using Xunit;
 
 /// <summary>
@@ -26,13 +28,66 @@ public class GameStartTests
 		}
 	}
 
+	/// <summary>
+	/// RACE TRACK, the second track, then START RACE as the player reaches it (up from the first
+	/// choice). In trial it is refused, and START RACE on the first track races; in the full game
+	/// the second track races. Ends the game once the race has run a second.
+	/// </summary>
+	class RaceFromMenu : StopAfterLoad
+	{
+		readonly bool trial;
+		public int RaceMenuID = -1, Selected = -1, FocusAfterFirstLaunch = -2, RacingSteps;
+		int step;
+		public RaceFromMenu(Game game, bool trial) : base(game) { this.trial = trial; }
+		public override void Update(GameTime gameTime)
+		{
+			Menu3DManager menus = Menu3DManager.Instance;
+			if (!MelradexGame.ContentLoadFinished)
+			{
+				base.Update(gameTime);
+				return;
+			}
+			step++;
+			if (step == 10)
+			{
+				Guide.SimulateTrialMode = trial;
+				RaceLogic.Instance.SettingRaceTrack.Value = 1;
+				menus.itemCallback((int)UI.Menus.ItemID.MainRace);
+				RaceMenuID = menus.FocusID;
+			}
+			else if (step == 20)
+			{
+				menus.HandleInput(Vector2.UnitY);
+				Selected = menus.CurrentMenuSelectionCallbackID;
+				menus.HandleInput(Buttons.A, Utils.Input.PressOrRelease.Release);
+			}
+			else if (step == 30)
+			{
+				FocusAfterFirstLaunch = RaceLogic.Instance.PlayingFadeToBlack ? -3 : menus.FocusID;
+				if (trial)
+				{
+					RaceLogic.Instance.SettingRaceTrack.Value = 0;
+					menus.HandleInput(Buttons.A, Utils.Input.PressOrRelease.Release);
+				}
+			}
+			else if ((step > 30 && !menus.Active && ++RacingSteps > 30) || step > 1000)
+				Game.Exit();
+		}
+	}
+
 	/// <summary>Runs one game; the exit code says which check failed (an exception also fails).</summary>
 	public static int Main(string[] args)
 	{
 		using (Game game = args[0] == "Racing3" ? new Racing3.Racing3() : new Racing2.Main())
 		{
-			var stop = new StopAfterLoad(game);
+			bool trial = args[0] == "Racing2TrialRace";
+			var stop = args[0].EndsWith("Race") ? new RaceFromMenu(game, trial) : new StopAfterLoad(game);
 			game.Run();
+			Guide.SimulateTrialMode = true;
+			if (stop is RaceFromMenu race)
+				return race.RaceMenuID <= 0 ? 4 : race.Selected != (int)UI.Menus.ItemID.RaceLaunch ? 5
+					: (race.FocusAfterFirstLaunch == race.RaceMenuID) != trial ? 6 : race.RacingSteps <= 30 ? 7
+					: RoadTrack.TrackIndex != (trial ? 0 : 1) ? 8 : 0;
 			if (stop.FramesAfterLoad <= 5)
 				return 2;
 			if (args[0] == "Racing3")
@@ -59,4 +114,12 @@ public class GameStartTests
 	/// <summary>Every car is built and the demo race runs behind the menus.</summary>
 	[Fact]
 	public void Racing2LoadsAndRunsItsDemoRace() { AssertStartsAndLoads("Racing2"); }
+
+	/// <summary>The race menu's START RACE starts a race, but not on a track the trial restricts.</summary>
+	[Fact]
+	public void Racing2RaceMenuStartsARaceOnTheTrialTrack() { AssertStartsAndLoads("Racing2TrialRace"); }
+
+	/// <summary>In the full game the second track races, its front row on the start line.</summary>
+	[Fact]
+	public void Racing2FullGameRacesTheSecondTrack() { AssertStartsAndLoads("Racing2FullRace"); }
 }

@@ -275,7 +275,7 @@ namespace Melradex.Racing
 
             #region attributes
 
-            private static int IDMain, IDChooseMultiOrSinglePlayer, IDEndLevel, IDChooseLevelMonster, IDDeleteGhost, IDAbout, IDControls, IDPause, IDShowResults, IDConfirmQuit, IDEmptyDemo, IDEmptyNoDemo, IDPaintShop, IDGarage;
+            private static int IDMain, IDChooseMultiOrSinglePlayer, IDEndLevel, IDChooseLevelMonster, IDRaceSettings, IDDeleteGhost, IDAbout, IDControls, IDPause, IDShowResults, IDConfirmQuit, IDEmptyDemo, IDEmptyNoDemo, IDPaintShop, IDGarage;
 
             /// <summary>
             /// Track choices are numbered from 1000. TrialLevelRestricted lets only choice 1000,
@@ -678,6 +678,20 @@ namespace Melradex.Racing
                 }
 
 
+                // race settings
+                if (RacingGame.IsThereActuallyRacing)
+                {
+                    IDRaceSettings = Menu3DManager.Instance.NewMenu("RACE", new List<Menu3DItem>(new Menu3DItem[] {
+                        new Menu3DItemChoice(-1, "TRACK", RoadTrack.TrackNames, RaceLogic.Instance.SettingRaceTrack),
+                        new Menu3DItemChoice(-1, "LAPS", RaceLogic.LapCountChoices, RaceLogic.Instance.SettingLapCount),
+                        new Menu3DItemChoice((int)ItemID.ChooseStartPos, "GRID", RaceLogic.StartPosChoicesStrings, RaceLogic.Instance.SettingGridPos),
+                        new Menu3DItemChoice(-1, "DIFFICULTY", RaceLogic.DifficultyNames, RaceLogic.Instance.SettingDifficulty),
+                        new Menu3DItemChoice(-1, "CAUTION", RaceLogic.CautionFlagNames, RaceLogic.Instance.SettingCautionFlags),
+                        Menu3DItem.Separator,
+                        new Menu3DItem((int)ItemID.RaceLaunch, "START RACE")
+                    }), IDMain);
+                }
+
                 // choose mp or sp
                 IDChooseMultiOrSinglePlayer = Menu3DManager.Instance.NewMenu("", new List<Menu3DItem>(new Menu3DItem[] { new Menu3DItem((int)ItemID.ChooseSinglePlayer, "SINGLE PLAYER"), new Menu3DItem((int)ItemID.ChooseMultiPlayerCreateOrJoin, "MULTI PLAYER") }), IDMain);
 
@@ -934,6 +948,7 @@ namespace Melradex.Racing
                     else
                     {
                         IndicatorShowResults.Shown = Car.PlayerCar0.FinishedRacingLaps && !RaceLogic.Instance.PlayingFadeToBlack && !Menu3DManager.Instance.Active;
+                        IndicatorNotAvailableInTrial.Shown = Menu3DManager.Instance.Active && Menu3DManager.Instance.FocusID == IDRaceSettings && TrialLevelRestricted(TrackChoiceBase + RaceLogic.Instance.SettingRaceTrack.Value);
                         IndicatorNewCarUnlocked.Shown = RaceLogic.Instance.JustUnlockedCar != null;
 
                         bool menuShown = Menu3DManager.Instance.Active;
@@ -1144,7 +1159,7 @@ namespace Melradex.Racing
 
 
                     case ItemID.MainRace:
-                        Menu3DManager.Instance.ChangeFocus(IDChooseLevelMonster);
+                        Menu3DManager.Instance.ChangeFocus(MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck ? IDChooseLevelMonster : IDRaceSettings);
                         break;
 
 
@@ -1161,6 +1176,12 @@ namespace Melradex.Racing
                     #region actually launch the race from single player
 
                     case ItemID.RaceLaunch:
+                        // The trial races the first track only.
+                        if (TrialLevelRestricted(TrackChoiceBase + RaceLogic.Instance.SettingRaceTrack.Value))
+                        {
+                            CarAudio.PlaySFX(CarAudio.SFXID.Error);
+                        }
+                        else
                         {
                             SaveLoad.Save();
                             // fade to black and then start !
