@@ -84,17 +84,15 @@ namespace Melradex
 
         public void AddCall(Matrix transform, bool breakDebuggerIfFull)
         {
-            // Throws if transformCount already equals transforms.Length, which can only happen
-            // when maxTransformCount is zero.
-            transforms[transformCount++] = transform;
-
-            // When full, the count is held at Length - 1, so each further call overwrites the last
-            // slot. With 100 slots at most 99 instances are drawn, and the newest call wins that
-            // last slot.
+            // When full, the count is stepped back to Length - 1, so each further call overwrites
+            // the last slot. With 100 slots at most 100 instances are drawn, and the newest call
+            // wins that last slot. Throws when maxTransformCount is zero.
             if (transformCount >= transforms.Length)
             {
                 transformCount = transforms.Length - 1;
             }
+
+            transforms[transformCount++] = transform;
         }
 
         public void Draw(string techniqueName)
@@ -178,11 +176,10 @@ namespace Melradex
             {
                 effect.Parameters["Texture"].SetValue(OriginalTexture);
             }
-            // Walks the whole array, not just transformCount, so unused or stale slots are drawn
-            // too, one draw call per matrix.
-            foreach (Matrix matrix in transforms)
+            // One draw call per matrix added this frame.
+            for (int i = 0; i < transformCount; i++)
             {
-                effect.Parameters["World"].SetValue(matrix);
+                effect.Parameters["World"].SetValue(transforms[i]);
                 foreach (EffectPass pass in effect.CurrentTechnique.Passes)
                 {
                 

@@ -24,14 +24,14 @@ namespace Melradex
 
         public static void DrawAll(GameTime gameTime)
         {
-            try
-            {
-                // An exception in any Draw, including from the list changing mid-loop, ends this
-                // pass for the remaining objects without being reported.
-                foreach (ObjDrawUpdate o in objToDraw)
-                    o.Draw(gameTime);
-            }
-            catch (Exception) { }
+            // Walked by index, so objects added meanwhile are drawn too; an exception in one Draw
+            // is reported and the others are still drawn.
+            for (int i = 0; i < objToDraw.Count; i++)
+                try
+                {
+                    objToDraw[i].Draw(gameTime);
+                }
+                catch (Exception e) { Utils.DebugOut(e); }
         }
     }
 }

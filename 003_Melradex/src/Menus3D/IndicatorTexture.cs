@@ -42,7 +42,7 @@ namespace Melradex.Menus3D
         {
             PositionY = positionY;
             this.callback = callback;
-            settings.WidthUsed = Utils.clampRatio(settings.WidthUsed + callback.Texture.Width / settings.WidthUsed);
+            settings.WidthUsed = Utils.clampRatio(settings.WidthUsed + (float)callback.Texture.Width / settings.Width);
             Instances.Add(this);
         }
 

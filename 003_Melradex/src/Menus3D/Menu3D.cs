@@ -99,13 +99,15 @@ namespace Melradex.Menus3D {
 
     public virtual void Enable() {
       Shown = true;
-      // while the selection is not selectable and visible, move down until we find one
+      // while the selection is not selectable and visible, move down until we find one, wrapping
+      // back to the first item
+      var start = selection;
       while (!items[selection].Selectable || !items[selection].Visible) {
         if (items.Count == 1) {
-          return;
+          break;
         }
-        selection++;
-        if (selection == items.Count) {
+        selection = (selection + 1) % items.Count;
+        if (selection == start) {
           throw new Exception("no selectable items");
         }
       }

@@ -356,7 +356,7 @@ namespace Melradex.Menus3D
             }
 
             if (from > 0)
-                choices[from - 1].posRight = xDrawn - choices[from].Width;
+                choices[from - 1].posRight = xDrawn - choices[from - 1].Width;
             
             base.DrawPass(parentMenuTransition, scaleWidth, isFirstPass);
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
 
@@ -95,8 +96,15 @@ namespace Melradex.Racing
         static void BuildPlayerAvatar(object syncResult)
         {
             int index = (int)((IAsyncResult)syncResult).AsyncState;
-            playerRenders[index] = new AvatarRenderer(AvatarDescription.EndGetFromGamer(asyncResults[index]), false);
-            aRendersWaiting--; 
+            try
+            {
+                playerRenders[index] = new AvatarRenderer(AvatarDescription.EndGetFromGamer((IAsyncResult)syncResult), false);
+            }
+            catch (Exception e)
+            {
+                Utils.DebugOut(e);
+            }
+            Interlocked.Decrement(ref aRendersWaiting);
         }
         static AvatarRenderer[] playerRenders = new AvatarRenderer[4];
         static IAsyncResult[] asyncResults = new IAsyncResult[4];

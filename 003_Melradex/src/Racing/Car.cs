@@ -237,7 +237,7 @@ namespace Melradex.Racing
       get
       {
         // Maps rpm 0.11–0.9 to 0–1. For example, 0.5 rpm gives about 0.49.
-        return Utils.clampRatio(State.rpm - 0.11f) / (0.9f - 0.11f);
+        return Utils.clampRatio((State.rpm - 0.11f) / (0.9f - 0.11f));
       }
     }
     public float    CollisionVibration = 0f;

@@ -154,8 +154,8 @@ namespace Melradex.Racing {
 			bool hitSomeoneNormal = !CarA.IsBot || !CarB.IsBot;
 			float distanceLongitudinalMax = hitSomeoneNormal ? 1.6f : 1.9f;
 			float distanceLateralMax = hitSomeoneNormal ? 0.2f : 0.2f;
-			float distanceLateralRatio = Utils.clampRatio(distanceLateral / (Car.MaxLengthOfEveryCar * distanceLongitudinalMax));
-			float distanceLongitudinalRatio = Utils.clampRatio(distanceLongitudinal / (Car.MaxLengthOfEveryCar * distanceLateralMax));
+			float distanceLateralRatio = Utils.clampRatio(distanceLateral / (Car.MaxLengthOfEveryCar * distanceLateralMax));
+			float distanceLongitudinalRatio = Utils.clampRatio(distanceLongitudinal / (Car.MaxLengthOfEveryCar * distanceLongitudinalMax));
 			// A ratio reaching 1 means the pair is too far apart to dodge.
 			if(distanceLateralRatio >= 1 || distanceLongitudinalRatio >= 1) {
 				return;

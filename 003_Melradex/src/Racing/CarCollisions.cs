@@ -115,6 +115,7 @@ namespace Melradex.Racing
                 for (int Test2 = 0; Test2 < TestsCount; Test2++)
                 {
                     int CarID2 = isFirstLoopOnAllCars ? CarID1 + 1 + Test2 : Test2;
+                    if (CarID2 == CarID1) continue;
                     // Quick test
                     bool ClosePoints = Car.DistanceAreaLessThanOneAndAHalf(CarID1, CarID2);
                     if (ClosePoints)

@@ -141,7 +141,7 @@ namespace Melradex.Racing
 
 
         /// <summary>
-        /// Writes a GameplayData packet but never sends it, so the writer is left holding the data.
+        /// Sends the player car's state as a GameplayData packet.
         /// </summary>
         public static void P2PSendSynchroCB()
         {
@@ -157,6 +157,7 @@ namespace Melradex.Racing
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Steer);
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Throttle);
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Brakes);
+                NetUtils.LocalNetworkGamer.SendData(packetWriter, SendDataOptions.ReliableInOrder);
             }
             catch (Exception e)
             {
@@ -213,10 +214,12 @@ namespace Melradex.Racing
 
         public static void RaceSessionStartConfigure(int menuIDHost, int menuIDClient)
         {
-            // Resets lobby state. The host only waits, while a client broadcasts its customisation
-            // to start the exchange.
+            // Resets lobby state, remote customisations included. The host only waits, while a
+            // client broadcasts its customisation to start the exchange.
             NetUtils.LocalNetworkGamer.IsReady = false;
             CurrentRaceSession = null;
+            foreach (NetworkGamer gamer in NetUtils.AllGamers)
+                gamer.Tag = null;
             for (int i = 0; i < NetUtils.MaxNetworkPlayers; i++)
             {
                 Car.Items[i].SetRemoteGamerCustomisation(null);

@@ -153,7 +153,7 @@ namespace Melradex.Racing
           // the rotation. A diagonal of (2, 1, 4) gives Width 2, Length 4, WidthPower2 4 and
           // LengthPower2 16.
           Vector3 diag = this.boundingBoxData.OriginalBox.Max - this.boundingBoxData.OriginalBox.Min;
-          diag = Vector3.Transform(diag, this.boundingBoxData.OriginalTransform);
+          diag = Vector3.TransformNormal(diag, this.boundingBoxData.OriginalTransform);
           Width = Math.Abs(diag.X);
           Length = Math.Abs(diag.Z);
           WidthPower2 = (float)Math.Pow(Width, 2);

@@ -81,6 +81,7 @@ namespace Melradex.Racing {
 			effect.CurrentTechnique = effect.Techniques[techniqueTower];
 			effect.Parameters["View"].SetValue(view);
 			effect.Parameters["Projection"].SetValue(proj);
+			Vector3 lightDirOriginal = effect.Parameters["LightDirection"].GetValueVector3();
 			Vector3 lightDir = Vector3.Backward * 1;
 			effect.Parameters["LightDirection"].SetValue(lightDir);
 			DrawMesh(meshTower, rotMat);
@@ -175,6 +176,7 @@ namespace Melradex.Racing {
 			}
 			effect.Parameters["AmbientLight"].SetValue(ambient);
 			effect.Parameters["DiffuseLight"].SetValue(diffuse);
+			effect.Parameters["LightDirection"].SetValue(lightDirOriginal);
 		}
 		private Matrix OffsetIfFewerThanMax { get { return this.maxItems >= maxItemsForModel ? Matrix.Identity : Matrix.CreateTranslation(rotMat.Forward * (maxItemsForModel - this.maxItems) / 2 * 0.07f); } }
 		/// <summary>

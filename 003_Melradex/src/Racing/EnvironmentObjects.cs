@@ -17,7 +17,7 @@ namespace Melradex.Racing
     {
         /// <summary>
         /// indexInfieldBoneSkip is only created in LoadContent when IsThereActuallyRacing holds,
-        /// and DrawGradins and DrawInFieldObjects both read it.
+        /// and DrawInFieldObjects reads it.
         /// </summary>
         public static Model gradin, floor; static List<int> indexInfieldBoneSkip;
         private static ModelMesh startArchFloor, startArchEnseigne;
@@ -156,7 +156,7 @@ namespace Melradex.Racing
 
                 Utils.BoundingBoxTransformed(((MelradexDataTypes.BoundingBoxes)gradinMesh.Tag).BBoxTransformed, transform);
 
-                if (indexInfieldBoneSkip.Contains(gradinMesh.ParentBone.Index))
+                if (gradinMesh.Name.Contains("SKIP"))
                     continue;
 
                 Drawing3D_V2.DrawModelMesh_CustomEffect(overrideEffect, gradinMesh, transform, overrideEffectTechnique);

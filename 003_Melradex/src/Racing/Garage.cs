@@ -41,7 +41,7 @@ namespace Melradex.Racing
 			effect.Parameters["View"].SetValue(MelradexGame.Instance.Camera.View);
 			effect.Parameters["Projection"].SetValue(MelradexGame.Instance.Camera.Proj);
 			// The floor turns one step per selection. With 4 models, each step is 90 degrees.
-			effect.Parameters["World"].SetValue(Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(-SelectionWithTransition*MathHelper.ToRadians(360 / Car.NumberOfDifferentCarModels)) * Matrix.CreateScale(scl) * Matrix.CreateTranslation(translation));
+			effect.Parameters["World"].SetValue(Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(-SelectionWithTransition*MathHelper.ToRadians(360f / Car.NumberOfDifferentCarModels)) * Matrix.CreateScale(scl) * Matrix.CreateTranslation(translation));
 			effect.CurrentTechnique = (isColorPass) ? effect.Techniques[floorTechnique] : effect.Techniques[techniqueName];
 			effect.Parameters["LightDirection"].SetValue(Car.PlayerCar0.Specs.meshMainBody.Effects[0].Parameters["LightDirection"].GetValueVector3());
 			effect.CurrentTechnique.Passes[0].Apply();
@@ -54,7 +54,7 @@ namespace Melradex.Racing
 				// the player's garage transform.
 				FindCarOfSpec(i).DrawGarageCar(Car.PlayerCar0.GarageTransformCar * MyMath.MatrixRotationAxisCenter(translation, Vector3.Up, (i - SelectionWithTransition) * MathHelper.ToRadians(max / Car.NumberOfDifferentCarModels)), i, isColorPass, techniqueName);
 				// Each barrier is offset by half a step so it falls between two neighbouring cars.
-				effect.Parameters["World"].SetValue(Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY((i + 0.5f - SelectionWithTransition) * MathHelper.ToRadians(360 / Car.NumberOfDifferentCarModels)) * Matrix.CreateScale(scl) * Matrix.CreateTranslation(translation));
+				effect.Parameters["World"].SetValue(Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY((i + 0.5f - SelectionWithTransition) * MathHelper.ToRadians(360f / Car.NumberOfDifferentCarModels)) * Matrix.CreateScale(scl) * Matrix.CreateTranslation(translation));
 				effect.CurrentTechnique.Passes[0].Apply();
 				Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(floor.Meshes["BARETTE"].MeshParts[0]);
 			}

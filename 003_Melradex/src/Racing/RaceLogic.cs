@@ -381,12 +381,12 @@ namespace Melradex.Racing
                 {
                     foreach (Car c in Car.Items)
                         if (c.ID != Car.PlayerCarIDs.X && c.ID != Car.PlayerCarIDs.Y)
-                            sortedIndexes.Insert(Utils.Random.Next(sortedIndexes.Count), c.ID);
+                            sortedIndexes.Insert(Utils.Random.Next(sortedIndexes.Count + 1), c.ID);
                     // The player is inserted after the AI cars are shuffled in. Grid choice 0 is
                     // "RANDOM", so choice N maps to StartPosChoices[N-1], a 1-based grid slot
                     // turned into a 0-based index. The Min clamp keeps a stale saved choice within
                     // the list, e.g. choice 5 with only 3 entries uses the last entry.
-                    sortedIndexes.Insert(SettingGridPos.Value == 0 ? Utils.Random.Next(sortedIndexes.Count) : StartPosChoices[Math.Min(StartPosChoices.Count - 1, SettingGridPos.Value - 1)] - 1, Car.PlayerCar0.ID);
+                    sortedIndexes.Insert(SettingGridPos.Value == 0 ? Utils.Random.Next(sortedIndexes.Count + 1) : StartPosChoices[Math.Min(StartPosChoices.Count - 1, SettingGridPos.Value - 1)] - 1, Car.PlayerCar0.ID);
                 }
                 // The grid order becomes the initial ranks. On a caution restart the ranks from
                 // the running race are kept.
@@ -417,7 +417,8 @@ namespace Melradex.Racing
             if (startOfRace)
                 raceStartTime = MelradexGame.gameTime.TotalGameTime.TotalSeconds;
             foreach (FlagAnimated f in flags)
-                f.Reset();
+                if (f != null)
+                    f.Reset();
             // nullify changes request
             deferredReset = null;
         }

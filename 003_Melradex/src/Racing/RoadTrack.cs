@@ -131,7 +131,7 @@ namespace Melradex.Racing
 		private static int trackIndex = -1;
 		/// <summary>
 		/// The work runs only when the index changes, so calling this again for the same track
-		/// keeps the crowd, splits and skidmarks.
+		/// keeps the crowd, camera path, splits and skidmarks.
 		/// </summary>
 		public static void SwitchCurrent(int newTrackIndex)
 		{
@@ -141,6 +141,17 @@ namespace Melradex.Racing
 				// which indexes by trackIndex.
 				trackIndex = newTrackIndex;
 				AvatarCrowd.SetPositions(CrowdVerticesForOneGradin, Instance.GradinPositionsRotations);
+				// The path gets the last area first and areas 0 and 1 again at the end, giving the
+				// spline neighbours around the closing point.
+				RoadTrack.CameraPath.Reset();
+				RoadTrack.CameraPath.Add(Instance.Areas[Instance.AreaCount - 1]);
+				foreach (AreaSpline area in Instance.Areas)
+				{
+					RoadTrack.CameraPath.Add(area);
+				}
+				RoadTrack.CameraPath.Add(Instance.Areas[0]);
+				RoadTrack.CameraPath.Add(Instance.Areas[1]);
+				CameraPath.Finish(Instance.Areas);
 				Car.ResetSplitData();
 				Skidmarks.Reset();
 			}
@@ -661,7 +672,7 @@ namespace Melradex.Racing
 					Vector3 B = barrierVertices[vequals - 1 + i * vequals].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
 
-					Vector3 norm = -Vector3.Normalize(Vector3.Cross(B - B2, Vector3.Up));
+					Vector3 norm = -Vector3.Normalize(Vector3.Cross(B2 - A2, Vector3.Up));
 
 					barrierVertices.Add(new VertexPositionNormalTexture(A2, norm, UVBarrierDark));
 					barrierVertices.Add(new VertexPositionNormalTexture(A, norm, UVBarrierDark));
@@ -686,7 +697,7 @@ namespace Melradex.Racing
 					Vector3 A2 = A * new Vector3(1, 0, 1);
 					Vector3 B = barrierVertices[vequals / 2 - 1 + i * vequals].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
-					Vector3 norm = Vector3.Normalize(Vector3.Cross(B - B2, Vector3.Up));
+					Vector3 norm = Vector3.Normalize(Vector3.Cross(B2 - A2, Vector3.Up));
 
 					barrierVertices.Add(new VertexPositionNormalTexture(A2, norm, UVBarrierDark));
 					barrierVertices.Add(new VertexPositionNormalTexture(A, norm, UVBarrierDark));
@@ -744,18 +755,6 @@ namespace Melradex.Racing
 					StartArchTransform.Translation += up * 0.003f;
 				}
 			}
-
-			// The path gets the last area first and areas 0 and 1 again at the end, giving the
-			// spline neighbours around the closing point.
-			RoadTrack.CameraPath.Reset();
-			RoadTrack.CameraPath.Add(Areas[AreaCount - 1]);
-			foreach (AreaSpline area in Areas)
-			{
-				RoadTrack.CameraPath.Add(area);
-			}
-			RoadTrack.CameraPath.Add(Areas[0]);
-			RoadTrack.CameraPath.Add(Areas[1]);
-			CameraPath.Finish(Areas);
 		}
 
 		/// <summary>

@@ -94,7 +94,7 @@ namespace Melradex.Racing
 
                 // Drafting, race logic and bots wait here until this frame's collision data is
                 // ready.
-                if (isThreaded) while (!CarCollisions.Instance.DataReady) ;
+                if (isThreaded) SpinWait.SpinUntil(() => CarCollisions.Instance.DataReady);
 
 
                 switch (subThreadID)
@@ -167,11 +167,12 @@ namespace Melradex.Racing
                 }
                 MelradexGame.Debug_TimeRuler_EndMark(2, "U CARS 0");
 
+                // Collisions, or the collision data alone, wait until both sub-threads have
+                // finished their cars.
+                if (isThreaded) SpinWait.SpinUntil(() => !subThreadWorking[0] && !subThreadWorking[1]);
+
                 if (MelradexGame.UpdateGameplay)
                 {
-                    // Collisions wait until both sub-threads have finished their cars.
-                    if (isThreaded) while (subThreadWorking[0] || subThreadWorking[1]) ;
-
                     MelradexGame.Debug_TimeRuler_BeginMark(2, "COLLS", Color.Gold);
                     CarCollisions.Instance.Update();
                     MelradexGame.Debug_TimeRuler_EndMark(2, "COLLS");
@@ -245,7 +246,7 @@ namespace Melradex.Racing
                 MelradexGame.Debug_TimeRuler_EndMark(2, "U MATRIX");
                 // UpdateWorldWorking stays true until both sub-threads have finished their second
                 // task.
-                if (isThreaded) while (subThreadWorking_Task2[0] || subThreadWorking_Task2[1]) ;
+                if (isThreaded) SpinWait.SpinUntil(() => !subThreadWorking_Task2[0] && !subThreadWorking_Task2[1]);
                 UpdateWorldWorking = false;
             }
         }

@@ -537,9 +537,8 @@ namespace Melradex.Racing.Monster
             float accelerationForce = powerDampers * 1.04f * Gravity.Length(); // + 4% so that the suspensions can slightly compress for a bit of feeling
 
             Vector2 suspExtendForceDirection2;
-            // As written, the rear direction is added only when the front axle is off the ground;
-            // with the front touching, only the front direction is used.
-            suspExtendForceDirection2 = this.DamperFront.TouchesGround ? this.DamperFront.DirectionContactForce : Vector2.Zero + (this.DamperRear.TouchesGround ? this.DamperRear.DirectionContactForce : Vector2.Zero);
+            // The contact directions of the axles touching the ground are added.
+            suspExtendForceDirection2 = (this.DamperFront.TouchesGround ? this.DamperFront.DirectionContactForce : Vector2.Zero) + (this.DamperRear.TouchesGround ? this.DamperRear.DirectionContactForce : Vector2.Zero);
             // Normalized before scaling so the lift depends on compression power alone, not on how
             // many axles are touching.
             if (suspExtendForceDirection2 != Vector2.Zero) suspExtendForceDirection2 = Vector2.Normalize(suspExtendForceDirection2) * accelerationForce;
@@ -1110,7 +1109,7 @@ namespace Melradex.Racing.Monster
 
             Matrix rotationWheelsMatrix = Matrix.CreateRotationX(-WheelForwardRotation);
             DamperFront.Draw(isColorPass, Logic.drawInfo.carTransform, Logic.drawInfo.carSuspensions.X, rotationWheelsMatrix, Palette, shadingTechniqueToon, shadingTechniqueLambert);
-            DamperRear.Draw(isColorPass, Logic.drawInfo.carTransform, Logic.drawInfo.carSuspensions.Y, rotationWheelsMatrix, shadingTechniqueToon, shadingTechniqueLambert);
+            DamperRear.Draw(isColorPass, Logic.drawInfo.carTransform, Logic.drawInfo.carSuspensions.Y, rotationWheelsMatrix, Palette, shadingTechniqueToon, shadingTechniqueLambert);
         }
 
         public Matrix TransformWithSens

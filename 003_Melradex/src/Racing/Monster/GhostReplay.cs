@@ -296,7 +296,7 @@ namespace Melradex.Racing.Monster
 				if (CurrentUserRecord.data == null || CurrentUserRecord.data.Length < CurrentUserRecord.index) {
 					CurrentUserRecord.data = new Data[CurrentUserRecord.index];
 				}
-				for (int i = 0; i < CurrentUserRecord.index - 1; i++) {
+				for (int i = 0; i < CurrentUserRecord.index; i++) {
 					CurrentUserRecord.data[i] = RecordingInstance.data[i];
 				}
                 
@@ -318,9 +318,9 @@ namespace Melradex.Racing.Monster
             {
                 // AutoResetEvent lets one wait through and then resets itself.
                 SaveEvent.WaitOne();
-                // Returning ends the loop, so no later save is handled.
+                // A record reset meanwhile is not saved; later saves still are.
                 if (!UserRecords[DeferredSaveLevel].IsSet)
-                    return;
+                    continue;
 
                 // save. 
                 Storage.Save(UserRecords[DeferredSaveLevel].DumpBytes, SaveFile(DeferredSaveLevel));
@@ -724,7 +724,8 @@ namespace Melradex.Racing.Monster
                     foreach (SignedInGamer g in Gamer.SignedInGamers)
                     {
                         if ((int)g.PlayerIndex == index)
-                            return Texture2D.FromStream(MelradexGame.Draw2D.Device, g.GetProfile().GetGamerPicture());
+                            using (var picture = g.GetProfile().GetGamerPicture())
+                                return Texture2D.FromStream(MelradexGame.Draw2D.Device, picture);
 
                     }
                 }

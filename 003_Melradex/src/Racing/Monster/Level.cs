@@ -188,6 +188,7 @@ public class Level
 		// Three vertices per triangle. Each AddFloorPart pass adds two triangles, which is six
 		// vertices.
 		PrimitiveCount=vList.Count/3;
+		if(VertexBuffer!=null) VertexBuffer.Dispose();
 		VertexBuffer=new VertexBuffer(MelradexGame.Draw2D.Device,
 			typeof(VertexPositionNormalTexture),vList.Count,
 			BufferUsage.WriteOnly);

@@ -412,7 +412,7 @@ namespace Melradex.Racing.Monster
                 return;
             }
 
-			while(Working);
+			SpinWait.SpinUntil(() => !Working);
 			// Must be set before resetEvent.Set below, otherwise the next frame could skip the
 			// wait while the worker is still stepping.
 			Working = true;
@@ -425,11 +425,11 @@ namespace Melradex.Racing.Monster
             if (!Menus3D.Menu3DManager.Instance.Active || ReachedEndLevel)
 				GhostReplay.Record(Car.Instance.Position2D, Car.Instance.SuspensionsCompressionsDrawRatios, Car.Instance.Orientation1D, Car.Instance.WheelForwardRotation, Car.Instance.sens.TransitionForGhostRecording);
 
-			// Wakes the physics worker only after the snapshot above is taken; moving this earlier
-			// lets the worker mutate the car during the copy.
+			// Wakes the physics worker only after the snapshot above is taken and the audio has read
+			// the car; moving this earlier lets the worker mutate the car during the reads.
+			UpdateAudioEngine();
 			resetEvent.Set();			
 			Particles.ResetEvent.Set();
-			UpdateAudioEngine();
         }
 
         private static void UpdateAudioEngine()
