@@ -1,10 +1,13 @@
 using System;
 using System.Diagnostics;
+using System.Linq;
+using System.Reflection;
 using Melradex;
 using Melradex.Menus3D;
 using Melradex.Racing;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.GamerServices;
+using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework.Input;
 using Xunit;
 
@@ -87,13 +90,25 @@ public class GameStartTests
 			if (stop is RaceFromMenu race)
 				return race.RaceMenuID <= 0 ? 4 : race.Selected != (int)UI.Menus.ItemID.RaceLaunch ? 5
 					: (race.FocusAfterFirstLaunch == race.RaceMenuID) != trial ? 6 : race.RacingSteps <= 30 ? 7
-					: RoadTrack.TrackIndex != (trial ? 0 : 1) ? 8 : 0;
+					: RoadTrack.TrackIndex != (trial ? 0 : 1) ? 8 : !CameraPathFollowsTheTrack() ? 9 : 0;
 			if (stop.FramesAfterLoad <= 5)
 				return 2;
 			if (args[0] == "Racing3")
 				return Melradex.Racing.Monster.Level.CurrentIndex == Melradex.Racing.Monster.Level.MenuIndex && Menu3DManager.Instance.Active ? 0 : 3;
-			return Car.Items.Count == GameSpecifics.Data.CarCountMax && Menu3DManager.Instance.ModeDemo ? 0 : 3;
+			return Car.Items.Count == GameSpecifics.Data.CarCountMax && Menu3DManager.Instance.ModeDemo ? BarrierNormalsAreNumbers() ? 0 : 10 : 3;
 		}
+	}
+
+	/// <summary>The camera path starts where the current track's first area starts.</summary>
+	static bool CameraPathFollowsTheTrack() =>
+		Vector3.Distance(RoadTrack.CameraPath.SplinePointsLow.GetByRatio(0), RoadTrack.Instance.GetArea(0).splineLow.GetByRatio(0)) < 1e-4f;
+
+	static bool BarrierNormalsAreNumbers()
+	{
+		var barrier = (VertexBuffer)typeof(RoadTrack).GetField("BarrierVertexBuffer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(RoadTrack.Instance);
+		var vertices = new VertexPositionNormalTexture[barrier.VertexCount];
+		barrier.GetData(vertices);
+		return vertices.All(v => !float.IsNaN(v.Normal.X));
 	}
 
 	static void AssertStartsAndLoads(string game)

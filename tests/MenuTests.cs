@@ -101,6 +101,25 @@ public class MenuTests
 			// Hiding the selected item moves the selection on.
 			m.SetVisible(main, (int)ItemID.MainRace, false);
 			Assert.Equal((int)ItemID.MainAbout, m.CurrentMenuSelectionCallbackID);
+			// Hiding the selected last item wraps the selection to the first one shown.
+			m.SetVisible(main, (int)ItemID.MainRace, true);
+			m.SetVisible(main, (int)ItemID.MainAbout, false);
+			Assert.Equal((int)ItemID.MainRace, m.CurrentMenuSelectionCallbackID);
+		});
+	}
+
+	/// <summary>The main menu's MY CAR panel widens by its picture's share of the panel.</summary>
+	[Fact]
+	public void IndicatorPanelWidensByItsPicture()
+	{
+		WithMenus(m =>
+		{
+			var label = new IndicatorTexture(0, new IndicatorTexture.Callback("MY CAR", new Texture2D(MelradexGame.Draw2D.Device, 1, 1)));
+			var indicator = new IndicatorTexture(0, new IndicatorTexture.Callback("MY CAR", new Texture2D(MelradexGame.Draw2D.Device, 64, 32)));
+			Assert.True(indicator.settings.WidthUsed < 1);
+			Assert.Equal(label.settings.WidthUsed + 63f / label.settings.Width, indicator.settings.WidthUsed, 4);
+			// Out of the other tests' renders.
+			((System.Collections.IList)typeof(IndicatorTexture).GetField("Instances", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static).GetValue(null)).Clear();
 		});
 	}
 

@@ -110,6 +110,31 @@ public class RacingTests
 		}
 	}
 
+	/// <summary>The network updater's gameplay packet goes out of the writer, to the session's gamers.</summary>
+	[Fact]
+	public void GameplayPacketIsSent()
+	{
+		var results = new System.Collections.Concurrent.BlockingCollection<Melradex.Networking.Utils.NetworkResult>();
+		Melradex.Networking.Utils.Initialize(default, 4, 1, false, false, null, null, null, results.Add, () => { }, null);
+		Melradex.Networking.Utils.CreateSession();
+		Assert.True(results.TryTake(out _, 5000));
+		Point ids = Car.PlayerCarIDs;
+		Car car = Bare<Car>();
+		Car.Items.Add(car);
+		Car.PlayerCarIDs = new Point(Car.Items.Count - 1, -1);
+		try
+		{
+			CarNetwork.P2PSendSynchroCB();
+			Assert.True(Melradex.Networking.Utils.LocalNetworkGamer.IsDataAvailable);
+		}
+		finally
+		{
+			Melradex.Networking.Utils.DisposeSession();
+			Car.Items.Remove(car);
+			Car.PlayerCarIDs = ids;
+		}
+	}
+
 	class Wheels : ModelInstance
 	{
 		public Wheels(Model model) : base(model) { }
