@@ -78,4 +78,27 @@ public class EngineTests
 		Engine.Load(() => throw new InvalidOperationException("no asset"));
 		Assert.True(SpinWait.SpinUntil(() => { try { Engine.Frame(0); return false; } catch (InvalidOperationException) { return true; } }, 5000));
 	}
+
+	class Drawn : ObjDrawUpdate
+	{
+		public int Draws;
+		public bool Fails;
+		public Drawn() : base(false, true) { }
+		public override void Draw(GameTime gameTime)
+		{
+			Draws++;
+			if (Fails)
+				throw new InvalidOperationException("draw");
+		}
+	}
+
+	[Fact]
+	public void AFailingDrawLeavesTheOthersDrawn()
+	{
+		var failing = new Drawn { Fails = true };
+		var after = new Drawn();
+		ObjDrawUpdate.DrawAll(new GameTime());
+		failing.Fails = false;
+		Assert.Equal(1, after.Draws);
+	}
 }

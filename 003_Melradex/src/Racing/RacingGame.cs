@@ -175,7 +175,7 @@ namespace Melradex.Racing
 					Monster.Logic.Update();
 				else if (GameSpecifics.Data.BufferedUpdate)
 				{
-					while(UpdateThread.UpdateWorldWorking); //wait for the update thread
+					SpinWait.SpinUntil(() => !UpdateThread.UpdateWorldWorking); //wait for the update thread
 
 					UpdateSerial();
 
