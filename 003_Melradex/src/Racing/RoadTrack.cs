@@ -672,7 +672,7 @@ namespace Melradex.Racing
 					Vector3 B = barrierVertices[vequals - 1 + i * vequals].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
 
-					Vector3 norm = -Vector3.Normalize(Vector3.Cross(B2 - A2, Vector3.Up));
+					Vector3 norm = -Vector3.Normalize(Vector3.Cross(A2 - B2, Vector3.Up));
 
 					barrierVertices.Add(new VertexPositionNormalTexture(A2, norm, UVBarrierDark));
 					barrierVertices.Add(new VertexPositionNormalTexture(A, norm, UVBarrierDark));
@@ -697,7 +697,7 @@ namespace Melradex.Racing
 					Vector3 A2 = A * new Vector3(1, 0, 1);
 					Vector3 B = barrierVertices[vequals / 2 - 1 + i * vequals].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
-					Vector3 norm = Vector3.Normalize(Vector3.Cross(B2 - A2, Vector3.Up));
+					Vector3 norm = Vector3.Normalize(Vector3.Cross(A2 - B2, Vector3.Up));
 
 					barrierVertices.Add(new VertexPositionNormalTexture(A2, norm, UVBarrierDark));
 					barrierVertices.Add(new VertexPositionNormalTexture(A, norm, UVBarrierDark));
