@@ -58,9 +58,8 @@ namespace Melradex
     {
       DivideBigIntegerIntoListOfDigits(value, values);
       int nbCommas = values.Count / 3;
-      // For 1234567: 7 digits 1.1 cells apart and 2 half-cell gaps, so the width is
-      // cell * (7.7 + 1) * scale.
-      int characterWidth = (int)(sourceRects[0].Width * (values.Count * 1.1f + nbCommas / 2f) * scale);
+      // For 1234567: 7 digits and 2 gaps, so the width is cell * (7 + 1) * scale.
+      int characterWidth = (int)(sourceRects[0].Width * (values.Count + nbCommas / 2) * scale);
       Vector2 drawPos = pos;
       drawPos.X -= sourceRects[0].Width / 2 * scale;
       drawPos.Y -= sourceRects[0].Height / 2 * scale;
