@@ -9,8 +9,8 @@ namespace MonsterDataTypes
         public readonly Vector2 StartPos;
         public readonly Vector2 EndPos;
         public readonly Vector2 WorldSize;
-        public readonly List<LevelData.Edge> Edges;
-        public LevelData(Vector2 startPos, Vector2 endPos, Vector2 worldSize, List<LevelData.Edge> edges)
+        public readonly List<Edge> Edges;
+        public LevelData(Vector2 startPos, Vector2 endPos, Vector2 worldSize, List<Edge> edges)
         {
             StartPos = startPos;
             EndPos = endPos;
