@@ -66,7 +66,7 @@ namespace Racing2
 
 		static Car CarConstructor()
 		{
-			int carID = Melradex.Racing.Car.Items.Count; /* running number */
+			int carID = Car.Items.Count; /* running number */
 			int specCount = Utils.CountEnumValues<SpecID>();
 			// Running numbers cycle through the spec types: with one type every car gets spec 0;
 			// with three, car 4 would get spec 1.
@@ -93,7 +93,7 @@ namespace Racing2
 			switch ((SpecID)specID) {
 			case SpecID.SPRINT:
 				return
-					Matrix.CreateTranslation(Vector3.Up*Melradex.Racing.Car.MaxLengthOfEveryCar*0.022f)*
+					Matrix.CreateTranslation(Vector3.Up*Car.MaxLengthOfEveryCar*0.022f)*
 					Matrix.CreateScale(0.96f);
 			// Every SpecID value needs its own case here, or building that car throws.
 			default: throw new NotImplementedException();
