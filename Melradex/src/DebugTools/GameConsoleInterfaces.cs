@@ -15,9 +15,9 @@ namespace Melradex.DebugTools
 	public delegate void DebugCommandExecute(IDebugCommandHost host, string command, IList<string> arguments);
 
 	/// <summary>
-	/// Base interface that only exposes the ability to echo a listner to something. Whether or not there is a line-feed is not mandated.
+	/// Base interface that only exposes the ability to echo a listener to something. Whether or not there is a line-feed is not mandated.
 	/// </summary>
-	public interface IDebugEchoListner
+	public interface IDebugEchoListener
 	{
 		/// <summary>
 		/// messageType tells the listener whether the text is a standard message, a warning or an
@@ -30,7 +30,7 @@ namespace Melradex.DebugTools
 	/// The host is itself both an echo listener and an executioner, so it can be passed wherever
 	/// either one is expected.
 	/// </summary>
-	public interface IDebugCommandHost : IDebugEchoListner, IDebugCommandExecutioner
+	public interface IDebugCommandHost : IDebugEchoListener, IDebugCommandExecutioner
 	{
 		/// <summary>
 		/// Registers the specified command and the code that executes it.
@@ -69,17 +69,17 @@ namespace Melradex.DebugTools
 		void EchoError(string text);
 
 		/// <summary>
-		/// Register an object as a listner to all Echo operations (called automatically when adding/removing console components).
+		/// Register an object as a listener to all Echo operations (called automatically when adding/removing console components).
 		/// </summary>
-		/// <param name="listner">The listner to register.</param>
-		void RegisterEchoListner(IDebugEchoListner listner);
+		/// <param name="listener">The listener to register.</param>
+		void RegisterEchoListener(IDebugEchoListener listener);
 
 
 		/// <summary>
-		/// Unregister an existing echo listner.
+		/// Unregister an existing echo listener.
 		/// </summary>
-		/// <param name="listner">The listner to unregister.</param>
-		void UnregisterEchoListner(IDebugEchoListner listner);
+		/// <param name="listener">The listener to unregister.</param>
+		void UnregisterEchoListener(IDebugEchoListener listener);
 
 
 
