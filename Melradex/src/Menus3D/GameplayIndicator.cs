@@ -58,7 +58,7 @@ namespace Melradex.Menus3D
             }
         }
         DynamicRender render;
-        GameplayIndicator.Callback callback;
+        Callback callback;
         private class DynamicRender : PreRenderTarget
         {
             GameplayIndicator indicator;
@@ -89,13 +89,13 @@ namespace Melradex.Menus3D
         /// The base constructor measures MaxLengthString, so the panel width always covers the
         /// widest possible text.
         /// </summary>
-        public GameplayIndicator(float positionY, GameplayIndicator.Callback callback) : base (-1, callback.MaxLengthString)
+        public GameplayIndicator(float positionY, Callback callback) : base (-1, callback.MaxLengthString)
         {
             this.callback = callback;
             PositionY = positionY;
             // Created after the base constructor, because it needs settings.Width and
             // settings.Height from LoadSettings.
-            render = new GameplayIndicator.DynamicRender(settings.Width, settings.Height, this);
+            render = new DynamicRender(settings.Width, settings.Height, this);
 
             Instances.Add(this);
         }

@@ -28,7 +28,7 @@ namespace Melradex.Menus3D
                 Button = button;
             }
         }
-        GameplayPrompt.Callback callback;
+        Callback callback;
 
         public static void DrawAllPass()
         {
@@ -43,7 +43,7 @@ namespace Melradex.Menus3D
             }
         }
 
-        public GameplayPrompt(float positionY, GameplayPrompt.Callback callback) : base (callback.ID, callback.Prompt)
+        public GameplayPrompt(float positionY, Callback callback) : base (callback.ID, callback.Prompt)
         {
             PositionY = positionY;
             this.callback = callback;

@@ -22,7 +22,7 @@ namespace Melradex.Menus3D
             }
         }
         private static List<IndicatorTexture> Instances = new List<IndicatorTexture>();
-        IndicatorTexture.Callback callback;
+        Callback callback;
         bool thirdPass = false;
 
         public static void DrawAllPass()
@@ -38,7 +38,7 @@ namespace Melradex.Menus3D
             }
         }
 
-        public IndicatorTexture(float positionY, IndicatorTexture.Callback callback) : base(-1, callback.Prompt)
+        public IndicatorTexture(float positionY, Callback callback) : base(-1, callback.Prompt)
         {
             PositionY = positionY;
             this.callback = callback;
@@ -65,7 +65,7 @@ namespace Melradex.Menus3D
             if (!isFirstPass)
             {
                 thirdPass = true;
-                float width = settings.Scale.X;
+                float originalScaleX = settings.Scale.X;
                 float ratio = (float) callback.Texture.Width / (float) callback.Texture.Height;
                 // For example, a 64×32 picture gives ratio 2 and Scale.X 0.2.
                 settings.Scale.X = ratio / 10f;
@@ -73,7 +73,7 @@ namespace Melradex.Menus3D
                 base.DrawPass(parentMenuTransition, scaleWidth, isFirstPass);
                 // Restored so the label draw and later frames use the original scale and position.
                 settings.TranslationLateral = 0f;
-                settings.Scale.X = width;
+                settings.Scale.X = originalScaleX;
                 thirdPass = false;
             }
             base.DrawPass(parentMenuTransition, scaleWidth, isFirstPass);

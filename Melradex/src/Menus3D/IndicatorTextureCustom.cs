@@ -39,7 +39,7 @@ namespace Melradex.Menus3D
 
             // Keeps the face proportional to the texture. For example, 946×100 gives ratio 9.46
             // and a factor of 1, while 200×200 gives a factor of 9.46.
-            float ratio = (float)((Texture2D)render.Texture).Width / ((Texture2D)render.Texture).Height;
+            float ratio = (float)render.Texture.Width / render.Texture.Height;
             settings.Scale.Z *= 9.46f / ratio;
 
             if (isRight) { settings.PosLeftMax = -0.01f; }

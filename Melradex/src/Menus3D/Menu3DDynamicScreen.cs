@@ -17,7 +17,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 	public int[] ColumnsWidth;
 	public bool[] AlignLeft;
 	/// <summary>
-	/// Indexed column first, then row, as Data[c][d]. Columns may have different lengths.
+	/// Indexed column first, then row, as Data[c][row]. Columns may have different lengths.
 	/// </summary>
 	public List<List<string>> Data;
 	Renderer render;
@@ -105,7 +105,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 			screen.copyBorderTexture (true);
 			
 			for (int c = 0 ; c < screen.columns ; ++c)
-				for (int d = 0 ; d < screen.Data [c].Count ; ++d)
+				for (int row = 0 ; row < screen.Data [c].Count ; ++row)
 			{
 				//
 				// Draw Text
@@ -122,7 +122,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 					pos.X += screen.ColumnsWidth [prev];
 				
 				// and top
-				pos.Y = (d + 0.5f) * lineHeight;
+				pos.Y = (row + 0.5f) * lineHeight;
 
 				// create row
 				Rectangle rect = new Rectangle ((int)pos.X, (int)pos.Y, screen.ColumnsWidth [c], lineHeight);
@@ -130,7 +130,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 				
 				// In AlignLeft columns the center is then shifted so the text begins at the row's
 				// left edge. A width of 200 with text 80 wide shifts it by -60.
-				string str = screen.Data [c][d];
+				string str = screen.Data [c][row];
 				
 				// check if c is row icon
 				if (c == 1)
@@ -150,7 +150,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 							for (int i = -1 ; i <= 1 ; ++i)
 								for (int j = -1 ; j <= 1 ; ++j)
 									if (i != j || i != 0)
-										if (carID != Melradex.Racing.Car.PlayerCarIDs.X )
+										if (carID != Car.PlayerCarIDs.X )
 											MelradexGame.Draw2D.SpriteBatch.Draw ( CarIcons.Instance.Texture (carID), rectCenter + new Vector2 (i, j), CarIcons.Instance.SourceRectangle (carID), Color.Black, 0, CarIcons.Origin, 0.5f, SpriteEffects.None, 0);
 							
 							MelradexGame.Draw2D.SpriteBatch.Draw ( CarIcons.Instance.Texture (carID), rectCenter, CarIcons.Instance.SourceRectangle (carID), Color.White, 0, CarIcons.Origin, 0.5f, SpriteEffects.None, 0);
@@ -173,7 +173,7 @@ public class Menu3DDynamicScreen : Menu3DItem
 						str,
 						MelradexGame.Draw2D.Font,
 						rectCenter,
-						d == screen.Selection ? Menu3DItemTitle.Color : Color.White,
+						row == screen.Selection ? Menu3DItemTitle.Color : Color.White,
 						1.0f,
 						2
 					);

@@ -149,9 +149,9 @@ namespace Melradex.Menus3D
 
             public static float FindColorRatio(Color value)
             {
-                // bestRatio holds the best distance so far and bestRatioRatio its ratio. A value
+                // bestDistance holds the best distance so far and bestRatio its ratio. A value
                 // of -1 marks that none has been found yet.
-                float ratio = 0, bestRatio = -1, bestRatioRatio = -1;
+                float ratio = 0, bestDistance = -1, bestRatio = -1;
 
                 // Samples the band about every 0.001 and keeps the ratio whose colour is nearest
                 // in RGB. The strict < keeps the first sample on ties, so any colour in the flat
@@ -160,14 +160,14 @@ namespace Melradex.Menus3D
                 {
                     float distance = Vector3.Distance(ColorByRatioStatic(ratio).ToVector3(), value.ToVector3());
 
-                    if (bestRatio < 0 || distance < bestRatio)
+                    if (bestDistance < 0 || distance < bestDistance)
                     {
-                        bestRatio = distance;
-                        bestRatioRatio = ratio;
+                        bestDistance = distance;
+                        bestRatio = ratio;
                     }
                 }
 
-                return bestRatioRatio;
+                return bestRatio;
             }
 
             public virtual float Value
@@ -229,11 +229,10 @@ namespace Melradex.Menus3D
                     // exactly 1.
                     float position = i / (float)(this.settings.Width - 1);
                     Color color = this.callback().ColorByRatio(position);
-                    int xi = i;
                     // Fades the ends over 5% of the width: linearly on the left and along a square
                     // root on the right. With Width 200 the ramp is 10 columns, so column 5 is at
                     // half strength.
-                    color *= (float)Utils.clampRatio(xi / (this.settings.Width * 0.05f)) * (float)Math.Sqrt(Utils.clampRatio((this.settings.Width - xi) / (this.settings.Width * 0.05f)));
+                    color *= Utils.clampRatio(i / (this.settings.Width * 0.05f)) * (float)Math.Sqrt(Utils.clampRatio((this.settings.Width - i) / (this.settings.Width * 0.05f)));
 
                     // Columns are inset by BorderSize.X at the top and bottom, leaving room for
                     // the border copied next.
@@ -251,7 +250,7 @@ namespace Melradex.Menus3D
         Menu3DCursor cursor;
 
         public Menu3DItemChoiceColor(int callbackID, string name, float? valuePositionY, 
-            Menu3DItemChoiceColor.DynamicCallbackColor callback)
+            DynamicCallbackColor callback)
             : base(callbackID, name)
         {
             cursor = new Menu3DCursor();

@@ -147,14 +147,14 @@ namespace Melradex.Menus3D
             readonly float scaleX;
             Texture2D[] Textures;
 
-            public Choice(int index, bool colorSelected, float scaleX, Texture2D[] data) : base(-1, "A")
+            public Choice(int index, bool colorSelected, float scaleX, Texture2D[] textures) : base(-1, "A")
             {
                 this.index = index;
 
                 this.colorSelected = colorSelected;
                 this.scaleX = scaleX;
 
-                this.Textures = data;
+                this.Textures = textures;
 
                 this.GapSize = 0.4f * scaleX;
                 // Called here because the layout reads index, scaleX and GapSize, which are only

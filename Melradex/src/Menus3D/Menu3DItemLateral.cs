@@ -17,7 +17,7 @@ namespace Melradex.Menus3D
             Index = index;
             // 0.05 plus the text width measured in ten line spacings, clamped. A text 5 line
             // spacings wide gives 0.55, and Width = 1.024 * 0.55 = 0.5632.
-            ScaleWidth = Utils.clampRatio(0.05f + MelradexGame.Draw2D.Font.MeasureString(Name).X / (MelradexGame.Draw2D.Font.LineSpacing * 10));
+            ScaleWidth = Utils.clampRatio(0.05f + MelradexGame.Draw2D.Font.MeasureString(Name).X / (MelradexGame.Draw2D.Font.LineSpacing * lineSpacingFactorWidth));
             Width = 1.28f * ScaleWidth * 0.8f;
             posRight = null;
         }
@@ -51,19 +51,19 @@ namespace Melradex.Menus3D
                 effect.World = Matrix.CreateScale(ScaleWidth * 10, 1, 1 + Transition * 0.2f) * world;
 
                 effect.DiffuseColor = Color.White.ToVector3();
-                effect.Texture = Menu3DItem.MeshSmallTexture;
+                effect.Texture = MeshSmallTexture;
                 effect.CurrentTechnique.Passes[0].Apply();
 
-                Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(Menu3DItem.MeshSmall);
+                Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(MeshSmall);
             }
             else
             {
                 //draw the text.
                 effect.DiffuseColor = DiffuseColor;
-                effect.Texture = (Texture2D)texture;
+                effect.Texture = texture;
                 effect.World = world;
                 effect.CurrentTechnique.Passes[0].Apply();
-                Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(Menu3DItem.MeshTextFace);
+                Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(MeshTextFace);
             }
         }
     }
