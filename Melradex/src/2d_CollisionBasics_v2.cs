@@ -15,10 +15,10 @@ namespace Melradex {
 		}
 	}
 	public class RectangleFull {
-		public RoundLine list;
+		public RoundLine line;
 		public int lineRadius;
 		public RectangleFull(Vector2 size, Vector2 pos) {
-			list = new RoundLine(new Vector2(pos.X - size.X/2, pos.Y), new Vector2(pos.X + size.X/2, pos.Y));
+			line = new RoundLine(new Vector2(pos.X - size.X/2, pos.Y), new Vector2(pos.X + size.X/2, pos.Y));
 			// Truncated to int, so a height of 5 gives radius 2.
 			lineRadius = (int)(size.Y * 0.5f);
 		}

@@ -31,7 +31,7 @@ namespace Melradex
 		static int animPreset = 10;
 		static AvatarAnimation anim = new AvatarAnimation((AvatarAnimationPreset)animPreset);
 
-		static int mode = 0;//0 = Avatar, 1 = Cam
+		static int mode = modeAvatar;//0 = Avatar, 1 = Cam
 
 		static Vector3 camPos, camDir, camUp;
 

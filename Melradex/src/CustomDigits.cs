@@ -59,17 +59,17 @@ namespace Melradex
       DivideBigIntegerIntoListOfDigits(value, values);
       int nbCommas = values.Count / 3;
       // For 1234567: 7 digits and 2 gaps, so the width is cell * (7 + 1) * scale.
-      int characterWidth = (int)(sourceRects[0].Width * (values.Count + nbCommas / 2) * scale);
+      int totalWidth = (int)(sourceRects[0].Width * (values.Count + nbCommas / 2) * scale);
       Vector2 drawPos = pos;
       drawPos.X -= sourceRects[0].Width / 2 * scale;
       drawPos.Y -= sourceRects[0].Height / 2 * scale;
-      drawPos.X += characterWidth / 2;
+      drawPos.X += totalWidth / 2;
       for (int i = 0; i < values.Count; i++)
       {
         int digitIndex = values.Count - 1 - i;
         bool isToPlaceACommaAfter = i % 3 == 2;
-        int d = values[digitIndex];
-        Rectangle src = sourceRects[d];
+        int digit = values[digitIndex];
+        Rectangle src = sourceRects[digit];
 
         MelradexGame.Draw2D.SpriteBatch.Draw(TextureSheet, drawPos, src, color,
           0, Vector2.Zero, scale, SpriteEffects.None, 0);

@@ -18,17 +18,17 @@ namespace Melradex
       /// </summary>
       public static void Draw(Rectangle rec, Color color)
       {
-        Point[] ps = new Point[4];
-        Utils.Rectangle_GetCorners(rec, ps);
+        Point[] corners = new Point[4];
+        Utils.Rectangle_GetCorners(rec, corners);
         MelradexGame.Draw2D.SpriteBatch.Draw(MelradexGame.Draw2D.BlankTex,
-          new Rectangle(ps[0].X, ps[0].Y, rec.Width, 1), color);
+          new Rectangle(corners[0].X, corners[0].Y, rec.Width, 1), color);
         MelradexGame.Draw2D.SpriteBatch.Draw(MelradexGame.Draw2D.BlankTex,
-          new Rectangle(ps[2].X, ps[2].Y, rec.Width, 1), color);
+          new Rectangle(corners[2].X, corners[2].Y, rec.Width, 1), color);
         MelradexGame.Draw2D.SpriteBatch.Draw(MelradexGame.Draw2D.BlankTex,
-          new Rectangle(ps[0].X, ps[0].Y, 1, rec.Height), color);
+          new Rectangle(corners[0].X, corners[0].Y, 1, rec.Height), color);
         // This last strip is one pixel taller than the other vertical one.
         MelradexGame.Draw2D.SpriteBatch.Draw(MelradexGame.Draw2D.BlankTex,
-          new Rectangle(ps[1].X, ps[1].Y, 1, rec.Height + 1), color);
+          new Rectangle(corners[1].X, corners[1].Y, 1, rec.Height + 1), color);
       }
     }
   }

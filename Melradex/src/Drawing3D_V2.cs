@@ -126,8 +126,8 @@ namespace Melradex
 
 				BoundingBox carBox = Utils.BoundingBoxTransformed(OriginalBox, OriginalTransform);
 				Vector3 min = carBox.Min, max = carBox.Max, mid = (min + max) / 2f;
-				BottomBoxVertices = Rectangle(min, max, min.Y);
-				CollidingCornerVertices = Rectangle(min, max, mid.Y);
+				BottomBoxVertices = RectangleCorners(min, max, min.Y);
+				CollidingCornerVertices = RectangleCorners(min, max, mid.Y);
 
 				Matrix toLocal = Matrix.Invert(OriginalTransform);
 				BoxesForCornersAlongZ = new BoundingBox[4];
@@ -141,7 +141,7 @@ namespace Melradex
 				}
 			}
 
-			static Vector3[] Rectangle(Vector3 min, Vector3 max, float y)
+			static Vector3[] RectangleCorners(Vector3 min, Vector3 max, float y)
 			{
 				return new Vector3[]
 				{

@@ -110,8 +110,8 @@ namespace Melradex
 		/// </summary>
 		public static Vector2 MoveInCircle(float ratio)
 		{
-			double a = ratio * MathHelper.TwoPi;
-			return new Vector2((float)Math.Cos(a), (float)Math.Sin(a));
+			double angle = ratio * MathHelper.TwoPi;
+			return new Vector2((float)Math.Cos(angle), (float)Math.Sin(angle));
 		}
 
 		public static Vector2 ClampVector(Vector2 v, float maxLength)

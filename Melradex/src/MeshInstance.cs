@@ -144,7 +144,7 @@ namespace Melradex
             Vector3 originalLightDir = changeLightDir ?
                 effect.Parameters["LightDirection"].GetValueVector3() : Vector3.Zero;
             if (changeLightDir) effect.Parameters["LightDirection"].SetValue(lightDirection);
-            Vector3 originalLightIntesity = changeLightAmbient ?
+            Vector3 originalLightAmbient = changeLightAmbient ?
                 effect.Parameters["AmbientLight"].GetValueVector3() : Vector3.Zero;
             if (changeLightAmbient) effect.Parameters["AmbientLight"].SetValue(lightAmbient);
 
@@ -153,14 +153,14 @@ namespace Melradex
             foreach (EffectPass pass in effect.CurrentTechnique.Passes)
             {
                 pass.Apply();
-                int locTrueMeshPolyConunt = meshPart.PrimitiveCount;
-                MelradexGame.Draw2D.Device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.NumVertices, meshPart.StartIndex, locTrueMeshPolyConunt, transformCount);
+                int partPrimitiveCount = meshPart.PrimitiveCount;
+                MelradexGame.Draw2D.Device.DrawInstancedPrimitives(PrimitiveType.TriangleList, 0, 0, meshPart.NumVertices, meshPart.StartIndex, partPrimitiveCount, transformCount);
                 
                 // For example 50 instances of a 200-triangle mesh add 10000 per pass.
-                PrimitiveCount += transformCount * locTrueMeshPolyConunt;
+                PrimitiveCount += transformCount * partPrimitiveCount;
             }
             if (changeLightDir) effect.Parameters["LightDirection"].SetValue(originalLightDir);
-            if (changeLightAmbient) effect.Parameters["AmbientLight"].SetValue(originalLightIntesity);
+            if (changeLightAmbient) effect.Parameters["AmbientLight"].SetValue(originalLightAmbient);
             
 
         }

@@ -14,9 +14,9 @@ namespace Melradex
 
         public static void LoadPlayerNames()
         {
-            foreach (Microsoft.Xna.Framework.GamerServices.SignedInGamer Gamer in Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers)
+            foreach (Microsoft.Xna.Framework.GamerServices.SignedInGamer gamer in Microsoft.Xna.Framework.GamerServices.Gamer.SignedInGamers)
             {
-                playerNames[(int)Gamer.PlayerIndex] = Gamer.Gamertag;
+                playerNames[(int)gamer.PlayerIndex] = gamer.Gamertag;
             }
 
             // Stripping un-printable keys
@@ -25,10 +25,10 @@ namespace Melradex
             {
                 for (int P = 0; P < playerNames.Length; P++)
                 {
-                    string PlayerName = playerNames[P];
-                    List<char> PlayerName_Chars = PlayerName.ToCharArray().ToList();
+                    string playerName = playerNames[P];
+                    List<char> PlayerName_Chars = playerName.ToCharArray().ToList();
                     // The original copy is read while this copy is edited.
-                    List<char> PlayerName_Chars_Resulting = PlayerName.ToCharArray().ToList();
+                    List<char> PlayerName_Chars_Resulting = playerName.ToCharArray().ToList();
                     char BlankChar = '_';
                     // The '_' replacement must exist in both fonts, otherwise the method throws.
                     if (!MelradexGame.Draw2D.Font.Characters.Contains(BlankChar) || !MelradexGame.Draw2D.FontTitle.Characters.Contains(BlankChar))

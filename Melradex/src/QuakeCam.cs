@@ -67,22 +67,22 @@ namespace Melradex
             if (pressOrRelease == Utils.Input.PressOrRelease.Pressed)
             {
                 // Rolls by 0.05 rad about lookDir on press only.
-                var rot = b == Buttons.RightShoulder ? 1 :
+                var rollStep = b == Buttons.RightShoulder ? 1 :
                         (b == Buttons.LeftShoulder ? -1 : (int?)null);
-                if (rot != null)
+                if (rollStep != null)
                 {
-                    up = Vector3.Transform(up, MyMath.MatrixRotationAxisCenter(Vector3.Zero, lookDir, 0.05f * rot.Value));
+                    up = Vector3.Transform(up, MyMath.MatrixRotationAxisCenter(Vector3.Zero, lookDir, 0.05f * rollStep.Value));
                     Update();
                     return;
                 }
             }
             else if (pressOrRelease == Utils.Input.PressOrRelease.Release)
             {
-                var FOV = b == Buttons.X ? 1 :
+                var fovStep = b == Buttons.X ? 1 :
                         (b == Buttons.B ? -1 : (int?)null);
-                if (FOV != null)
+                if (fovStep != null)
                 {
-                    fov += FOV.Value * 0.05f;
+                    fov += fovStep.Value * 0.05f;
                     // CreatePerspectiveFieldOfView rejects a field of view at or below 0 or at or
                     // above pi, hence this clamp range.
                     fov = MathHelper.Clamp(fov, MathHelper.ToRadians(10f), MathHelper.ToRadians(179.99f));

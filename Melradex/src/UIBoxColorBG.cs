@@ -22,7 +22,7 @@ namespace Melradex
             
             // The background sits at a layer depth 0.01 above the box's own, and its alpha follows
             // transitionRatio.
-            UIBox.sb.Draw(UIBox.blankTex, insideRect, null, Utils.ColorWithAlpha(bgCol, transitionRatio), 0f, Vector2.Zero, SpriteEffects.None, depth + .01f);
+            sb.Draw(blankTex, insideRect, null, Utils.ColorWithAlpha(bgCol, transitionRatio), 0f, Vector2.Zero, SpriteEffects.None, depth + .01f);
         }
     }
 }

@@ -23,7 +23,7 @@ namespace Melradex
 			}
 
 			//just a central class that passes these variables to whoever needs them rather than each class having to set them up.
-			private static NetworkSessionType Type;
+			private static NetworkSessionType SessionType;
 			public static int MaxNetworkPlayers;
 
 			//the function to be called once a network session has been created and joined, succesfully or otherwise.
@@ -102,8 +102,8 @@ namespace Melradex
 							Melradex.Utils.DebugOut(e);
 
 							// Dispose first so the callback already sees SessionOK as false.
-							Utils.DisposeSession();
-							Utils.callbackCreatedOrJoined(NetworkResult.SessionUpdateError);
+							DisposeSession();
+							callbackCreatedOrJoined(NetworkResult.SessionUpdateError);
 						}
 					}
 				}
@@ -120,7 +120,7 @@ namespace Melradex
 							  ProcessPacketsCB processPacketsCB,
 							  P2PSendSynchroCB p2pSendSynchroCB)
 			{
-				Type = type;
+				SessionType = type;
 				MaxNetworkPlayers = maxNetworkPlayers;
 				GamerJoined = gamerJoined;
 				GamerLeft = gamerLeft;
@@ -277,7 +277,7 @@ namespace Melradex
 					DisposeSession();
 
 					//create a session that will have a callback when completed
-					NetworkSession.BeginCreate(Type, 1, MaxNetworkPlayers, CallbackCreatedLibrary, callbackCreatedOrJoined);
+					NetworkSession.BeginCreate(SessionType, 1, MaxNetworkPlayers, CallbackCreatedLibrary, callbackCreatedOrJoined);
 
 					return NetworkResult.StillWorking;
 				}
@@ -295,7 +295,7 @@ namespace Melradex
 					DisposeSession();
 
 					//look for available network sessions
-					NetworkSession.BeginFind(Type, 1, null, CallbackFoundSessionsLibrary, callbackCreatedOrJoined);
+					NetworkSession.BeginFind(SessionType, 1, null, CallbackFoundSessionsLibrary, callbackCreatedOrJoined);
 
 					return NetworkResult.StillWorking;
 				}
@@ -349,7 +349,7 @@ namespace Melradex
 						AvailableNetworkSession foundSession = null;
 						// Pool billiards prefers a session with exactly one gamer. When none
 						// matches, the first session found is used.
-						if (MelradexGame.IsPoolBillardGame)
+						if (MelradexGame.IsPoolBilliardGame)
 						{
 							for (int i = 0; (foundSession == null) && (i < availableSessions.Count); i++)
 							{
