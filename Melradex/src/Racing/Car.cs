@@ -150,9 +150,9 @@ namespace Melradex.Racing
         this.time = -1;
         this.length = length;
       }
-      public bool IsInside(int otherA, float otherR)
+      public bool IsInside(int otherArea, float otherRatio)
       {
-        return area == otherA && otherR >= ratioMin && otherR < ratioMax;
+        return area == otherArea && otherRatio >= ratioMin && otherRatio < ratioMax;
       }
     }
     private SplitTimeInfoT[] SplitTimeInfo;
@@ -237,7 +237,7 @@ namespace Melradex.Racing
       get
       {
         // Maps rpm 0.11–0.9 to 0–1. For example, 0.5 rpm gives about 0.49.
-        return Utils.clampRatio((State.rpm - 0.11f) / (0.9f - 0.11f));
+        return Utils.clampRatio((State.rpm - CarSpecifications.Ralenti) / (0.9f - CarSpecifications.Ralenti));
       }
     }
     public float    CollisionVibration = 0f;
@@ -246,12 +246,12 @@ namespace Melradex.Racing
     /// Inverse of the wheel-speed formula: rpm = speed / 0.014 / gear ratio, clamped to [0.11, 1].
     /// The gear is 1-based and the ratio lookup is 0-based.
     /// </summary>
-    private float EngineSpeedFromVehicleSpeed(int gearParameter, float speed)
+    private float EngineSpeedFromVehicleSpeed(int gear, float speed)
     {
       float result                = speed / 0.014f;
       // this equation is the opposite of the one in the engine
-      result *= (1f / Specs.GearRatioInverted(gearParameter - 1));
-      return MathHelper.Clamp(result, 0.11f, 1f);
+      result *= (1f / Specs.GearRatioInverted(gear - 1));
+      return MathHelper.Clamp(result, CarSpecifications.Ralenti, 1f);
     }
     private float WheelSpeedFromEngineSpeed
     {
@@ -263,27 +263,27 @@ namespace Melradex.Racing
 
     public static void ResetSplitData()
     {
-      List<SplitTimeInfoT> sts = new List<SplitTimeInfoT>();
-      for (int ado = 0; ado < RoadTrack.Instance.AreaCount; ado++)
+      List<SplitTimeInfoT> splits = new List<SplitTimeInfoT>();
+      for (int areaIndex = 0; areaIndex < RoadTrack.Instance.AreaCount; areaIndex++)
       {
         // Each area is cut into equal splits at least 5 car lengths long. At least one split is
         // always made, even for short areas.
         float minLengthOfASplit = MaxLengthOfEveryCar * 5f;
-        float lengthMaxSide     = RoadTrack.Instance.GetArea(ado).LengthMinSide;
-        int numberOfSplits      = Math.Max(1, (int)(lengthMaxSide / minLengthOfASplit));
-        float lengthOfASplit    = lengthMaxSide / numberOfSplits;
-        for (int imer = 0; imer < numberOfSplits; imer++)
+        float lengthMinSide     = RoadTrack.Instance.GetArea(areaIndex).LengthMinSide;
+        int numberOfSplits      = Math.Max(1, (int)(lengthMinSide / minLengthOfASplit));
+        float lengthOfASplit    = lengthMinSide / numberOfSplits;
+        for (int splitIndex = 0; splitIndex < numberOfSplits; splitIndex++)
         {
-          sts.Add(new SplitTimeInfoT(ado, (imer / (float)numberOfSplits), (imer + 1) / (float)numberOfSplits, lengthOfASplit));
+          splits.Add(new SplitTimeInfoT(areaIndex, (splitIndex / (float)numberOfSplits), (splitIndex + 1) / (float)numberOfSplits, lengthOfASplit));
         }
       }
 
       foreach (Car car in Items)
       {
-        car.SplitTimeInfo = sts.ToArray();
+        car.SplitTimeInfo = splits.ToArray();
         // Setting the timing area to -1 makes the next frame skip lap counting across the reset.
         if (car.State.IndexAreaSpline != null)
-          car.State.IndexAreaSpline[3] = -1;
+          car.State.IndexAreaSpline[CarState.IDTiming] = -1;
       }
     }
 
@@ -343,10 +343,10 @@ namespace Melradex.Racing
     {
       get
       {
-        return Math.Abs(SideSlipe) > 0.001f;
+        return Math.Abs(SideSlip) > 0.001f;
       }
     }
-    public float SideSlipe
+    public float SideSlip
     {
       get
       {
@@ -368,15 +368,15 @@ namespace Melradex.Racing
     /// </summary>
     public static bool DistanceAreaLessThanOneAndAHalf(int carA, int carB)
     {
-      List<CarCollisions.CarInfo> infosC = DisplayData.CurrentUpdate.CarInfos;
+      List<CarCollisions.CarInfo> carInfos = DisplayData.CurrentUpdate.CarInfos;
       if (carA != carB)
       {
-        if (infosC[carA].areaIndex == infosC[carB].areaIndex)
+        if (carInfos[carA].areaIndex == carInfos[carB].areaIndex)
           return true;
         else
-          return infosC[carA].ratioIntoArea < 0.5f
-            ? (infosC[carA].areaIndex == ((infosC[carB].areaIndex + 1) % RoadTrack.Instance.AreaCount))
-            : (infosC[carA].areaIndex == ((infosC[carB].areaIndex + RoadTrack.Instance.AreaCount - 1) % RoadTrack.Instance.AreaCount));
+          return carInfos[carA].ratioIntoArea < 0.5f
+            ? (carInfos[carA].areaIndex == ((carInfos[carB].areaIndex + 1) % RoadTrack.Instance.AreaCount))
+            : (carInfos[carA].areaIndex == ((carInfos[carB].areaIndex + RoadTrack.Instance.AreaCount - 1) % RoadTrack.Instance.AreaCount));
       }
       else
         return false;
@@ -401,13 +401,13 @@ namespace Melradex.Racing
     public static void ApplyImpulses_AndOffsetCarA(int carAID, int carBID, Vector3 offsetA, Vector3 linearImpulse,
       float angularImpulseA, float angularImpulseB)
     {
-      ref CarState caS = ref Items[carAID].State;
-      caS.position += offsetA;
+      ref CarState carAState = ref Items[carAID].State;
+      carAState.position += offsetA;
       Items[carAID].RepositionIfStillCollisionBarrier();
       Items[carAID].Update_Bones_and_World(true);
-      caS.velocity += linearImpulse;
+      carAState.velocity += linearImpulse;
       Items[carBID].State.velocity -= linearImpulse;
-      caS.angularVelocityAroundOriginOfModel += angularImpulseA;
+      carAState.angularVelocityAroundOriginOfModel += angularImpulseA;
       Items[carBID].State.angularVelocityAroundOriginOfModel -= angularImpulseB;
     }
 
@@ -516,8 +516,8 @@ namespace Melradex.Racing
       position = State.position;
       orientationRight = State.orientation.Right;
       velocity = State.velocity;
-      areaIndex = State.IndexAreaSpline[0];
-      ratioIntoArea = State.RatioIntoAreaSpline[0];
+      areaIndex = State.IndexAreaSpline[CarState.IDRear];
+      ratioIntoArea = State.RatioIntoAreaSpline[CarState.IDRear];
       ratioLowTop = State.ratioLow;
       speedRatio = Utils.clampRatio(State.velocity.Length() / CarHandling.Current.MaxSpeed);
     }
@@ -545,10 +545,10 @@ namespace Melradex.Racing
       DraftCurrent = State.draft > 0 ? DraftCurrent + indicatorCoefficient : 0f;
       DraftMax = Math.Max(DraftMax, DraftCurrent);
 
-      DriftCurrent = Math.Abs(SideSlipe) > 0.03f ? DriftCurrent + indicatorCoefficient : 0f;
+      DriftCurrent = Math.Abs(SideSlip) > 0.03f ? DriftCurrent + indicatorCoefficient : 0f;
       DriftMax = Math.Max(DriftCurrent, DriftMax);
 
-      previousSideSlipe = Math.Abs(SideSlipe);
+      previousSideSlip = Math.Abs(SideSlip);
     }
 
     public float Draft
@@ -568,7 +568,7 @@ namespace Melradex.Racing
     public float DriftCurrent;
     public float DriftMax;
 
-    public float previousSideSlipe;
+    public float previousSideSlip;
 
     public float ComputeActualDrag
     {
@@ -583,7 +583,7 @@ namespace Melradex.Racing
             // Catch-up depends on the player's rank: sqrt of rank/count. For example, 8 cars with
             // the player 4th (rank 3): sqrt(0.375) ≈ 0.61, so on easy drag ×1.71 for the others.
             float rank01 = PlayerCar0.Rank / (float)Items.Count;
-            rank01 = (float)Math.Sqrt((double)rank01);
+            rank01 = (float)Math.Sqrt(rank01);
             switch (RaceLogic.Instance.SettingDifficulty.Value)
             {
               case 0: // easy
@@ -636,7 +636,7 @@ namespace Melradex.Racing
     private void Shift(bool isUp)
     {
       // No upshift from first gear while sliding, so burnout handling is kept.
-      if (State.gear == 1 && isUp && Math.Abs(SideSlipe) > 0.02f)
+      if (State.gear == 1 && isUp && Math.Abs(SideSlip) > 0.02f)
         return;
       if (ID == PlayerCarIDs.X && !RaceLogic.Instance.RollingStart)
         if (!Menu3DManager.Instance.ModeDemo)
@@ -647,7 +647,7 @@ namespace Melradex.Racing
         State.gear = Specs.DownShift(State.gear);
       State.rpmOnGearChange = State.rpm;
       State.timeOnGearChange = (float)MelradexGame.gameTime.TotalGameTime.TotalSeconds;
-      State.gearChangeTimer.Reset(MelradexGame.gameTime, 0.4f);
+      State.gearChangeTimer.Reset(MelradexGame.gameTime, CarSpecifications.GearChangeTime);
     }
     private void Update_Velo_Sens()
     {
@@ -756,7 +756,7 @@ namespace Melradex.Racing
 
       // 0.11 is the idle floor used throughout. EngineSpeedFromVehicleSpeed and RPMRatio use the
       // same bound.
-      State.rpm = Math.Max(State.rpm, 0.11f);
+      State.rpm = Math.Max(State.rpm, CarSpecifications.Ralenti);
 
       State.torque = CarHandling.Current.TorqueCurve.Evaluate(State.rpm);
 
@@ -784,7 +784,7 @@ namespace Melradex.Racing
         State.realThrottle = 0;
       if (State.realThrottle > 0f)
       {
-        float sideSlipe = SideSlipe;
+        float sideSlip = SideSlip;
         // Wheel torque falls as side slip grows: ×1 with no slip, ×0.625 at 0.5 slip, and a flat
         // 0.625 above that. A negative slip (sliding left) is not reduced by this factor.
         float wheelTorque = (
@@ -792,7 +792,7 @@ namespace Melradex.Racing
           * State.torque
           * State.realThrottle
           / Specs.GearRatioInverted(State.gear - 1)
-          * (sideSlipe < 0.5f ? MathHelper.Lerp(1.0f, 0.25f, sideSlipe) : MathHelper.Lerp(0.625f, 0.625f, (sideSlipe - 0.5f) * 2f))
+          * (sideSlip < 0.5f ? MathHelper.Lerp(1.0f, 0.25f, sideSlip) : MathHelper.Lerp(0.625f, 0.625f, (sideSlip - 0.5f) * 2f))
           );
         State.accelerationGlobal += State.orientation.Forward * wheelTorque  / 0.014f;
       }
@@ -825,7 +825,7 @@ namespace Melradex.Racing
       State.drag = (float)Math.Pow(speedRatioStartOfFrame, 2);
       if (State.veloSens > 0 && State.drag > 0)
       {
-        State.accelerationGlobal += normVeloBefore * -ComputeActualDrag * 0.00125f * CarHandling.Current.MaxSpeed;
+        State.accelerationGlobal += normVeloBefore * -ComputeActualDrag * CarSpecifications.MaxDrag * CarHandling.Current.MaxSpeed;
         if (float.IsNaN(State.accelerationGlobal.X))
           Panic(veloAtStartOfFrame);
       }
@@ -838,12 +838,12 @@ namespace Melradex.Racing
       if (speedRatioStartOfFrame > 0)
       {
         // slow down when braking or cornering
-        State.accelerationGlobal -= State.realBrakes * 0.00035f * normVeloBefore;
+        State.accelerationGlobal -= State.realBrakes * CarSpecifications.MaxBrake * normVeloBefore;
         // Skid friction is up to 2.5× stronger with the wheels straight than at full steer. It
         // scales with slip and with at least 5% speed.
         if (Skidding)
           State.accelerationGlobal -= normVeloBefore * MathHelper.Lerp(2.5f, 1,
-            Math.Abs(State.realSteer)) * Math.Abs(SideSlipe) * Math.Max(0.05f, speedRatioStartOfFrame)
+            Math.Abs(State.realSteer)) * Math.Abs(SideSlip) * Math.Max(0.05f, speedRatioStartOfFrame)
             * 0.0001f * CarHandling.Current.FrictionSkiddingFactor
             ;
         else if (State.realSteer != 0)
@@ -890,24 +890,24 @@ namespace Melradex.Racing
         bool isGearChange = false;
         // if in ouga, don't change gears, or you will get an angular velocity so big the car ends spinning out of control
         // during the whole race, with stupid bumps in the walls everywhere
-        foreach (int isUp in Utils.Directions1D)
+        foreach (int direction in Utils.Directions1D)
         {
-          int newGear = State.gear + isUp;
+          int newGear = State.gear + direction;
           if (!isGearChange
-            && (isUp == 1 || State.realThrottle == 0f || Timer.Ratio(MelradexGame.gameTime, State.timeOnGearChange, 1d) >= 1f))
+            && (direction == 1 || State.realThrottle == 0f || Timer.Ratio(MelradexGame.gameTime, State.timeOnGearChange, 1d) >= 1f))
           {
             // do not check gearbox if player is downshifting very quickly (in order to counter slide / sharp turn out)
             // as he needs his engine speed
-            if (isUp == 1 ? State.rpm > CarHandling.Current.TorqueCurve.MaximumIndex && State.gear < Specs.GearsCount :
+            if (direction == 1 ? State.rpm > CarHandling.Current.TorqueCurve.MaximumIndex && State.gear < Specs.GearsCount :
                            State.gear > 1)
             {
               float rpmIfChange = EngineSpeedFromVehicleSpeed(newGear, realSpeedAtStartOfFrame);
               float torqueIfChange = CarHandling.Current.TorqueCurve.Evaluate(rpmIfChange);
               // This is the opposite of the calcula in the Throttle == 0 point
-              float gearRatioInverted = ((1 / Specs.GearRatioInverted(newGear - 1)));
+              float gearRatioIfChange = ((1 / Specs.GearRatioInverted(newGear - 1)));
 
               // if the torque would be best in another gear, we change gear
-              if (State.torque * 1 / Specs.GearRatioInverted(State.gear - 1) < torqueIfChange * gearRatioInverted)
+              if (State.torque * 1 / Specs.GearRatioInverted(State.gear - 1) < torqueIfChange * gearRatioIfChange)
               {
                 isGearChange = true;
                 Shift(newGear > State.gear);
@@ -929,19 +929,19 @@ namespace Melradex.Racing
       // square root of speed.
       State.forcePitch = MathHelper.Lerp(State.forcePitch, forcePitch, 0.15f);
       State.forceRoll = MathHelper.Lerp(State.forceRoll,
-        State.angularVelocityAroundOriginOfModel * -1f * CarHandling.Current.RollFactor * (float)MyMath.SqrtN(speedRatioStartOfFrame, 2),
+        State.angularVelocityAroundOriginOfModel * -1f * CarHandling.Current.RollFactor * MyMath.SqrtN(speedRatioStartOfFrame, 2),
         0.15f);
         
       State.pitchRollState.Y += State.forceRoll;
       // A fixed restoring step toward zero each frame. Values are clamped to ±1 and later scaled
       // by PitchMaxAngle/RollMaxAngle.
       if (State.pitchRollState.Y != 0f) // The less the car Rolls, the stronger it comes back to Up
-        State.pitchRollState.Y -= CarHandling.Current.RollBar * State.RollBarStrengh * Math.Sign(State.pitchRollState.Y);
+        State.pitchRollState.Y -= CarHandling.Current.RollBar * State.RollBarStrength * Math.Sign(State.pitchRollState.Y);
       State.pitchRollState.Y = MathHelper.Clamp(State.pitchRollState.Y, -1f, 1f);
 
       State.pitchRollState.X += State.forcePitch;
       if (State.pitchRollState.X != 0f) // The less the car Pitches, the stronger it comes back to Up
-        State.pitchRollState.X -= CarHandling.Current.Damper * State.DamperStrengh * Math.Sign(State.pitchRollState.X);
+        State.pitchRollState.X -= CarHandling.Current.Damper * State.DamperStrength * Math.Sign(State.pitchRollState.X);
       State.pitchRollState.X = MathHelper.Clamp(State.pitchRollState.X, -1f, 1f);
 
       bool skidding = Skidding;
@@ -997,7 +997,7 @@ namespace Melradex.Racing
       CarAudio.Engines.engineStates[soundEngineIndex].Pitch = MathHelper.Lerp(-1f, 0.5f, Utils.clampRatio(State.rpm));
       if (ID == PlayerCarIDs.X)
       {
-        float skidVolume = (RaceLogic.Instance.RollingStart || Menu3DManager.Instance.ModeDemo) ? 0.00f : Utils.clampRatio(Math.Abs(SideSlipe) * 4f);
+        float skidVolume = (RaceLogic.Instance.RollingStart || Menu3DManager.Instance.ModeDemo) ? 0.00f : Utils.clampRatio(Math.Abs(SideSlip) * 4f);
         float skidVolumeClamped = Math.Min(skidVolume, 0.6f); // Quite annoying at 1.f
 
         CarAudio.Skids.engineStates[0].Volume = skidVolumeClamped;
@@ -1008,13 +1008,13 @@ namespace Melradex.Racing
       // Outside demo, skid marks are made only for cars near the player's rank: the player, bots
       // up to 2 ranks behind, and any car fewer than 6 ranks ahead. In demo, only visible cars
       // within 15 car lengths of the camera make them.
-      bool carShouldSkidDb = (!Menu3DManager.Instance.ModeDemo ? 
+      bool carShouldSkid = (!Menu3DManager.Instance.ModeDemo ? 
         ((isBot ? Rank <= PlayerCar0.Rank + 2 : true) && Rank > PlayerCar0.Rank - 6) :
         DisplayData.CurrentUpdate.IsVisible[ID] ? Vector3.Distance(MelradexGame.Instance.Camera.Pos, State.position) < MaxLengthOfEveryCar * 15f : false);
       float skidmarksColorAlpha = (
-        !carShouldSkidDb || !Skidding || State.velocity == Vector3.Zero ?
+        !carShouldSkid || !Skidding || State.velocity == Vector3.Zero ?
         0f :
-        Utils.clampRatio(Math.Abs(SideSlipe) * 6f));
+        Utils.clampRatio(Math.Abs(SideSlip) * 6f));
       if (skidmarksColorAlpha == 0f)
       {
         if (skidInfo.AnyFrameIsSet)
@@ -1034,10 +1034,10 @@ namespace Melradex.Racing
     private void RepositionIfStillCollisionBarrier()
     {
       Vector3 collisionNormal;
-      int gogoFusee = 1;
-      while (gogoFusee < 5 && IntersectsClosestBarrier_Current(State.worldForSuspendedBones, out collisionNormal))
+      int pushCount = 1;
+      while (pushCount < 5 && IntersectsClosestBarrier_Current(State.worldForSuspendedBones, out collisionNormal))
       {
-        State.position += collisionNormal * 0.0005f * (float)Math.Pow(2d, gogoFusee++);
+        State.position += collisionNormal * 0.0005f * (float)Math.Pow(2d, pushCount++);
         State.worldForSuspendedBones = ComputeWorldForSuspendedBones(State.position, State.orientation, State.pitchRollState, Specs.Offset_CenterModel_to_PitchPivot);
       }
     }
@@ -1061,9 +1061,9 @@ namespace Melradex.Racing
       , out float ratioIntoAreaSpline
       )
     {
-      Plane tme;
-      float rla;
-      return Reposition(pos, out reposition, previousAreaIndex, out positionAreaIndex, previousRatioIntoAreaSpline, out ratioIntoAreaSpline, false, out tme, out rla);
+      Plane unusedCollPlane;
+      float unusedRatioLowTop;
+      return Reposition(pos, out reposition, previousAreaIndex, out positionAreaIndex, previousRatioIntoAreaSpline, out ratioIntoAreaSpline, false, out unusedCollPlane, out unusedRatioLowTop);
     }
     private bool Reposition(
       Vector3 pos
@@ -1077,31 +1077,31 @@ namespace Melradex.Racing
     {
       // FindArea returns -1 when there is no track (or no area found). All outputs are then marked
       // invalid and callers skip repositioning.
-      int tzem = RoadTrack.Instance == null ? -1 : RoadTrack.Instance.FindArea(pos, previousAreaIndex);
+      int areaIndex = RoadTrack.Instance == null ? -1 : RoadTrack.Instance.FindArea(pos, previousAreaIndex);
       collPlane = new Plane();
       ratioLowTop = 0f;
-      if (tzem == -1) // RoadTrack.Instance == null
+      if (areaIndex == -1) // RoadTrack.Instance == null
       {
         reposition = Vector3.Zero; positionAreaIndex = -1;
         ratioIntoAreaSpline = -1f;
         return false;
       }
 
-      bool gotYou = false, enoughsearching = false;
-      int heretry = 0;
+      bool found = false, searchOver = false;
+      int tryCount = 0;
       Vector3 l0, l1; float curveLength;
-      float rzem = -1f;
+      float ratio = -1f;
       // When the area is unchanged, the previous ratio is the first guess. Otherwise the guess is
       // the signed distance to the area's start cross-plane divided by the curve length.
-      if (tzem == previousAreaIndex)
-        rzem = previousRatioIntoAreaSpline;
+      if (areaIndex == previousAreaIndex)
+        ratio = previousRatioIntoAreaSpline;
       else
       { // We know the closest area but it's not the same as the previous so we proceed to the next steps anyway to be sure we are on track
-        RoadTrack.Instance.GetInfo(tzem, 0f, out l0, out l1, out curveLength);
-        rzem = -(new Plane(l0, l1, l1 + Vector3.Up)).DotCoordinate(pos) / curveLength;
+        RoadTrack.Instance.GetInfo(areaIndex, 0f, out l0, out l1, out curveLength);
+        ratio = -(new Plane(l0, l1, l1 + Vector3.Up)).DotCoordinate(pos) / curveLength;
       }
-      if (rzem < 0 || rzem > 1)
-        rzem = Utils.clampRatio(rzem);
+      if (ratio < 0 || ratio > 1)
+        ratio = Utils.clampRatio(ratio);
       
       Plane collideP;
       float actualDist;
@@ -1111,46 +1111,46 @@ namespace Melradex.Racing
       // [0,1].
       do
       {
-        RoadTrack.Instance.GetInfo(tzem, rzem, out l0, out l1, out curveLength);
+        RoadTrack.Instance.GetInfo(areaIndex, ratio, out l0, out l1, out curveLength);
         collideP = new Plane(l0, l1, l1 + Vector3.Up);
         actualDist = collideP.DotCoordinate(pos);
-        gotYou = Math.Abs(actualDist) < 0.0001f;
-        enoughsearching = heretry >= 10 || rzem < 0 || rzem > 1;
-        if (!enoughsearching && !gotYou)
+        found = Math.Abs(actualDist) < 0.0001f;
+        searchOver = tryCount >= 10 || ratio < 0 || ratio > 1;
+        if (!searchOver && !found)
         {
           // A Newton-like step. Jumps past an end are damped: toward 1 it moves 95% of the way,
           // and toward 0 it scales down to 5%. Otherwise it averages old and new to avoid
           // oscillation.
-          nextRatio = rzem - actualDist / curveLength;
+          nextRatio = ratio - actualDist / curveLength;
           if (nextRatio > 1f)
-            rzem = MathHelper.Lerp(rzem, 1f, 0.95f);
+            ratio = MathHelper.Lerp(ratio, 1f, 0.95f);
           else if (nextRatio < 0)
-            rzem *= 0.05f;
+            ratio *= 0.05f;
           else
-            rzem = (rzem + nextRatio) / 2;
-          ++heretry;
+            ratio = (ratio + nextRatio) / 2;
+          ++tryCount;
         }
-      } while (!enoughsearching && !gotYou);
+      } while (!searchOver && !found);
 
       // After failed searches the ratio is clamped back into [0,1], so callers always get a valid
       // ratio.
-      if (rzem < 0 || rzem > 1)
-        rzem = Utils.clampRatio(rzem);
+      if (ratio < 0 || ratio > 1)
+        ratio = Utils.clampRatio(ratio);
 
       reposition = Line3D.ProjectPoint(l0, l1, pos);
-      ratioIntoAreaSpline = rzem;
-      positionAreaIndex = tzem;
+      ratioIntoAreaSpline = ratio;
+      positionAreaIndex = areaIndex;
 
       if (computeCollPlaneAndRatioLowTop)
       { // We don't need this step each time, only when we are going to draw the cars (supensions), or detect collisions
         // The barrier plane is built at whichever side (l0 or l1) the car is closer to, using that
         // side's barrier tangent. The cross-axis sign is flipped so the normal faces inward from
         // either side.
-        bool prox0 = (reposition - l0).Length() < (reposition - l1).Length();
-        Vector3 refPoint = prox0 ? l0 : l1;
-        Vector3 parTg = refPoint + RoadTrack.Instance.BarrierTangente(tzem, rzem, prox0);
-        Vector3 collPl3 = refPoint + Vector3.Cross(parTg - refPoint, (l0 - l1) * (prox0 ? 1 : -1));
-        collPlane = new Plane(refPoint, parTg, collPl3);
+        bool closerToL0 = (reposition - l0).Length() < (reposition - l1).Length();
+        Vector3 refPoint = closerToL0 ? l0 : l1;
+        Vector3 tangentPoint = refPoint + RoadTrack.Instance.BarrierTangente(areaIndex, ratio, closerToL0);
+        Vector3 thirdPlanePoint = refPoint + Vector3.Cross(tangentPoint - refPoint, (l0 - l1) * (closerToL0 ? 1 : -1));
+        collPlane = new Plane(refPoint, tangentPoint, thirdPlanePoint);
         // ratioLowTop is the lateral position across the track: 0 at l0 and 1 at l1.
         ratioLowTop = (reposition - l0).Length() / (l1 - l0).Length();
       }
@@ -1161,16 +1161,16 @@ namespace Melradex.Racing
     {
       // Previous timing area, needed to detect area changes for lap counting. It is -1 after
       // ResetSplitData, which stops a lap change on the first frame.
-      int ooldAreaTiming = State.IndexAreaSpline[3];
+      int oldAreaTiming = State.IndexAreaSpline[CarState.IDTiming];
 
       Vector3 newPosition, projFL, projFR;
       // The body centre and both front wheels are projected onto the track spline. The car is
       // re-oriented only when all three projections succeed. Only the centre computes the barrier
       // plane and the low/top ratio.
-      if (Reposition(State.position, out newPosition, State.IndexAreaSpline[0], out State.IndexAreaSpline[0], State.RatioIntoAreaSpline[0], out State.RatioIntoAreaSpline[0],
+      if (Reposition(State.position, out newPosition, State.IndexAreaSpline[CarState.IDRear], out State.IndexAreaSpline[CarState.IDRear], State.RatioIntoAreaSpline[CarState.IDRear], out State.RatioIntoAreaSpline[CarState.IDRear],
           true, out State.VirtualBarrierPlane, out State.ratioLow)
-        && Reposition(ComputeFrontLeftWheelPos, out projFL, State.IndexAreaSpline[1], out State.IndexAreaSpline[1], State.RatioIntoAreaSpline[1], out State.RatioIntoAreaSpline[1])
-        && Reposition(ComputeFrontRightWheelPos, out projFR, State.IndexAreaSpline[2], out State.IndexAreaSpline[2], State.RatioIntoAreaSpline[2], out State.RatioIntoAreaSpline[2])
+        && Reposition(ComputeFrontLeftWheelPos, out projFL, State.IndexAreaSpline[CarState.IDFrontLeft], out State.IndexAreaSpline[CarState.IDFrontLeft], State.RatioIntoAreaSpline[CarState.IDFrontLeft], out State.RatioIntoAreaSpline[CarState.IDFrontLeft])
+        && Reposition(ComputeFrontRightWheelPos, out projFR, State.IndexAreaSpline[CarState.IDFrontRight], out State.IndexAreaSpline[CarState.IDFrontRight], State.RatioIntoAreaSpline[CarState.IDFrontRight], out State.RatioIntoAreaSpline[CarState.IDFrontRight])
         )
       {
         // Forward runs from the projected rear centre to the midpoint of the projected front
@@ -1195,23 +1195,23 @@ namespace Melradex.Racing
 
       Vector3 projTiming;
       int oldSplitIndex = State.splitIndex;
-      if (!Reposition(ComputeTimingPos, out projTiming, State.IndexAreaSpline[3], out State.IndexAreaSpline[3], State.RatioIntoAreaSpline[3], out State.RatioIntoAreaSpline[3]))
+      if (!Reposition(ComputeTimingPos, out projTiming, State.IndexAreaSpline[CarState.IDTiming], out State.IndexAreaSpline[CarState.IDTiming], State.RatioIntoAreaSpline[CarState.IDTiming], out State.RatioIntoAreaSpline[CarState.IDTiming]))
         Utils.BreakDebugger();
-      int spitIndexFound = 0;
-      int timingArea = State.IndexAreaSpline[3];
-      float timingRatio = State.RatioIntoAreaSpline[3];
+      int splitOffset = 0;
+      int timingArea = State.IndexAreaSpline[CarState.IDTiming];
+      float timingRatio = State.RatioIntoAreaSpline[CarState.IDTiming];
       State.splitIndex = -1;
-      int newsplit;
+      int candidateSplit;
       // Linear scan for the split holding the timing point. The start offset is always 0 here,
       // because the loop ends as soon as splitIndex is set. If no split contains the point,
       // splitIndex stays -1.
-      while (spitIndexFound < SplitTimeInfo.Length && State.splitIndex == -1)
+      while (splitOffset < SplitTimeInfo.Length && State.splitIndex == -1)
       {
-        newsplit = (spitIndexFound + (State.splitIndex < 0 ? 0 : State.splitIndex)) % SplitTimeInfo.Length;
-        if (SplitTimeInfo[newsplit].IsInside(timingArea, timingRatio))
-          State.splitIndex = newsplit;
+        candidateSplit = (splitOffset + (State.splitIndex < 0 ? 0 : State.splitIndex)) % SplitTimeInfo.Length;
+        if (SplitTimeInfo[candidateSplit].IsInside(timingArea, timingRatio))
+          State.splitIndex = candidateSplit;
         else
-          spitIndexFound++;
+          splitOffset++;
       }
       // Coming from no split (after a reset, or off every split) clears the time of the split just
       // entered, so no stale time is kept.
@@ -1227,7 +1227,7 @@ namespace Melradex.Racing
       }
 
       // counting laps
-      int newArea = State.IndexAreaSpline[3];
+      int newArea = State.IndexAreaSpline[CarState.IDTiming];
       // On a restart the running sum starts at the current timing area, so a car placed in area N
       // counts as having already advanced N areas.
       if (isRaceRestart)
@@ -1235,7 +1235,7 @@ namespace Melradex.Racing
         AreaChangeSum = newArea;
         return;
       }
-      if (ooldAreaTiming >= 0 && ooldAreaTiming != newArea)
+      if (oldAreaTiming >= 0 && oldAreaTiming != newArea)
       {
         // A lap counts only if the sum reached AreaCount-1 (every area crossed forward) and the
         // car is now entering area 0. Driving backwards over the line cannot add a lap.
@@ -1264,10 +1264,10 @@ namespace Melradex.Racing
           // Neighbouring areas add or remove 1. Any other jump is treated as the wrap between the
           // last area and area 0. Leaving area 0 that way means going backwards (-1); otherwise it
           // is forward (+1).
-          if (Math.Abs(newArea - ooldAreaTiming) == 1)
-            AreaChangeSum += (newArea > ooldAreaTiming ? 1 : -1);
+          if (Math.Abs(newArea - oldAreaTiming) == 1)
+            AreaChangeSum += (newArea > oldAreaTiming ? 1 : -1);
           else // backward moving
-            AreaChangeSum += (ooldAreaTiming == 0 ? -1 : 1);
+            AreaChangeSum += (oldAreaTiming == 0 ? -1 : 1);
         }
       }
     }
@@ -1283,12 +1283,12 @@ namespace Melradex.Racing
 
       // A car at rest only pivots at full throttle (burnout).
       TurnAroundFrontAxis(-State.realSteer * 0.005f * CarHandling.Current.OversteerControlFactor
-        * (CarHandling.Current.SpecialCaseFirstGearBurnout && State.gear == 1 ? (8 + 10f * (1 - Math.Abs(SideSlipe)) * Math.Abs(State.realSteer)) : 1.5f)
+        * (CarHandling.Current.SpecialCaseFirstGearBurnout && State.gear == 1 ? (8 + 10f * (1 - Math.Abs(SideSlip)) * Math.Abs(State.realSteer)) : 1.5f)
         * (State.velocity == Vector3.Zero && State.realThrottle != 1f ? 0 : 1));
     }
     private void Update_Angular_Velocities(float speedRatioStartOfFrame, bool wasSkidding)
     {
-      float sidePrevious = SideSlipe;
+      float sidePrevious = SideSlip;
 
       // ORIENTATION
       if (speedRatioStartOfFrame > 0.003f)
@@ -1313,16 +1313,16 @@ namespace Melradex.Racing
       }
 
       // VELOCITY: did the orientation offset had an effect this frame?
-      if (!wasSkidding || Math.Sign(sidePrevious) != Math.Sign(SideSlipe))
+      if (!wasSkidding || Math.Sign(sidePrevious) != Math.Sign(SideSlip))
       {
         if (State.velocity != Vector3.Zero)
           State.velocity = State.orientation.Forward * State.velocity.Length() * State.veloSens;
       }
       else
       {
-        float veloOffset = Math.Sign(SideSlipe) * (CarHandling.Current.SpecialCaseFirstGearBurnout && State.gear == 1 ? 0.053f : CarHandling.Current.VeloConvergeToOrientationFactor);
+        float veloOffset = Math.Sign(SideSlip) * (CarHandling.Current.SpecialCaseFirstGearBurnout && State.gear == 1 ? 0.053f : CarHandling.Current.VeloConvergeToOrientationFactor);
         if (MelradexGame.Id == MelradexGame.ID.Racing2)
-          veloOffset *= 1 + Utils.clampRatio(Math.Abs(SideSlipe));
+          veloOffset *= 1 + Utils.clampRatio(Math.Abs(SideSlip));
         State.velocity = Vector3.Transform(State.velocity
           , Matrix.CreateFromAxisAngle(State.orientation.Up, veloOffset)
           );
@@ -1342,13 +1342,13 @@ namespace Melradex.Racing
       else
         State.angularVelocityAroundFrontAxis = 0;
     }
-    private void TurnAroundFrontAxis(float angularVelocityAroundFrontAxis_Parameter)
+    private void TurnAroundFrontAxis(float angularVelocity)
     {
       // Rotates the position about the front axle, so the front stays put while the rear swings
       // out.
       Vector3 frontAxis = State.position + State.orientation.Forward * Specs.Offset_CenterModel_to_FrontAxisPivot;
-      State.position = Vector3.Transform(State.position, MyMath.MatrixRotationAxisCenter(frontAxis, State.orientation.Up, angularVelocityAroundFrontAxis_Parameter));
-      State.orientation.Forward = Vector3.Transform(State.orientation.Forward, MyMath.MatrixRotationAxisCenter(Vector3.Zero, State.orientation.Up, angularVelocityAroundFrontAxis_Parameter));
+      State.position = Vector3.Transform(State.position, MyMath.MatrixRotationAxisCenter(frontAxis, State.orientation.Up, angularVelocity));
+      State.orientation.Forward = Vector3.Transform(State.orientation.Forward, MyMath.MatrixRotationAxisCenter(Vector3.Zero, State.orientation.Up, angularVelocity));
       State.orientation.Right = Vector3.Cross(State.orientation.Forward, State.orientation.Up);
     }
     /// <summary>
@@ -1373,19 +1373,19 @@ namespace Melradex.Racing
         int cornerIndex = -1;
         // Find the first corner box touching the barrier. The corner index picks the spin
         // direction: front corners (0,1) spin by slip, rear corners spin by bounce size.
-        for (int iii = 0; iii < 4 && !foundCorner; iii++)
+        for (int corner = 0; corner < 4 && !foundCorner; corner++)
         {
-          BoundingBox box = Specs.boundingBoxData.BoxesForCornersAlongZ[iii];
+          BoundingBox box = Specs.boundingBoxData.BoxesForCornersAlongZ[corner];
           Vector3 newCollisionNormal;
           foundCorner = IntersectsBarrier(State.VirtualBarrierPlane, box, Specs.boundingBoxData.OriginalTransform, worldSuspendedNext, out newCollisionNormal);
           if (foundCorner)
-            cornerIndex = iii;
+            cornerIndex = corner;
         }
         if (foundCorner)
         {
           float rotationSense = ((cornerIndex % 2 == 0) ? 1 : -1) * ((cornerIndex < 2) ? -1 : 1);
           State.angularVelocityAroundFrontAxis += rotationSense
-            * (cornerIndex < 2 ? Math.Abs(SideSlipe) * 0.067f : veloOffset.Length());
+            * (cornerIndex < 2 ? Math.Abs(SideSlip) * 0.067f : veloOffset.Length());
         }
         else Utils.DebugOut("!!! Angular Velocity : No Corner FOUND !!!");
 
@@ -1399,7 +1399,7 @@ namespace Melradex.Racing
     }
     public bool IntersectsClosestBarrier_Next(Matrix worldSuspended, out Vector3 collisionNormal)
     {
-      if (State.IndexAreaSpline[0] == -1)
+      if (State.IndexAreaSpline[CarState.IDRear] == -1)
       {
         collisionNormal = Vector3.Zero;
         return false;
@@ -1411,7 +1411,7 @@ namespace Melradex.Racing
     }
     public bool IntersectsClosestBarrier_Current(Matrix worldSuspended, out Vector3 collisionNormal)
     {
-      if (State.IndexAreaSpline[0] == -1)
+      if (State.IndexAreaSpline[CarState.IDRear] == -1)
       {
         collisionNormal = Vector3.Zero;
         return false;
@@ -1443,11 +1443,11 @@ namespace Melradex.Racing
 
       // The barrier plane is moved into the box's local space, so the box test stays axis-aligned.
       // Only a straddling box counts; a box fully behind the plane does not.
-      Matrix coppyMatrix = Matrix.Invert(boxOriginalTransform * worldSuspended);
-      Plane newPlane = Plane.Transform(barrierCollPlane, coppyMatrix);
-      PlaneIntersectionType xintersection = originalBox.Intersects(newPlane);
+      Matrix worldToBoxLocal = Matrix.Invert(boxOriginalTransform * worldSuspended);
+      Plane newPlane = Plane.Transform(barrierCollPlane, worldToBoxLocal);
+      PlaneIntersectionType intersection = originalBox.Intersects(newPlane);
 
-      if (xintersection == PlaneIntersectionType.Intersecting)
+      if (intersection == PlaneIntersectionType.Intersecting)
       {
         collisionNormal = barrierCollPlane.Normal;
         return true;
@@ -1478,14 +1478,12 @@ namespace Melradex.Racing
       State.world *= Matrix.CreateTranslation(State.position);
       State.worldForSuspendedBones = ComputeWorldForSuspendedBones(State.position, State.orientation, State.pitchRollState, Specs.Offset_CenterModel_to_PitchPivot);
 
-      if (RoadTrack.Instance != null && State.IndexAreaSpline[0] >= 0)
+      if (RoadTrack.Instance != null && State.IndexAreaSpline[CarState.IDRear] >= 0)
       {
-        float                ratioCarBz = State.RatioIntoAreaSpline[0];
-
-        CollisionsInfo.areaIndex = State.IndexAreaSpline[0];
-        CollisionsInfo.ratioIntoArea = ratioCarBz;
-        CollisionsInfo.timingArea = State.IndexAreaSpline[3];
-        CollisionsInfo.timingRatio = State.RatioIntoAreaSpline[3];
+        CollisionsInfo.areaIndex = State.IndexAreaSpline[CarState.IDRear];
+        CollisionsInfo.ratioIntoArea = State.RatioIntoAreaSpline[CarState.IDRear];
+        CollisionsInfo.timingArea = State.IndexAreaSpline[CarState.IDTiming];
+        CollisionsInfo.timingRatio = State.RatioIntoAreaSpline[CarState.IDTiming];
 
         // Draft is cleared after each update. The Draft setter keeps only the strongest value set
         // before the next update.
@@ -1536,8 +1534,8 @@ namespace Melradex.Racing
           DisplayData.CurrentUpdate.Wheel.AddCall(transforms[Bones.meshFLWheel.ParentBone.Index] * world);
           DisplayData.CurrentUpdate.Wheel.AddCall(transforms[Bones.meshRLWheel.ParentBone.Index] * world);
           // Right-side wheels reuse the left-side mesh turned 180° about Z.
-          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshFRWheel.ParentBone.Index] * world);
-          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshRRWheel.ParentBone.Index] * world);
+          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshFRWheel.ParentBone.Index] * world);
+          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshRRWheel.ParentBone.Index] * world);
 
           DisplayData.CurrentUpdate.Garniture(Specs.ID).AddCall(transforms[Bones.meshGarniture.ParentBone.Index] * world);
           DisplayData.CurrentUpdate.Suspended(Specs.ID).AddCall(transforms[Bones.meshNotSuspended.ParentBone.Index] * world);
@@ -1548,8 +1546,8 @@ namespace Melradex.Racing
 
           DisplayData.CurrentUpdate.Wheel.AddCall(transforms[Bones.meshFLWheel.ParentBone.Index] * world);
           DisplayData.CurrentUpdate.Wheel.AddCall(transforms[Bones.meshRLWheel.ParentBone.Index] * world);
-          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshFRWheel.ParentBone.Index] * world);
-          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshRRWheel.ParentBone.Index] * world);
+          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshFRWheel.ParentBone.Index] * world);
+          DisplayData.CurrentUpdate.Wheel.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshRRWheel.ParentBone.Index] * world);
 
           DisplayData.CurrentUpdate.Garniture(Specs.ID).AddCall(transforms[Bones.meshGarniture.ParentBone.Index] * world);
           DisplayData.CurrentUpdate.Suspended(Specs.ID).AddCall(transforms[Bones.meshNotSuspended.ParentBone.Index] * world);
@@ -1559,8 +1557,8 @@ namespace Melradex.Racing
           MeshInstance wheelIMesh = DisplayData.CurrentUpdate.IsFarAwayLowPoly[ID] ? DisplayData.CurrentUpdate.WheelLowPoly : DisplayData.CurrentUpdate.Wheel;
           wheelIMesh.AddCall(transforms[Bones.meshFLWheel.ParentBone.Index] * State.world);
           wheelIMesh.AddCall(transforms[Bones.meshRLWheel.ParentBone.Index] * State.world);
-          wheelIMesh.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshFRWheel.ParentBone.Index] * State.world);
-          wheelIMesh.AddCall(Matrix.CreateRotationZ((float)Math.PI) * transforms[Bones.meshRRWheel.ParentBone.Index] * State.world);
+          wheelIMesh.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshFRWheel.ParentBone.Index] * State.world);
+          wheelIMesh.AddCall(Matrix.CreateRotationZ(MathHelper.Pi) * transforms[Bones.meshRRWheel.ParentBone.Index] * State.world);
 
           if (!DisplayData.CurrentUpdate.IsFarAwayLowPoly[ID])
           {
@@ -1627,11 +1625,11 @@ namespace Melradex.Racing
       carEffect.CurrentTechnique.Passes[0].Apply();
       Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(Bones.meshGarniture.MeshParts[0]); // garniture
 
-      for (int iii = 0; iii < 4; iii++)
+      for (int wheelIndex = 0; wheelIndex < 4; wheelIndex++)
       {
-        ModelMesh wheel = Bones.meshesWheel[iii];
+        ModelMesh wheel = Bones.meshesWheel[wheelIndex];
         carEffect.Parameters["World"].SetValue(
-          (iii % 2 == 1 ? Matrix.CreateRotationZ((float)Math.PI) : Matrix.Identity)
+          (wheelIndex % 2 == 1 ? Matrix.CreateRotationZ(MathHelper.Pi) : Matrix.Identity)
           * transforms[wheel.ParentBone.Index] * world);
         carEffect.CurrentTechnique.Passes[0].Apply();
         Drawing3D_V2.DrawModelMeshPart_EffectAlreadyApplied(DisplayData.CurrentDraw.Wheel.mesh.MeshParts[0]); // wheel
@@ -1780,9 +1778,9 @@ namespace Melradex.Racing
     }
 
     private CarNetwork.PlayerInfo RemoteGamerCustomisation;
-    public void SetRemoteGamerCustomisation(CarNetwork.PlayerInfo customistation)
+    public void SetRemoteGamerCustomisation(CarNetwork.PlayerInfo customisation)
     {
-      RemoteGamerCustomisation = customistation;
+      RemoteGamerCustomisation = customisation;
       if (RemoteGamerCustomisation != null)
         BodySolidColor = new SolidTexture(RaceLogic.Instance.SettingPlayerColor().ColorByRatio(RemoteGamerCustomisation.Color));
     }

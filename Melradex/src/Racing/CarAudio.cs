@@ -41,7 +41,7 @@ namespace Melradex.Racing
             // Loads one sound per SFXID, from 0 up to the first undefined value, so the values
             // must stay contiguous from 0 for SFX[(int)id] to match. GreenFlag loads
             // "SFX/greenflag".
-            int I = 0; while (Enum.IsDefined(typeof(SFXID), (SFXID)(I++))) { SFX.Add(MelradexGame.ContentManager.Load<SoundEffect>("SFX/" + ((SFXID)(I - 1)).ToString().ToLower())); }
+            int sfxIndex = 0; while (Enum.IsDefined(typeof(SFXID), (SFXID)(sfxIndex++))) { SFX.Add(MelradexGame.ContentManager.Load<SoundEffect>("SFX/" + ((SFXID)(sfxIndex - 1)).ToString().ToLower())); }
 
             new SFXPlayer();
             Engines = new Audio(MaxEngines, "SFX/engine"); // min one engine per player/loaded car - or else: we have 4 instances, then user does 2 player, sound suddenly cuts - not nice ! [not perfect as it assumes every player with different car with different sounds etc]

@@ -37,12 +37,12 @@ namespace Melradex.Racing
 
         public bool HasMeshLightsRear, HasNotSuspended;
 
-        public CarBones(ModelInstance obj, Model model)
+        public CarBones(ModelInstance modelInstance, Model model)
         {
-            Reset(obj, model);
+            Reset(modelInstance, model);
         }
 
-        public void Reset(ModelInstance obj, Model model)
+        public void Reset(ModelInstance modelInstance, Model model)
         {
             // The rear lights mesh is optional. A failed lookup only clears the flag, and
             // meshLightsRear keeps its value from any earlier Reset.
@@ -70,10 +70,10 @@ namespace Melradex.Racing
             // mesh makes Reset throw.
             meshGarniture = model.Meshes[NameGarniture];
             meshGarnitureLowPoly = model.Meshes[NameGarnitureLowPoly];
-            boneRearLeftWheel = obj.FindBoneIndex(NameRearLeftWheel);
-            boneRearRightWheel = obj.FindBoneIndex(NameRearRightWheel);
-            boneFRWheel = obj.FindBoneIndex(NameFrontRightWheel);
-            boneFLWheel = obj.FindBoneIndex(NameFrontLeftWheel);
+            boneRearLeftWheel = modelInstance.FindBoneIndex(NameRearLeftWheel);
+            boneRearRightWheel = modelInstance.FindBoneIndex(NameRearRightWheel);
+            boneFRWheel = modelInstance.FindBoneIndex(NameFrontRightWheel);
+            boneFLWheel = modelInstance.FindBoneIndex(NameFrontLeftWheel);
 
             meshFLWheel = model.Meshes[NameFrontLeftWheel];
             meshFRWheel = model.Meshes[NameFrontRightWheel];

@@ -17,44 +17,44 @@ namespace Melradex.Racing {
 		/// them, and steering reads the result last.
 		/// </summary>
 		public static void UpdateAll() {
-			CarBot.Dodge.Reset();
+			Dodge.Reset();
 			foreach(Car car in Car.Items) {
-				ref CarBot.CollInfo bot = ref CollInfos[car.ID];
+				ref CollInfo bot = ref CollInfos[car.ID];
 				bot.NotBot = !Menu3DManager.Instance.ModeDemo && !car.IsBot;
-				CarBot.ComputeIdealRacingLine(car);
+				ComputeIdealRacingLine(car);
 			}
 			// No dodging in a rolling start, so cars hold their formation lanes.
 			if(!RaceLogic.Instance.RollingStart) {
 				for(int i = 0; i < Car.Items.Count - 1; i++) {
 					// Car i takes a fresh Dodge slot only if the previous slot got a pair. An
 					// empty slot is reused, so count never exceeds the car count.
-					if(i == 0 || CarBot.Dodge.Current.Distance_CenterA_CornerB >= 0) { CarBot.Dodge.NextCar(); }
+					if(i == 0 || Dodge.Current.Distance_CenterA_CornerB >= 0) { Dodge.NextCar(); }
 					for(int j = i+1; j < Car.Items.Count; j++) {
-						CarBot.ComputeDodging(i, j);
+						ComputeDodging(i, j);
 					}
-					if(CarBot.Dodge.Current.Distance_CenterA_CornerB >= 0) { CarBot.Dodge.RegisterCurrent(); }
+					if(Dodge.Current.Distance_CenterA_CornerB >= 0) { Dodge.RegisterCurrent(); }
 				}
 				for(int i = 0; i < Car.Items.Count; i++) {
 					// Cars not dodging a human ease DodgePlayerOffset back with step 0.005.
-					if(CarBot.CollInfos[i].NotBot || CarBot.CollInfos[i].DodgingPlayer) { continue; }
-					CarBot.CollInfos[i].DodgePlayerOffset = Utils.ScalarDecreaseRangeLinear(CarBot.CollInfos[i].DodgePlayerOffset, 0.005f);
+					if(CollInfos[i].NotBot || CollInfos[i].DodgingPlayer) { continue; }
+					CollInfos[i].DodgePlayerOffset = Utils.ScalarDecreaseRangeLinear(CollInfos[i].DodgePlayerOffset, 0.005f);
 				}
-				CarBot.Dodge.ApplyAll();
+				Dodge.ApplyAll();
 			}
 			foreach(Car car in Car.Items) {
 				// Input is also driven for any car in a network session while a menu is up or the
 				// window is inactive.
 				if(Menu3DManager.Instance.ModeDemo || car.IsBot || (Networking.Utils.SessionOK && (Menu3DManager.Instance.Active || !MelradexGame.Instance.IsActive))) {
-					CarBot.UpdateWantedInput(car);
+					UpdateWantedInput(car);
 				}
 			}
 		}
 		public static void LoadContent() {
 			// Car.Items must be populated first, since every array is sized from it.
-			CollInfos = new CarBot.CollInfo[Car.Items.Count];
-			CarBot.bottomBoxes_A = new Vector3[4];
-			CarBot.cornerColliding_B = new Vector3[4];
-			CarBot.Dodge.LoadContent();
+			CollInfos = new CollInfo[Car.Items.Count];
+			bottomBoxes_A = new Vector3[4];
+			cornerColliding_B = new Vector3[4];
+			Dodge.LoadContent();
 			RandomTorque = new float[Car.Items.Count];
 		}
 		public static void Reset() {
@@ -66,20 +66,20 @@ namespace Melradex.Racing {
 			}
 		}
 		private static void ComputeIdealRacingLine(Car car) {
-			float ratio, ratioLowTop, distToBarrierRatio;
-			int leftIndex;
-			Vector3 orientationRight;
-			car.GetBotInfo(out CollInfos[car.ID].Position, out CollInfos[car.ID].OrientationRight, out orientationRight, out leftIndex, out ratio, out ratioLowTop, out distToBarrierRatio);
-			// Look-ahead in car lengths: 3 at distToBarrierRatio 0, 10 at 1. At 0.5 that is 6.5,
+			float ratio, ratioLowTop, speedRatio;
+			int areaIndex;
+			Vector3 velocity;
+			car.GetBotInfo(out CollInfos[car.ID].Position, out CollInfos[car.ID].OrientationRight, out velocity, out areaIndex, out ratio, out ratioLowTop, out speedRatio);
+			// Look-ahead in car lengths: 3 at speedRatio 0, 10 at 1. At 0.5 that is 6.5,
 			// or 3.9 on track 1 after *0.6.
-			float aheadRatio = MathHelper.Lerp(3, 10, distToBarrierRatio);
+			float aheadRatio = MathHelper.Lerp(3, 10, speedRatio);
 			if(MelradexGame.Id == MelradexGame.ID.Racing2) {
-				aheadRatio = MathHelper.Lerp(0, 10, distToBarrierRatio) * 1.5f;
+				aheadRatio = MathHelper.Lerp(0, 10, speedRatio) * 1.5f;
 			}
 			float angleDiff;
 			Vector3 wantedPosLowPoint, wantedPosTopPoint;
 			if(MelradexGame.Id == MelradexGame.ID.StockCar) {
-				RoadTrack.Instance.GetTrackInfoAheadOfUs(leftIndex, ratio, aheadRatio * Car.MaxLengthOfEveryCar, out wantedPosLowPoint, out wantedPosTopPoint, out angleDiff);
+				RoadTrack.Instance.GetTrackInfoAheadOfUs(areaIndex, ratio, aheadRatio * Car.MaxLengthOfEveryCar, out wantedPosLowPoint, out wantedPosTopPoint, out angleDiff);
 			}
 			else {
 				switch(RoadTrack.TrackIndex) {
@@ -92,7 +92,7 @@ namespace Melradex.Racing {
 				}
 				// The other games have no angle here, so the callback never sees one.
 				angleDiff = 0;
-				RoadTrack.Instance.GetBotRacingLine(leftIndex, ratio, aheadRatio * Car.MaxLengthOfEveryCar, out wantedPosLowPoint, out wantedPosTopPoint);
+				RoadTrack.Instance.GetBotRacingLine(areaIndex, ratio, aheadRatio * Car.MaxLengthOfEveryCar, out wantedPosLowPoint, out wantedPosTopPoint);
 			}
 			float ratio_wanted = 0;
 			if(RaceLogic.Instance.RollingStart) {
@@ -107,13 +107,13 @@ namespace Melradex.Racing {
 			else {
 				ratio_wanted = GameSpecifics.Data.BotRacingLineCallback(angleDiff, car.ID);
 				float offset;
-				ratio_wanted = CarBot.ClampWantedRatio(ratio_wanted, out offset);
+				ratio_wanted = ClampWantedRatio(ratio_wanted, out offset);
 			}
 			CollInfos[car.ID].WantedRatio = ratio_wanted;
 			CollInfos[car.ID].WantedRatio_LowPoint = wantedPosLowPoint;
 			CollInfos[car.ID].WantedRatio_TopPoint = wantedPosTopPoint;
 			CollInfos[car.ID].RatioLowTop = ratioLowTop;
-			CollInfos[car.ID].OrientationDifferenceToBarrier = MyMath.AngleRadSigned_BetweenVectors(orientationRight, RoadTrack.Instance.Tangente(leftIndex, ratio, ratioLowTop < 0.5f), Vector3.Up);
+			CollInfos[car.ID].OrientationDifferenceToBarrier = MyMath.AngleRadSigned_BetweenVectors(velocity, RoadTrack.Instance.Tangente(areaIndex, ratio, ratioLowTop < 0.5f), Vector3.Up);
 			CollInfos[car.ID].AlreadyDodging_SensLeft = null;
 			// 0 at a barrier, 0.5 at mid-track.
 			CollInfos[car.ID].MinDistanceToBarrier = Math.Min(ratioLowTop, 1 - ratioLowTop);
@@ -150,7 +150,7 @@ namespace Melradex.Racing {
 			if(Vector3.Distance(centerA, centerB) > (CarA.Specs.BoundingSphereRadius + CarB.Specs.BoundingSphereRadius) * 2) { return; }
 			bool sensLeft;
 			float distanceLateral, distanceLongitudinal, dCenterA_CornerB;
-			CarBot.ComputeOrthoDistances(CarA, CarB, out sensLeft, out distanceLateral, out distanceLongitudinal, out dCenterA_CornerB);
+			ComputeOrthoDistances(CarA, CarB, out sensLeft, out distanceLateral, out distanceLongitudinal, out dCenterA_CornerB);
 			bool hitSomeoneNormal = !CarA.IsBot || !CarB.IsBot;
 			float distanceLongitudinalMax = hitSomeoneNormal ? 1.6f : 1.9f;
 			float distanceLateralMax = hitSomeoneNormal ? 0.2f : 0.2f;
@@ -161,11 +161,11 @@ namespace Melradex.Racing {
 				return;
 			}
 			// Only the closest pair per slot is kept. A distance of -1 marks an empty slot.
-			if(CarBot.Dodge.Current.Distance_CenterA_CornerB >= 0 && CarBot.Dodge.Current.Distance_CenterA_CornerB < dCenterA_CornerB) { return; }
+			if(Dodge.Current.Distance_CenterA_CornerB >= 0 && Dodge.Current.Distance_CenterA_CornerB < dCenterA_CornerB) { return; }
 			// see how much they should dodge
 			float halfOfTwoWidths = (CarA.Specs.Width/2 + CarB.Specs.Width/2)/2;
 			float minDistanceToBarrier = Math.Min(CollInfos[carA].MinDistanceToBarrier, CollInfos[carB].MinDistanceToBarrier);
-			CarBot.Dodge.Current.Set(carA, carB, sensLeft, halfOfTwoWidths, minDistanceToBarrier, distanceLateralRatio, distanceLongitudinalRatio, dCenterA_CornerB);
+			Dodge.Current.Set(carA, carB, sensLeft, halfOfTwoWidths, minDistanceToBarrier, distanceLateralRatio, distanceLongitudinalRatio, dCenterA_CornerB);
 			// DodgingPlayer stops the decay of DodgePlayerOffset for this frame.
 			if(!CarA.IsBot) { CollInfos[carB].DodgingPlayer = true; }
 			if(!CarB.IsBot) { CollInfos[carA].DodgingPlayer = true; }
@@ -183,12 +183,12 @@ namespace Melradex.Racing {
 			private static int count;
 			private static Dodge[] Dodges;
 			private static List<Dodge> DodgesSorted;
-			public void Set(int a, int b, bool s, float h, float m, float dLatR, float dLongR, float d_CenterA_CornerB) {
-				this.carA = a;
-				this.carB = b;
-				this.sens = s;
-				this.halfOfTwoWidths = h;
-				this.MinDistanceToBarrier = m;
+			public void Set(int carA, int carB, bool sensLeft, float halfOfTwoWidths, float minDistanceToBarrier, float dLatR, float dLongR, float d_CenterA_CornerB) {
+				this.carA = carA;
+				this.carB = carB;
+				this.sens = sensLeft;
+				this.halfOfTwoWidths = halfOfTwoWidths;
+				this.MinDistanceToBarrier = minDistanceToBarrier;
 				this.DistanceLateralRatio = dLatR;
 				this.DistanceLongitudinalRatio = dLongR;
 				this.Distance_CenterA_CornerB = d_CenterA_CornerB;
@@ -196,38 +196,38 @@ namespace Melradex.Racing {
 			private void Apply() {
 				// Both are steered by code, so they move to opposite sides. A car already dodging
 				// the other way returns a push that shifts its partner further.
-				if(!CarBot.CollInfos[carA].NotBot && !CarBot.CollInfos[carB].NotBot) {
-					float offsetA = CarBot.CollInfos[carA].Dodge(this.sens, this.halfOfTwoWidths);
-					float offsetB = CarBot.CollInfos[carB].Dodge(!this.sens, this.halfOfTwoWidths);
-					if(Math.Abs(offsetA) > 0) { CarBot.CollInfos[carB].DodgeMore(offsetA); }
-					if(Math.Abs(offsetB) > 0) { CarBot.CollInfos[carA].DodgeMore(offsetB); }
+				if(!CollInfos[carA].NotBot && !CollInfos[carB].NotBot) {
+					float offsetA = CollInfos[carA].Dodge(this.sens, this.halfOfTwoWidths);
+					float offsetB = CollInfos[carB].Dodge(!this.sens, this.halfOfTwoWidths);
+					if(Math.Abs(offsetA) > 0) { CollInfos[carB].DodgeMore(offsetA); }
+					if(Math.Abs(offsetB) > 0) { CollInfos[carA].DodgeMore(offsetB); }
 				}
 				else {
 					// Here at least one car has NotBot set. The offset goes to the car whose
 					// NotBot is false, and only when the NotBot car is on the dodge side.
-					int botIndex = CarBot.CollInfos[carA].NotBot ? carA : CarBot.CollInfos[carB].NotBot ? carB : -1;
-					int playerIndex = !CarBot.CollInfos[carA].NotBot ? carA : !CarBot.CollInfos[carB].NotBot ? carB : -1;
+					int botIndex = CollInfos[carA].NotBot ? carA : CollInfos[carB].NotBot ? carB : -1;
+					int playerIndex = !CollInfos[carA].NotBot ? carA : !CollInfos[carB].NotBot ? carB : -1;
 					if(botIndex != -1 && playerIndex != -1) {
 						bool sensLeft = botIndex == carA ? !this.sens : this.sens;
-						bool playerOnTheLeft = Vector3.Dot(Vector3.Cross(CarBot.CollInfos[playerIndex].OrientationRight * -1, Vector3.Up), CarBot.CollInfos[botIndex].OrientationRight) < 0;
+						bool playerOnTheLeft = Vector3.Dot(Vector3.Cross(CollInfos[playerIndex].OrientationRight * -1, Vector3.Up), CollInfos[botIndex].OrientationRight) < 0;
 						if(playerOnTheLeft != sensLeft) { return; }
-						float angleDiff = MyMath.AngleRadUnsigned_BetweenVectors(CarBot.CollInfos[botIndex].OrientationRight, CarBot.CollInfos[playerIndex].OrientationRight)/MathHelper.Pi;
+						float angleDiff = MyMath.AngleRadUnsigned_BetweenVectors(CollInfos[botIndex].OrientationRight, CollInfos[playerIndex].OrientationRight)/MathHelper.Pi;
 						float offsetRight = 1 - this.DistanceLateralRatio;
 						// Distance to WantedPos is divided by 2 and clamped, so 2 units or more
 						// gives full effect.
-						float distanceClosenessRatio = Utils.clampRatio(Vector3.Distance(CarBot.CollInfos[playerIndex].Position, CarBot.CollInfos[playerIndex].WantedPos) / 2);
+						float distanceClosenessRatio = Utils.clampRatio(Vector3.Distance(CollInfos[playerIndex].Position, CollInfos[playerIndex].WantedPos) / 2);
 						float OFFSET_MAX_INFLUENCE = 0.15f;
 						angleDiff = Math.Sign(angleDiff) * MyMath.SqrtN(Math.Abs(angleDiff), 1);
-						CarBot.CollInfos[playerIndex].DodgePlayerOffset += (sensLeft ? 1 : -1) * angleDiff * offsetRight * distanceClosenessRatio * OFFSET_MAX_INFLUENCE;
+						CollInfos[playerIndex].DodgePlayerOffset += (sensLeft ? 1 : -1) * angleDiff * offsetRight * distanceClosenessRatio * OFFSET_MAX_INFLUENCE;
 					}
 				}
 			}
 			public static void LoadContent() {
-				CarBot.Dodge.Dodges = new Dodge[Car.Items.Count];
+				Dodges = new Dodge[Car.Items.Count];
 				for(int i = 0; i < Dodges.Length; i++) {
 					Dodges[i] = new Dodge();
 				}
-				DodgesSorted = new List<CarBot.Dodge>();
+				DodgesSorted = new List<Dodge>();
 			}
 			public static void Reset() {
 				count = 0;
@@ -241,7 +241,7 @@ namespace Melradex.Racing {
 				// Pairs where neither car has NotBot set are kept in ascending
 				// MinDistanceToBarrier order, so the tightest pairs apply first. Other pairs go to
 				// the front.
-				if(!CarBot.CollInfos[Dodge.Current.carA].NotBot && !CarBot.CollInfos[Dodge.Current.carB].NotBot) {
+				if(!CollInfos[Dodge.Current.carA].NotBot && !CollInfos[Dodge.Current.carB].NotBot) {
 					while(i < DodgesSorted.Count && DodgesSorted[i].MinDistanceToBarrier < Dodge.Current.MinDistanceToBarrier) {
 						i++;
 					}
@@ -262,15 +262,15 @@ namespace Melradex.Racing {
 		/// must not overlap.
 		/// </summary>
 		private static void ComputeOrthoDistances(Car CarA, Car CarB, out bool sensLeft, out float distanceLateral, out float distanceLongitudinal, out float distanceCenterCorner) {
-			CarA.ComputeBottomBoxVertices(CarBot.bottomBoxes_A);
-			CarB.ComputeCornerColliding(CarBot.cornerColliding_B);
+			CarA.ComputeBottomBoxVertices(bottomBoxes_A);
+			CarB.ComputeCornerColliding(cornerColliding_B);
 			float dMin = -1, dOrthoMin = -1, dLongitudinalMin = -1, dCenterCorner = -1, CarALength = CarA.Specs.Length, CarAWidth = CarA.Specs.Width;
 			bool sLeft = false;
 			for(int i = 0; i < 4; i++) {
-				Vector3 vA = CarBot.bottomBoxes_A[2] - CarBot.bottomBoxes_A[1];
-				Vector3 vB = CarBot.bottomBoxes_A[0] - CarBot.bottomBoxes_A[1];
-				Vector3 center = (CarBot.bottomBoxes_A[0] + CarBot.bottomBoxes_A[1] + CarBot.bottomBoxes_A[2] + CarBot.bottomBoxes_A[3]) / 4;
-				Vector3 vAB = CarBot.cornerColliding_B[i] - center;
+				Vector3 vA = bottomBoxes_A[2] - bottomBoxes_A[1];
+				Vector3 vB = bottomBoxes_A[0] - bottomBoxes_A[1];
+				Vector3 center = (bottomBoxes_A[0] + bottomBoxes_A[1] + bottomBoxes_A[2] + bottomBoxes_A[3]) / 4;
+				Vector3 vAB = cornerColliding_B[i] - center;
 				float dist = vAB.Length();
 				float dot = Vector3.Dot(vAB, vB/2f);
 				float dotLongitudinal = Vector3.Dot(vAB, vA/2f);
@@ -292,26 +292,26 @@ namespace Melradex.Racing {
 			distanceCenterCorner = dCenterCorner;
 		}
 		private static void UpdateWantedInput(Car car) {
-			float throttle = 0, brakes = 0, torque = 0;
+			float throttle = 0, brakes = 0, steer = 0;
 			// StockCar cars that finished their laps cruise at 0.1. PlayerCar0, when steered here
 			// outside demo mode, gets 0.6.
 			throttle = MelradexGame.Id == MelradexGame.ID.StockCar && car.FinishedRacingLaps && !Menu3DManager.Instance.ModeDemo ? 0.1f : 1;
 			if(car.ID == Car.PlayerCar0.ID && !Menu3DManager.Instance.ModeDemo) {
 				throttle = 0.6f;
 			}
-			Vector3 p = CarBot.CollInfos[car.ID].WantedPos;
-			float rot = Vector3.Dot(Vector3.Normalize(p - CarBot.CollInfos[car.ID].Position), CarBot.CollInfos[car.ID].OrientationRight);
+			Vector3 wantedPos = CollInfos[car.ID].WantedPos;
+			float rot = Vector3.Dot(Vector3.Normalize(wantedPos - CollInfos[car.ID].Position), CollInfos[car.ID].OrientationRight);
 			float rot_sgn = (float)Math.Sign(rot) * (float)Math.Abs(Math.Asin(rot));
-			rot_sgn = rot_sgn / (float)(Math.PI/2);
+			rot_sgn = rot_sgn / MathHelper.PiOver2;
 			// Steering saturates once the heading error reaches 90/7, about 12.9 degrees, or about
 			// 5.1 degrees after the 2.5 factor.
-			torque = 7 * rot_sgn;
+			steer = 7 * rot_sgn;
 			if(MelradexGame.Id != MelradexGame.ID.StockCar) {
-				torque *= 2.5f;
+				steer *= 2.5f;
 			}
 			car.WantedInput.Throttle = Utils.clampRatio(throttle);
 			car.WantedInput.Brakes = Utils.clampRatio(brakes);
-			car.WantedInput.Steer = MathHelper.Clamp(torque, -1, 1);
+			car.WantedInput.Steer = MathHelper.Clamp(steer, -1, 1);
 			car.WantedInput.SteerDigital = 0;
 		}
 		private static Vector3[] bottomBoxes_A;
@@ -345,7 +345,7 @@ namespace Melradex.Racing {
 				this.AlreadyDodging_SensLeft = sensLeft;
 				this.WantedRatio += offset;
 				float newOffset;
-				this.WantedRatio = CarBot.ClampWantedRatio(this.WantedRatio, out newOffset);
+				this.WantedRatio = ClampWantedRatio(this.WantedRatio, out newOffset);
 				return newOffset;
 			}
 			public void DodgeMore(float additionalRatio) { this.WantedRatio += additionalRatio; }

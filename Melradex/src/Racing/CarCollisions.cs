@@ -43,7 +43,7 @@ namespace Melradex.Racing
             }
             else
             {
-                throw new System.InvalidOperationException(); // Two instances - Not supposed to happen yet
+                throw new InvalidOperationException(); // Two instances - Not supposed to happen yet
             }
 
             carA_BottomBoxVertices = new Vector3[4];
@@ -142,14 +142,14 @@ namespace Melradex.Racing
         int CheckAndApply_These2CloseCars(int carA, Vector3 carACenter, int carB, Vector3 carBCenter)
         {
             // Compute box corners (3D box)
-            Vector3 Carb2_Location;
-            Car.Items[carA].ComputeBoxVertices(carA_BottomBoxVertices, carA_CornerCollidingVertices, out Carb2_Location);
-            Vector3 Car2_Location;
-            Car.Items[carB].ComputeBoxVertices(carB_BottomBoxVertices, carB_CornerCollidingVertices, out Car2_Location);
+            Vector3 carAUp;
+            Car.Items[carA].ComputeBoxVertices(carA_BottomBoxVertices, carA_CornerCollidingVertices, out carAUp);
+            Vector3 carBUp;
+            Car.Items[carB].ComputeBoxVertices(carB_BottomBoxVertices, carB_CornerCollidingVertices, out carBUp);
 
             // Check for collision (cars can only collide on their corners) - note: never perfect (could superpose segments)
             float LowestDistance = -1;
-            int MostCollinearCornerIndex = -1;
+            int closestCornerIndex = -1;
             // Indices 0-3 test car A's corners in B's box, 4-7 test B's corners in A's box. The
             // kept corner is the inside one nearest the other car's center.
             for (int Test = 0; Test < 8; Test++) // 2 cars tested
@@ -165,18 +165,18 @@ namespace Melradex.Racing
                     float TestDistance = Vector3.Distance(SupposedCollidingCorner, IsCarA ? carBCenter : carACenter);
                     // The -1 check lets the first hit set the starting value, since LowestDistance
                     // starts at -1.
-                    if (MostCollinearCornerIndex == -1 || TestDistance < LowestDistance)
+                    if (closestCornerIndex == -1 || TestDistance < LowestDistance)
                     {
-                        MostCollinearCornerIndex = Test;
+                        closestCornerIndex = Test;
                         LowestDistance = TestDistance;
                     }
                 }
             }
 
 
-            if (MostCollinearCornerIndex != -1)
+            if (closestCornerIndex != -1)
             {
-                bool IsCarA = MostCollinearCornerIndex < 4;
+                bool IsCarA = closestCornerIndex < 4;
                 // Then this is our collision, we repair it in several steps:
                 // A - find which edge is being overlapped if any (find a plane containing "edge+bodyBox delta" vector that is intersected by the "bodyCenter->collisionPoint between bodies" ray)
                 // B - compute the normal vector of that edge
@@ -186,14 +186,14 @@ namespace Melradex.Racing
                 Car car2 = Car.Items[IsCarA ? carB : carA];
 
                 // Ray going from car2 that intersects with the collision vertex that is on car1
-                Vector3 C1 = (IsCarA ? carA_CornerCollidingVertices : carB_CornerCollidingVertices)[MostCollinearCornerIndex % 4];
+                Vector3 C1 = (IsCarA ? carA_CornerCollidingVertices : carB_CornerCollidingVertices)[closestCornerIndex % 4];
                 // C2 is the corner diagonally opposite C1, so the ray crosses car1 and ends at the
                 // colliding corner.
-                Vector3 C2 = (IsCarA ? carA_CornerCollidingVertices : carB_CornerCollidingVertices)[(MostCollinearCornerIndex + 2) % 4];// Bottom box rear corners are opposites
+                Vector3 C2 = (IsCarA ? carA_CornerCollidingVertices : carB_CornerCollidingVertices)[(closestCornerIndex + 2) % 4];// Bottom box rear corners are opposites
 
-                Vector3 Car1CollidingCorner_BodyNormal = IsCarA ? Car2_Location : Carb2_Location;
+                Vector3 car2Up = IsCarA ? carBUp : carAUp;
                 Vector3[] Car2BottomBoxCorners = IsCarA ? carB_BottomBoxVertices : carA_BottomBoxVertices;
-                Vector3? planeNormalIntersectingRay = null, intersectVerticeRemoved_WayToReturn = null;
+                Vector3? planeNormalIntersectingRay = null, pushBackOffset = null;
                 Ray rayComingFromCar2ToCollideWithCar1 = new Ray(C2, Vector3.Normalize(C1 - C2));
                 float CarBodyBoxLength = Vector3.Distance(C1, C2);
 
@@ -206,7 +206,7 @@ namespace Melradex.Racing
                     {
                         // This is the side plane through edge P to P+1 of car2's bottom box, also
                         // containing that edge point shifted by car2's axis vector.
-                        Plane CollidingPlane = new Plane(Car2BottomBoxCorners[P], Car2BottomBoxCorners[P] + Car1CollidingCorner_BodyNormal, Car2BottomBoxCorners[(P + 1) % 4]);
+                        Plane CollidingPlane = new Plane(Car2BottomBoxCorners[P], Car2BottomBoxCorners[P] + car2Up, Car2BottomBoxCorners[(P + 1) % 4]);
                         float? RayLengthUntilIntersection = rayComingFromCar2ToCollideWithCar1.Intersects(CollidingPlane);
                         if (RayLengthUntilIntersection.HasValue
                             && RayLengthUntilIntersection < CarBodyBoxLength // Require the point to be touching the segment
@@ -218,7 +218,7 @@ namespace Melradex.Racing
                             // Push back along the ray by the part of the diagonal beyond the face,
                             // times 1.0001 so the corner ends just outside. With a diagonal of 5
                             // and a hit at 4.6, the offset is 0.40004 backwards.
-                            intersectVerticeRemoved_WayToReturn = rayComingFromCar2ToCollideWithCar1.Direction * (CarBodyBoxLength - RayLengthUntilIntersection) * -1 * 1.0001f;
+                            pushBackOffset = rayComingFromCar2ToCollideWithCar1.Direction * (CarBodyBoxLength - RayLengthUntilIntersection) * -1 * 1.0001f;
                         }
                     }
                 }
@@ -235,8 +235,8 @@ namespace Melradex.Racing
                 Car.GetVelocitiesOf(car1.ID, car2.ID, out Vector3 VelocityA, out Vector3 VelocityB);
                 Vector3 PA = IsCarA ? carACenter : carBCenter;
                 Vector3 PB = IsCarA ? carBCenter : carACenter;
-                Vector3 CarAYAxis = IsCarA ? Carb2_Location : Car2_Location;
-                Vector3 CarBYAxis = IsCarA ? Car2_Location : Carb2_Location;
+                Vector3 CarAYAxis = IsCarA ? carAUp : carBUp;
+                Vector3 CarBYAxis = IsCarA ? carBUp : carAUp;
                 Vector3 CarAVectorCoordinatesCalculation = C1 - PA;
                 // The contact arm from the car center is turned a quarter turn about the car's
                 // axis, then dotted with the impulse and scaled by 500 below.
@@ -249,11 +249,11 @@ namespace Melradex.Racing
                 float ImpulseMagnitude = Vector3.Dot(-0.5f * ActualVelocityForBoth, N) / Vector3.Dot(N, N * 2);
 
                 float QuickIngameFactor = 500;
-                float ImpulseMagnitude2 = QuickIngameFactor * Vector3.Dot(CarAVector, ImpulseMagnitude * N);
-                float ImpulseMagnitude3 = QuickIngameFactor * Vector3.Dot(CarBVector, ImpulseMagnitude * N);
+                float angularImpulseA = QuickIngameFactor * Vector3.Dot(CarAVector, ImpulseMagnitude * N);
+                float angularImpulseB = QuickIngameFactor * Vector3.Dot(CarBVector, ImpulseMagnitude * N);
 
                 float QuickIngameFactor_Pos = 1;
-                Car.ApplyImpulses_AndOffsetCarA(car1.ID, car2.ID, intersectVerticeRemoved_WayToReturn.Value, N * ImpulseMagnitude * QuickIngameFactor_Pos, ImpulseMagnitude2, ImpulseMagnitude3);
+                Car.ApplyImpulses_AndOffsetCarA(car1.ID, car2.ID, pushBackOffset.Value, N * ImpulseMagnitude * QuickIngameFactor_Pos, angularImpulseA, angularImpulseB);
 
 
                 if (carA == Car.PlayerCarIDs.X || carB == Car.PlayerCarIDs.X)
@@ -274,18 +274,18 @@ namespace Melradex.Racing
         // should help distinguish the desired face on lookup
         bool QuickTest_CarContainsVertex(Vector3[] bottomBoxVertices, Vector3 collidingCornerVertex, int car2ID)
         {
-            Vector3 Delta3D = bottomBoxVertices[2] - bottomBoxVertices[1];
-            Vector3 Delta4D = bottomBoxVertices[0] - bottomBoxVertices[1];
+            Vector3 lengthEdge = bottomBoxVertices[2] - bottomBoxVertices[1];
+            Vector3 widthEdge = bottomBoxVertices[0] - bottomBoxVertices[1];
             Vector3 Car1CornerRelativeToCar2 = collidingCornerVertex - bottomBoxVertices[1];
 
             // Corner 1 is the origin. Along an edge of length L, a point inside has a dot product
             // from 0 to L², so an edge 4 long gives 0 to 16. Height is ignored, and points exactly
             // on an edge count as outside.
-            float RatioXYZ = Vector3.Dot(Car1CornerRelativeToCar2, Delta3D);
-            float RatioXYZ2 = Vector3.Dot(Car1CornerRelativeToCar2, Delta4D);
+            float dotAlongLength = Vector3.Dot(Car1CornerRelativeToCar2, lengthEdge);
+            float dotAlongWidth = Vector3.Dot(Car1CornerRelativeToCar2, widthEdge);
 
-            bool QuickTest = RatioXYZ > 0 && RatioXYZ < Car.Items[car2ID].Specs.LengthPower2
-                          && RatioXYZ2 > 0 && RatioXYZ2 < Car.Items[car2ID].Specs.WidthPower2;
+            bool QuickTest = dotAlongLength > 0 && dotAlongLength < Car.Items[car2ID].Specs.LengthPower2
+                          && dotAlongWidth > 0 && dotAlongWidth < Car.Items[car2ID].Specs.WidthPower2;
             return QuickTest;
         }
     }

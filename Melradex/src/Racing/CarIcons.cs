@@ -30,7 +30,7 @@ namespace Melradex.Racing
         RenderTarget2D render;
 
         RenderTarget2D renderPlayer;
-        RenderTarget2D renderPlayerTMP;
+        RenderTarget2D renderPlayerUnoutlined;
 
         public bool DeferredRender = true;
 
@@ -64,7 +64,7 @@ namespace Melradex.Racing
 
             render = Drawing3D_V2.NewRenderTarget(w, h);
             renderPlayer = Drawing3D_V2.NewRenderTarget(carSize.X, carSize.Y);
-            renderPlayerTMP = Drawing3D_V2.NewRenderTarget(carSize.X, carSize.Y);
+            renderPlayerUnoutlined = Drawing3D_V2.NewRenderTarget(carSize.X, carSize.Y);
 
             proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), (float)carSize.X/(float)carSize.Y, 0.01f, 500 * 0.001f);
             view = Matrix.CreateLookAt(Vector3.Backward * 95 * 0.001f, Vector3.Zero, Vector3.Up);
@@ -99,7 +99,7 @@ namespace Melradex.Racing
             {
                 if(!CarNumber.Ready)
                     return;
-                SetRender(renderPlayerTMP);
+                SetRender(renderPlayerUnoutlined);
                 {
                     if (Monster.Car.Instance != null)
                         Monster.Car.Instance.DrawIcon(Technique, world, view, proj);
@@ -116,10 +116,10 @@ namespace Melradex.Racing
                     for (int j = -2; j <= 2; j++)
                     {
                         if (!(i==j && i == 0))
-                            MelradexGame.Draw2D.SpriteBatch.Draw(renderPlayerTMP, new Vector2(i, j), Color.Black);
+                            MelradexGame.Draw2D.SpriteBatch.Draw(renderPlayerUnoutlined, new Vector2(i, j), Color.Black);
                     }
                 }
-                MelradexGame.Draw2D.SpriteBatch.Draw(renderPlayerTMP, Vector2.Zero, Color.White);
+                MelradexGame.Draw2D.SpriteBatch.Draw(renderPlayerUnoutlined, Vector2.Zero, Color.White);
                 MelradexGame.Draw2D.SpriteBatch.End();
 
 

@@ -148,12 +148,12 @@ namespace Melradex.Racing
             try
             {
                 packetWriter.Write((byte)PacketTypes.GameplayData);
-                Vector3 carPosition, carDirection, carAngularBalance, carVelocity;
-                Car.PlayerCar0.GetNetworkInfo(out carPosition, out carDirection, out carAngularBalance, out carVelocity);
+                Vector3 carPosition, carVelocity, carForward, carUp;
+                Car.PlayerCar0.GetNetworkInfo(out carPosition, out carVelocity, out carForward, out carUp);
                 packetWriter.Write(carPosition);
-                packetWriter.Write(carDirection);
-                packetWriter.Write(carAngularBalance);
                 packetWriter.Write(carVelocity);
+                packetWriter.Write(carForward);
+                packetWriter.Write(carUp);
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Steer);
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Throttle);
                 packetWriter.Write(Car.PlayerCar0.WantedInput.Brakes);

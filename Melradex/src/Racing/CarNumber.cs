@@ -27,7 +27,7 @@ namespace Melradex.Racing
         public static readonly Point Size = new Point(121, 56);
         public static Texture2D[] Textures;
         static PreRenderTargetOnce[] Renders;
-        static int drawns = 0;
+        static int drawnCount = 0;
         #endregion
 
         #region Methods
@@ -37,7 +37,7 @@ namespace Melradex.Racing
           // Reset so that loading again renumbers the plates from 0 and waits for all of them to
           // be drawn before Ready returns true.
           ready = false;
-          drawns = 0;
+          drawnCount = 0;
           Renders = new PreRenderTargetOnce[100];
           Textures = new Texture2D[Renders.Length];
           for (int i=0;i<Renders.Length;i++)
@@ -54,7 +54,7 @@ namespace Melradex.Racing
           string str;
           // The number drawn comes from a call counter, not from the array index. Each plate
           // therefore shows the count of callbacks that ran before it.
-          int id_count = drawns++;
+          int id_count = drawnCount++;
           str = id_count.ToString("0");
           MelradexGame.Draw2D.SpriteBatch.Begin();
           MelradexGame.Draw2D.DrawStringOutlined(str, MelradexGame.Draw2D.FontTitle,
@@ -63,7 +63,7 @@ namespace Melradex.Racing
             , Color.White, 1, 2);
           MelradexGame.Draw2D.SpriteBatch.End();
           // Ready turns true only after every render target has drawn once.
-          if (drawns == Renders.Length)
+          if (drawnCount == Renders.Length)
             ready = true;
         }
 

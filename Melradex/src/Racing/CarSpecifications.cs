@@ -103,16 +103,16 @@ namespace Melradex.Racing
       //BodyHalfHeight is needed in some Pitch calculations
       BoundingSphereRadius = Vector3.Transform(Vector3.UnitX * meshMainBody.BoundingSphere.Radius,
         meshMainBody.ParentBone.Transform).Length();
-      Vector3 rlltr = m.Meshes[CarBones.NameRearLeftWheel].BoundingSphere.Center;
-      Vector3 rlih = Vector3.Transform(rlltr, m.Meshes[CarBones.NameRearLeftWheel].ParentBone.Transform);
+      Vector3 rearLeftCenter = m.Meshes[CarBones.NameRearLeftWheel].BoundingSphere.Center;
+      Vector3 rearLeftWheelPos = Vector3.Transform(rearLeftCenter, m.Meshes[CarBones.NameRearLeftWheel].ParentBone.Transform);
       //from transform
-      Vector3 fllth = m.Meshes[CarBones.NameFrontLeftWheel].BoundingSphere.Center;
-      Vector3 fllm = Vector3.Transform(fllth, 
+      Vector3 frontLeftCenter = m.Meshes[CarBones.NameFrontLeftWheel].BoundingSphere.Center;
+      Vector3 frontLeftWheelPos = Vector3.Transform(frontLeftCenter, 
         m.Meshes[CarBones.NameFrontLeftWheel].ParentBone.Transform);
 
       // X holds the front lateral wheel offset and Y the rear one, both positive.
       Offset_Lateral_Wheel = new Vector2(
-           Math.Abs(fllm.Z), Math.Abs(rlih.Z)
+           Math.Abs(frontLeftWheelPos.Z), Math.Abs(rearLeftWheelPos.Z)
       );
 
       //set mesh bones transform to Z axis instead of X axis up

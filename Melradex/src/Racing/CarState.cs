@@ -60,12 +60,12 @@ namespace Melradex.Racing
         /// <summary>
         /// You can get rid of these but maintains compatibility with an earlier version
         /// </summary>
-        public float DamperStrengh { get { return Math.Abs(pitchRollState.X) * MathHelper.Lerp(0.5f, 1, Math.Abs(forcePitch)); } }
+        public float DamperStrength { get { return Math.Abs(pitchRollState.X) * MathHelper.Lerp(0.5f, 1, Math.Abs(forcePitch)); } }
         /// <summary>
         /// Like the damper value above: the magnitude of the state is scaled from half at zero
         /// force to full at force 1. For example, a state of 0.4 with force 0.5 gives 0.3.
         /// </summary>
-        public float RollBarStrengh { get { return Math.Abs(pitchRollState.Y) * MathHelper.Lerp(0.5f, 1, Math.Abs(forceRoll)); } }
+        public float RollBarStrength { get { return Math.Abs(pitchRollState.Y) * MathHelper.Lerp(0.5f, 1, Math.Abs(forceRoll)); } }
 
         public float WheelTurnRotation { get { return realSteer; } }
         public float SteeringWheelTurnRotation { get { return realSteer; } }
