@@ -100,11 +100,11 @@ namespace Melradex.Racing.Monster
                 Matrix translateCenter = Matrix.CreateTranslation(neckBoneTransform.Y * Vector3.Down + 0.15f * Vector3.Down);
 
                 // Pitch is offset by -9 degrees, so at GForces.X 0 the avatar still leans.
-                Matrix rotate_Y = MyMath.MatrixRotationAxisCenter(0.5f * Vector3.Down, Vector3.Right, GForces.X - MathHelper.ToRadians(9));
-                Matrix rotate_Z = MyMath.MatrixRotationAxisCenter(0.5f * Vector3.Down, Vector3.Forward, RotationLateral);
+                Matrix rotatePitch = MyMath.MatrixRotationAxisCenter(0.5f * Vector3.Down, Vector3.Right, GForces.X - MathHelper.ToRadians(9));
+                Matrix rotateRoll = MyMath.MatrixRotationAxisCenter(0.5f * Vector3.Down, Vector3.Forward, RotationLateral);
 
                 // XNA applies the leftmost matrix first: lift to the neck, then pitch, then roll.
-                AvatarCrowd.PlayerRenderSafe.World = translateCenter * rotate_Y * rotate_Z;
+                AvatarCrowd.PlayerRenderSafe.World = translateCenter * rotatePitch * rotateRoll;
                 
                 AvatarCrowd.PlayerRenderSafe.View = view;
                 AvatarCrowd.PlayerRenderSafe.Projection = proj;
@@ -153,18 +153,18 @@ namespace Melradex.Racing.Monster
 
             // 300x300 panel at x 80, y 700. The left panel slides from -300 to 80. The right one
             // slides from the viewport width to width-380, e.g. 1280 to 900.
-            Rectangle sourceRectangle = new Rectangle(80, 700, 300, 300);
+            Rectangle destinationRectangle = new Rectangle(80, 700, 300, 300);
 
             if (transitionLeft.Transition > 0)
             {
-                sourceRectangle.X = (int)MathHelper.SmoothStep(-sourceRectangle.Width, sourceRectangle.X, transitionLeft.Transition);
-                MelradexGame.Draw2D.SpriteBatch.Draw(Instance.Texture, sourceRectangle, Color.White);
+                destinationRectangle.X = (int)MathHelper.SmoothStep(-destinationRectangle.Width, destinationRectangle.X, transitionLeft.Transition);
+                MelradexGame.Draw2D.SpriteBatch.Draw(Instance.Texture, destinationRectangle, Color.White);
             }
             else if (transitionRight.Transition > 0)
             {
                 Viewport viewport = MelradexGame.Draw2D.Device.Viewport;
-                sourceRectangle.X = (int)MathHelper.SmoothStep(viewport.Width, MelradexGame.Draw2D.Device.Viewport.Width - sourceRectangle.Width - sourceRectangle.X, transitionRight.Transition);
-                MelradexGame.Draw2D.SpriteBatch.Draw(Instance.Texture, sourceRectangle, Color.White);
+                destinationRectangle.X = (int)MathHelper.SmoothStep(viewport.Width, MelradexGame.Draw2D.Device.Viewport.Width - destinationRectangle.Width - destinationRectangle.X, transitionRight.Transition);
+                MelradexGame.Draw2D.SpriteBatch.Draw(Instance.Texture, destinationRectangle, Color.White);
             }
 
             if (MelradexGame.UpdateGameplay)

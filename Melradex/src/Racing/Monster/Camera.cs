@@ -92,11 +92,11 @@ namespace Melradex.Racing.Monster
       // the truck's Up.Y, and it drops to 0 when the truck is upside down.
       pos =
         (Car.Instance.PositionOfCameraFocus
-        + Car.Instance.WheelDirectionOrtho * Car.Instance.TotalHeight / 2 * (float)Car.Instance.sens.SignedFactor
+        + Car.Instance.WheelDirectionOrtho * Car.Instance.TotalHeight / 2 * Car.Instance.sens.SignedFactor
         + Vector3.Right * 12
         + Vector3.Right * (Car.Instance.Spawning ? 0 : MathHelper.Lerp(0, 16, Utils.SmoothStep(fVelo)))
         + Vector3.Up * (Car.Instance.Spawning ? 0 : MathHelper.Lerp(1, 7, fVelo))
-        * (float)Math.Max(0, Car.Instance.FinalTransform.Up.Y)
+        * Math.Max(0, Car.Instance.FinalTransform.Up.Y)
         );
 
       if(meanVeloXYZ != Vector3.Zero && !Car.Instance.Spawning)

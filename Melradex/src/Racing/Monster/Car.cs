@@ -23,7 +23,7 @@ namespace Melradex.Racing.Monster
         public static readonly float MaxThrust = 0.02f;
         public static readonly float MaxBrakes = 0.0175f;
         public static readonly float FrictionAsFactorOfMaxBrakes = 0.0125f;
-        public static readonly float MaxDamper = 1.0f / Car.MaxThrust * 0.00006f;
+        public static readonly float MaxDamper = 1.0f / MaxThrust * 0.00006f;
 
 
 
@@ -123,7 +123,7 @@ namespace Melradex.Racing.Monster
             public Vector2 WheelPosition(Matrix carTransform) { return WheelPosition(carTransform, this.DrawRatio); }
             public Vector3 WheelPosition3D(Matrix carTransform) { return WheelPosition3D(carTransform, this.DrawRatio); }
 
-            public Vector3 WheelPosition3D(Matrix carTransform, float compressionRatioParameter) { return carTransform.Translation + carTransform.Forward * -this.PosForward + carTransform.Up * this.Height + carTransform.Up * this.DamperSizeY * compressionRatioParameter * Axle.CompressionRatioMax; }
+            public Vector3 WheelPosition3D(Matrix carTransform, float compressionRatioParameter) { return carTransform.Translation + carTransform.Forward * -this.PosForward + carTransform.Up * this.Height + carTransform.Up * this.DamperSizeY * compressionRatioParameter * CompressionRatioMax; }
 
             public Vector2 WheelPosition(Matrix carTransform, float compressionRatioParameter)
             {
@@ -164,7 +164,7 @@ namespace Melradex.Racing.Monster
                 this.touchesGround = false;
                 Vector2 contactForceDirection = Vector2.Zero;
                 Vector2 myWheelPos = Convert2D(finalTransform.Translation + finalTransform.Forward * -PosForward + finalTransform.Up * Height);
-                Vector2 myWheelVariationPerCompressionRatio = Convert2D(finalTransform.Up * this.DamperSizeY * Axle.CompressionRatioMax);
+                Vector2 myWheelVariationPerCompressionRatio = Convert2D(finalTransform.Up * this.DamperSizeY * CompressionRatioMax);
                 int count = 0;
                 while (!Collision.CheckPosAvailableForWheel(previousWheelPos, myWheelPos + myWheelVariationPerCompressionRatio * this.DrawRatio, this.Radius, out contactForceDirection))
                 {
@@ -211,8 +211,8 @@ namespace Melradex.Racing.Monster
                 {
                     Vector3 posWheel = this.WheelPosition3D(Car.Instance.FinalTransform) - CollObject.Convert3D(this.directionContactForce) * this.Radius + posOffset;
                     velo += this.directionContactForce * velo.Length() * 0.3f;
-                    Melradex.Racing.Monster.Environment.Dirt.Add(posWheel + Vector3.Left * Car.Instance.WheelLateralPos, velo, dirtRatio);
-                    Melradex.Racing.Monster.Environment.Dirt.Add(posWheel + Vector3.Right * Car.Instance.WheelLateralPos, velo, dirtRatio);
+                    Environment.Dirt.Add(posWheel + Vector3.Left * Car.Instance.WheelLateralPos, velo, dirtRatio);
+                    Environment.Dirt.Add(posWheel + Vector3.Right * Car.Instance.WheelLateralPos, velo, dirtRatio);
                 }
             }
 
@@ -232,11 +232,11 @@ namespace Melradex.Racing.Monster
 
             public void Draw(bool isColorPass, Matrix finalTransform, float drawRatio, Matrix rotationWheels, Texture2D overrideTexture, string techniqueName, string shadingTechniqueLambert)
             {
-                float sizeChangeCurrent = drawRatio * Axle.CompressionRatioMax * this.DamperSizeY;
+                float sizeChangeCurrent = drawRatio * CompressionRatioMax * this.DamperSizeY;
                 Matrix transformUpOffset = Matrix.CreateTranslation(sizeChangeCurrent * finalTransform.Up);
 
                 Car.Instance.DrawSubMesh(this.meshWheels, rotationWheels, finalTransform * transformUpOffset, overrideTexture, isColorPass, shadingTechniqueLambert);
-                Car.Instance.DrawSubMesh(this.meshDamper, Matrix.CreateScale(1f, 1f, 1f - drawRatio * Axle.CompressionRatioMax), finalTransform, overrideTexture, isColorPass, techniqueName);
+                Car.Instance.DrawSubMesh(this.meshDamper, Matrix.CreateScale(1f, 1f, 1f - drawRatio * CompressionRatioMax), finalTransform, overrideTexture, isColorPass, techniqueName);
                 Car.Instance.DrawSubMesh(this.meshAxle, null, finalTransform * transformUpOffset, overrideTexture, isColorPass, techniqueName);
                 double angle = Math.Atan(sizeChangeCurrent / this.PosForward);
                 Car.Instance.DrawSubMesh(this.meshAxleShaft, null, MyMath.MatrixRotationAxisCenter(
@@ -508,18 +508,18 @@ namespace Melradex.Racing.Monster
 
             float forwardScalar = Vector2.Dot(this.velocity2D, wheelsForward);
 
-            bool hasThrustedOrBraked = false;
-            bool hasThrustedOrBraked2 = false;
+            bool hasThrustedOrBrakedFront = false;
+            bool hasThrustedOrBrakedRear = false;
 
             if (this.DamperFront.TouchesGround)
-                this.acceleration2D += this.ApplyThrustAndBrakesAndFriction(MyMath.Vector2Orthogonal(this.DamperFront.DirectionContactForce * this.sens.SignedFactor), out hasThrustedOrBraked);
+                this.acceleration2D += this.ApplyThrustAndBrakesAndFriction(MyMath.Vector2Orthogonal(this.DamperFront.DirectionContactForce * this.sens.SignedFactor), out hasThrustedOrBrakedFront);
             if (this.DamperRear.TouchesGround)
-                this.acceleration2D += this.ApplyThrustAndBrakesAndFriction(MyMath.Vector2Orthogonal(this.DamperRear.DirectionContactForce * this.sens.SignedFactor), out hasThrustedOrBraked2);
+                this.acceleration2D += this.ApplyThrustAndBrakesAndFriction(MyMath.Vector2Orthogonal(this.DamperRear.DirectionContactForce * this.sens.SignedFactor), out hasThrustedOrBrakedRear);
 
             // Zero whenever neither axle has thrust or brake input, so the passive friction
             // applied on no input never counts as driver acceleration for the rotation, particles
             // and dirt that read this value.
-            this.accelerationFromThrustAndBrakes = ((hasThrustedOrBraked || hasThrustedOrBraked2) ? Vector2.Dot(this.acceleration2D, wheelsForward) : 0);
+            this.accelerationFromThrustAndBrakes = ((hasThrustedOrBrakedFront || hasThrustedOrBrakedRear) ? Vector2.Dot(this.acceleration2D, wheelsForward) : 0);
             this.accelerationFromThrustAndBrakes_Real = this.acceleration2D;
 
             // Stop detection needs the forward speed to land exactly on zero, which happens when
@@ -688,7 +688,7 @@ namespace Melradex.Racing.Monster
             int subincrements = 1 + (int)(delta.Length() / MaxVelo * 10);
             for (int i = 0; i < subincrements; i++)
             {
-                Melradex.Racing.Monster.Environment.EngineSmoke.Add(
+                Environment.EngineSmoke.Add(
                     engineSmokePos + Vector3.Right * 2.63623f - delta * i / (float)subincrements,
                     back,
                     baseScale);
@@ -862,11 +862,11 @@ namespace Melradex.Racing.Monster
             {
                 // Braking tips the car slightly harder than thrust: at full thrust 0.0032 per
                 // frame, at the same braking magnitude 0.00375.
-                angularVelocityNew += this.accelerationFromThrustAndBrakes / Car.MaxThrust * ((this.accelerationFromThrustAndBrakes > 0) ? 0.0032f : 0.00375f);
+                angularVelocityNew += this.accelerationFromThrustAndBrakes / MaxThrust * ((this.accelerationFromThrustAndBrakes > 0) ? 0.0032f : 0.00375f);
             }
             
             // A more compressed front pushes the nose up, a more compressed rear pushes it down.
-            angularVelocityNew += (DamperFront.AccelerationForcePower - DamperRear.AccelerationForcePower) * Car.MaxDamper * 1.0f;
+            angularVelocityNew += (DamperFront.AccelerationForcePower - DamperRear.AccelerationForcePower) * MaxDamper * 1.0f;
 
             this.angularVelocity += angularVelocityNew;
 
@@ -904,7 +904,7 @@ namespace Melradex.Racing.Monster
         {
             // Full rotation input of 1 gives 1 / 0.02 × 0.00025 = 0.0125 of a turn per call,
             // negated.
-            float orientationForce = (wantedRotationParameter / Car.MaxThrust) * -1 * 0.0001f * 2.5f;
+            float orientationForce = (wantedRotationParameter / MaxThrust) * -1 * 0.0001f * 2.5f;
 
             if (orientationForce == 0) return;
 
@@ -958,7 +958,7 @@ namespace Melradex.Racing.Monster
         {
             // Wheels freeze while braking hard under half of top speed, so a locked wheel visibly
             // skids.
-            if (!((this.velocity2D.Length() / this.MaxVelo < 0.5f) && (this.WantedBrakes > Car.FrictionAsFactorOfMaxBrakes)))
+            if (!((this.velocity2D.Length() / this.MaxVelo < 0.5f) && (this.WantedBrakes > FrictionAsFactorOfMaxBrakes)))
             {
 	            // move wheels
 	            float veloForward = Vector2.Dot(this.velocity2D, Convert2D(this.finalTransform.Forward)) * (1 + this.accelerationLost * 0.1f); // up to 10%
@@ -1036,13 +1036,13 @@ namespace Melradex.Racing.Monster
                 float frictionAcceleration = Vector2.Dot(velocity2D, wheelForceDirection);
                 // Small sliding is halved per axle rather than fully cancelled, so two touching
                 // axles together stop it exactly.
-                if (Math.Abs(frictionAcceleration) < Car.MaxBrakes * wantedBrakes)
+                if (Math.Abs(frictionAcceleration) < MaxBrakes * wantedBrakes)
                 {
                     return (frictionAcceleration / 2 * (-wheelForceDirection));
                 }
                 else
                 {
-                    return Car.MaxBrakes * wantedBrakes * -wheelForceDirection * Math.Sign(frictionAcceleration);
+                    return MaxBrakes * wantedBrakes * -wheelForceDirection * Math.Sign(frictionAcceleration);
                 }
             }
             else if (wantedThrust > 0)
@@ -1050,11 +1050,11 @@ namespace Melradex.Racing.Monster
                 // Thrust is withheld for 20 frames after stopping.
                 if (MelradexGame.CurrentFrame - this.JustStoppedOnFrame > 20)
                 {
-                    float suspFact = this.velocity2D.Length() / this.MaxVelo;
+                    float speedRatio = this.velocity2D.Length() / this.MaxVelo;
                     // Thrust fades with speed: 1.5 at rest, 0.75 at half of top speed, zero at top
                     // speed.
-                    float suspFact2 = Utils.clampRatio(1 - suspFact) * 1.5f;
-                    return wheelForceDirection * wantedThrust * Car.MaxThrust * suspFact2;
+                    float thrustFactor = Utils.clampRatio(1 - speedRatio) * 1.5f;
+                    return wheelForceDirection * wantedThrust * MaxThrust * thrustFactor;
                 }
             }
             return Vector2.Zero;

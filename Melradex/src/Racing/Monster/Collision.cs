@@ -76,14 +76,14 @@ namespace Melradex.Racing.Monster
             foreach (CollObject o in Level.CollObjects)
             {
                 Vector2 FromP0;
-                float DotIndicaLength;
+                float distanceAlongEdge;
 
                 FromP0 = currentWheelPos - o.P0;
-                DotIndicaLength = Vector2.Dot(FromP0, o.EdgeDirection);
+                distanceAlongEdge = Vector2.Dot(FromP0, o.EdgeDirection);
 
                 // The projection is compared with Length, so EdgeDirection is taken as unit
                 // length. Endpoints are excluded here because the vertex pass covers them.
-                if (DotIndicaLength > 0 && DotIndicaLength < o.Length)
+                if (distanceAlongEdge > 0 && distanceAlongEdge < o.Length)
                 {
                     float ShortestDistanceToMiddle = Math.Abs(Vector2.Dot(FromP0, o.NormalEdge));
                     if (ShortestDistanceToMiddle < Radius)
@@ -177,7 +177,7 @@ namespace Melradex.Racing.Monster
 
                 float? distance = ray.Intersects(box);
 
-                if (distance.HasValue && (float)distance.Value < o.Length)
+                if (distance.HasValue && distance.Value < o.Length)
                 {
                     if (!contactDirTmp.HasValue)
                     {

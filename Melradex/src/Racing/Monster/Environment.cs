@@ -212,7 +212,7 @@ namespace Melradex.Racing.Monster
         /// </summary>
         public static Matrix DuplicateOnOtherSide(Matrix transform)
         {
-            return transform * MyMath.MatrixRotationAxisCenter(transform.Translation, Vector3.Left, (float)Math.PI);
+            return transform * MyMath.MatrixRotationAxisCenter(transform.Translation, Vector3.Left, MathHelper.Pi);
         }
     }
 }

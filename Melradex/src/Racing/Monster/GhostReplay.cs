@@ -19,15 +19,15 @@ namespace Melradex.Racing.Monster
         /// <summary>
         /// Each instance holds the User Session best data for each Level
         /// </summary>
-        public static GhostReplay[] UserRecords = new GhostReplay[12];
+        public static GhostReplay[] UserRecords = new GhostReplay[Level.NbLevels];
         /// <summary>
         /// Each instance holds the developer "x star finish" 2 star best data for each Level
         /// </summary>
-        public static GhostReplay[] MelradexRecords2Stars = new GhostReplay[12];
+        public static GhostReplay[] MelradexRecords2Stars = new GhostReplay[Level.NbLevels];
         /// <summary>
         /// Each instance holds the developer "x star finish" 3 star best data for each Level
         /// </summary>
-        public static GhostReplay[] MelradexRecords3Stars = new GhostReplay[12];
+        public static GhostReplay[] MelradexRecords3Stars = new GhostReplay[Level.NbLevels];
         /// <summary>
         /// Only valid while Level.CurrentIndex is 0 to 11, matching the 12 per-level slots.
         /// </summary>
@@ -69,8 +69,8 @@ namespace Melradex.Racing.Monster
         {
             // SaveLoopCB blocks on this event, so it must exist before the save task is added.
             SaveEvent = new AutoResetEvent(false);
-            Threading.ManagedThread thread = new Melradex.Threading.ManagedThread(5);
-            thread.AddTask(new Melradex.Threading.ThreadTask(SaveLoopCB));
+            Threading.ManagedThread thread = new Threading.ManagedThread(5);
+            thread.AddTask(new Threading.ThreadTask(SaveLoopCB));
 
             NewRecordNeedsSaving = false;
 
@@ -87,7 +87,7 @@ namespace Melradex.Racing.Monster
             LoadData();
 
             // fill in missing data with default null dummies
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < Level.NbLevels; i++)
             {
                 if (UserRecords[i] == null)
                 {
@@ -123,13 +123,13 @@ namespace Melradex.Racing.Monster
             VertexBuffer = new VertexBuffer(MelradexGame.Draw2D.Device, typeof(VertexPositionNormalTexture), 6, BufferUsage.WriteOnly);
             // The quad is 2 * 4.725 = 9.45 wide and 2 * 1.05 = 2.1 high, a 4.5 ratio matching
             // GhostPicture.Ratio.
-            VertexPositionNormalTexture ptA = new VertexPositionNormalTexture(Vector3.Backward * 1.05f * 4.5f + Vector3.Down * 1.05f,
+            VertexPositionNormalTexture ptA = new VertexPositionNormalTexture(Vector3.Backward * 1.05f * GhostPicture.Ratio + Vector3.Down * 1.05f,
                 Vector3.Right, new Vector2(0.0f, 1.0f)),
-                ptB = new VertexPositionNormalTexture(Vector3.Backward * 1.05f * 4.5f + Vector3.Up * 1.05f,
+                ptB = new VertexPositionNormalTexture(Vector3.Backward * 1.05f * GhostPicture.Ratio + Vector3.Up * 1.05f,
                 Vector3.Right, new Vector2(0.0f, 0.0f)),
-                ptC = new VertexPositionNormalTexture(Vector3.Forward * 1.05f * 4.5f + Vector3.Up * 1.05f,
+                ptC = new VertexPositionNormalTexture(Vector3.Forward * 1.05f * GhostPicture.Ratio + Vector3.Up * 1.05f,
                 Vector3.Right, new Vector2(1.0f, 0.0f)),
-                ptD = new VertexPositionNormalTexture(Vector3.Forward * 1.05f * 4.5f + Vector3.Down * 1.05f,
+                ptD = new VertexPositionNormalTexture(Vector3.Forward * 1.05f * GhostPicture.Ratio + Vector3.Down * 1.05f,
                 Vector3.Right, new Vector2(1.0f, 1.0f));
 
             // The triangles are A-B-C and C-D-A, which share the diagonal A-C.
@@ -247,7 +247,7 @@ namespace Melradex.Racing.Monster
         {
             // load user records from storage
             byte[] buffer = new byte[DataLengthBytes(MaxItems)];
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < Level.NbLevels; i++)
             {
 				try {
 	                // A false return means no save exists. A throw is logged and skipped. Either
@@ -264,7 +264,7 @@ namespace Melradex.Racing.Monster
             }
 
             // load Melradex records from resources
-            for (int i = 0; i < 12; i++)
+            for (int i = 0; i < Level.NbLevels; i++)
             {
                 // Both ghosts share one try. If the 2-star load throws, the 3-star load is not
                 // attempted.
@@ -474,8 +474,8 @@ namespace Melradex.Racing.Monster
 
             // The user ghost sits twice as far to the side as the developer ghost. The developer
             // ghost is tinted at 0.2 brightness.
-            CurrentUserRecord.Draw(isColorPass, techniqueName, new Vector3(1, 1, 1), 2 * offsetLeft);
-            CurrentDeveloperRecord(stars).Draw(isColorPass, techniqueName, new Vector3(1, 1, 1) * 0.2f, offsetLeft);
+            CurrentUserRecord.Draw(isColorPass, techniqueName, Vector3.One, 2 * offsetLeft);
+            CurrentDeveloperRecord(stars).Draw(isColorPass, techniqueName, Vector3.One * 0.2f, offsetLeft);
         }
 
         void Draw(bool isColorPass, string techniqueName, Vector3 color, float offsetLeft)
@@ -490,10 +490,9 @@ namespace Melradex.Racing.Monster
             // frame.
             int rIndex = Math.Min(ReplayIndex, this.index - 2);
 
-            // Despite the name, this is a plain distance.
-            float distSq = Vector2.Distance(this.data[rIndex].pos, Car.Convert2D(Logic.drawInfo.carTransform.Translation));
+            float distance = Vector2.Distance(this.data[rIndex].pos, Car.Convert2D(Logic.drawInfo.carTransform.Translation));
             // (d - 4) / 4 is 0 at a distance of 4 and 1 at 8. It is used as the tag scale.
-            float ratio = Utils.clampRatio((distSq - 4) / 4);
+            float ratio = Utils.clampRatio((distance - 4) / 4);
 
             float alpha = 1f;
             Car.Instance.DrawGhost(
@@ -574,13 +573,13 @@ namespace Melradex.Racing.Monster
             public const float Ratio = 4.5f;
 
             readonly bool isDeveloperPicture;
-            readonly int lowIndex;
+            readonly int playerIndex;
 
-            public GhostPicture(int lowIndex)
-                : base(DrawCallback(lowIndex), Width, (int)(Width / Ratio))
+            public GhostPicture(int playerIndex)
+                : base(DrawCallback(playerIndex), Width, (int)(Width / Ratio))
             {
-                this.lowIndex = lowIndex;
-                isDeveloperPicture = (lowIndex < 0);
+                this.playerIndex = playerIndex;
+                isDeveloperPicture = (playerIndex < 0);
             }
 
             public override bool RenderThisFrame
@@ -593,7 +592,7 @@ namespace Melradex.Racing.Monster
 
                     // A gamer tag waits until someone is signed in on that controller.
                     if (!isDeveloperPicture)
-                        return AnyPlayerLoggedInAtIndex(lowIndex);
+                        return AnyPlayerLoggedInAtIndex(playerIndex);
 
                     return (devPicture != null);
                 }

@@ -391,7 +391,7 @@ public class CollObject
 						fenceLength*(((float)i)+0.5f))+Vector3.Left*realDistanceLeft+Vector3.Up*OffsetHeightTrackPaths));
 			}
 			
-			float fenceRest=Length-((float)fenceLength)*fenceCount;
+			float fenceRest=Length-fenceLength*fenceCount;
 			if(fenceRest/fenceLength>0.5f)
 			{
 				Vector2 row=P0+EdgeDirection*fenceLength*fenceCount;
@@ -420,30 +420,30 @@ public class CollObject
 			NormalEdge.Y!=0)
 		{
 			boxPoints.Clear();
-			// rI is the geometric mean of the tree footprint's depth and width. It is used both to
+			// treeSize is the geometric mean of the tree footprint's depth and width. It is used both to
 			// widen the box and as the spacing between trees.
-			float wI=Environment.TreeBox.Max.Y;
-			float rI=(float)System.Math.Sqrt(
+			float treeHeight=Environment.TreeBox.Max.Y;
+			float treeSize=(float)System.Math.Sqrt(
 				(Environment.TreeBox.Max.Z-Environment.TreeBox.Min.Z)*
 				(Environment.TreeBox.Max.X-Environment.TreeBox.Min.X));
 			Vector3 L=Convert3D(P0)+Vector3.Up*OffsetHeightTrackPaths;
 			Vector3 R=Convert3D(P1)+Vector3.Up*OffsetHeightTrackPaths;
 			boxPoints.Add(L);
 			boxPoints.Add(L+Vector3.Left*distanceLeft);
-			boxPoints.Add(L+Vector3.Left*(distanceLeft+rI)+Vector3.Up*wI);
+			boxPoints.Add(L+Vector3.Left*(distanceLeft+treeSize)+Vector3.Up*treeHeight);
 			boxPoints.Add(R);
 			boxPoints.Add(R+Vector3.Left*distanceLeft);
-			boxPoints.Add(R+Vector3.Left*(distanceLeft+rI)+Vector3.Up*wI);
+			boxPoints.Add(R+Vector3.Left*(distanceLeft+treeSize)+Vector3.Up*treeHeight);
 			BiggestBoundingBox=BoundingBox.CreateFromPoints(boxPoints);
 			// Trees are spaced at 0.8 of the footprint so neighbours overlap slightly.
-			rI*=0.8f;
-			int treeCount=(int)(Length/rI);
+			treeSize*=0.8f;
+			int treeCount=(int)(Length/treeSize);
 			for(int i=0; i<treeCount; i++)
 			{
 				TreeTransforms.Add(EnvironmentObjects.defaultTransform*
 					Matrix.CreateRotationY(MathHelper.TwoPi*Utils.RandomRatio)*
 					Matrix.CreateTranslation(
-						Convert3D(P0+EdgeDirection*rI*(((float)i)+0.5f))+
+						Convert3D(P0+EdgeDirection*treeSize*(((float)i)+0.5f))+
 						Vector3.Left*distanceLeft*(TreeCount++%2==0?0.75f:0.85f)+
 						Vector3.Up*OffsetHeightTrackPaths)
 				);

@@ -95,7 +95,7 @@ namespace Melradex.Racing.Monster
 			if (ChronoTransition.PauseWithGameplay)
 				ChronoTransition.PauseWithGameplay = false;
 
-			ChronoTransition.Shown = (!Menus3D.Menu3DManager.Instance.Active || UI.Menus.FocusIsOnPauseMenu)
+			ChronoTransition.Shown = (!Menu3DManager.Instance.Active || UI.Menus.FocusIsOnPauseMenu)
 										&& RaceLogic.Instance.FadeToBlack.FinishedOrAlmostFinished;
 										
 			if (ChronoTransition.Transition <= 0)
@@ -194,11 +194,11 @@ namespace Melradex.Racing.Monster
                     bool isPositive = inY ? direction.Y > 0 : direction.X > 0;
                     // The grid is 3 per row, so up and down move by 3 and left and right by 1;
                     // positive Y moves up, which lowers the index.
-                    int movement = inY ? (isPositive ? -3 : 3) : (isPositive ? 1 : -1);
+                    int movement = inY ? (isPositive ? -levelByRow : levelByRow) : (isPositive ? 1 : -1);
 
                     // A move off the 12-cell grid or onto a locked level is ignored; left and
                     // right can wrap across rows, for example from 3 to 2.
-                    if (selection + movement >= 0 && selection + movement < 12 && !Progression.IsLevelLocked(selection + movement))
+                    if (selection + movement >= 0 && selection + movement < Level.NbLevels && !Progression.IsLevelLocked(selection + movement))
                     {
                         previousSelection = selection;
                         selectionChangeOnFrame = MelradexGame.CurrentFrame;
@@ -363,7 +363,7 @@ namespace Melradex.Racing.Monster
                 // The results menu opens only after 2 seconds at the fixed frame rate and once A
                 // is released, so a held throttle does not instantly confirm the menu. At 60 fps
                 // that is more than 120 frames.
-                if (Menus3D.Menu3DManager.Instance.Active == false && (MelradexGame.CurrentFrame - reachedEndLevelOnFrame) * MelradexGame.Instance.TargetElapsedTime.TotalSeconds > 2.0f && !Input.IsButtonAPressed)
+                if (Menu3DManager.Instance.Active == false && (MelradexGame.CurrentFrame - reachedEndLevelOnFrame) * MelradexGame.Instance.TargetElapsedTime.TotalSeconds > 2.0f && !Input.IsButtonAPressed)
                     UI.Menus.CallEndLevelMenu();
             }
             else
@@ -371,10 +371,10 @@ namespace Melradex.Racing.Monster
                 // The finish segment is brought into the car's local space so it can be tested
                 // against the car's body box; this uses the transform from the last snapshot, one
                 // step behind the live car.
-                Matrix carTransform = Matrix.Invert(Logic.drawInfo.carTransform);
+                Matrix carTransformInverse = Matrix.Invert(drawInfo.carTransform);
 
-                Vector3 uTransformed = Vector3.Transform(CollObject.Convert3D(Level.EndPosCollObject.P0), carTransform);
-                Vector3 vTransformed = Vector3.Transform(CollObject.Convert3D(Level.EndPosCollObject.P1), carTransform);
+                Vector3 uTransformed = Vector3.Transform(CollObject.Convert3D(Level.EndPosCollObject.P0), carTransformInverse);
+                Vector3 vTransformed = Vector3.Transform(CollObject.Convert3D(Level.EndPosCollObject.P1), carTransformInverse);
                 Ray detection = new Ray(uTransformed, Vector3.Normalize(vTransformed - uTransformed));
 
                 float? inter = detection.Intersects(Car.MainBodyBoundingBox);
@@ -422,7 +422,7 @@ namespace Melradex.Racing.Monster
 
             MelradexGame.Instance.Camera.UpdateCustom(UpdateThread.CamUpdateCallback.Invoke());
 
-            if (!Menus3D.Menu3DManager.Instance.Active || ReachedEndLevel)
+            if (!Menu3DManager.Instance.Active || ReachedEndLevel)
 				GhostReplay.Record(Car.Instance.Position2D, Car.Instance.SuspensionsCompressionsDrawRatios, Car.Instance.Orientation1D, Car.Instance.WheelForwardRotation, Car.Instance.sens.TransitionForGhostRecording);
 
 			// Wakes the physics worker only after the snapshot above is taken and the audio has read
@@ -442,7 +442,7 @@ namespace Melradex.Racing.Monster
             // The target revs are eased 10% per frame and clamped to 0..1; engine strain counts
             // only while no brake is applied.
             EngineRPM = MathHelper.Lerp(EngineRPM, Utils.clampRatio(Car.Instance.accelerationLost * (Car.Instance.WantedBrakes > 0 ? 0 : 0.7f) + spRatio), 0.1f);
-            CarAudio.Engines.engineStates[0].Volume = MathHelper.Lerp(CarAudio.Engines.engineStates[0].Volume, MelradexGame.UpdateGameplay && !Menus3D.Menu3DManager.Instance.Active ? 0.4f : 0, 0.1f);
+            CarAudio.Engines.engineStates[0].Volume = MathHelper.Lerp(CarAudio.Engines.engineStates[0].Volume, MelradexGame.UpdateGameplay && !Menu3DManager.Instance.Active ? 0.4f : 0, 0.1f);
             // Maps revs 0..1 onto sound pitch -1..0.5, so idle plays an octave low.
             CarAudio.Engines.engineStates[0].Pitch = MathHelper.Lerp(-1, 0.5f, Utils.clampRatio(EngineRPM));
         }
@@ -484,8 +484,8 @@ namespace Melradex.Racing.Monster
 
 			// The physics loop runs for the rest of the game on its own thread and is only ever
 			// woken by Update.
-			ManagedThread startupThread = new ManagedThread(3);
-			startupThread.AddTask(new Threading.ThreadTask(UpdateLoop));
+			ManagedThread physicsThread = new ManagedThread(3);
+			physicsThread.AddTask(new Threading.ThreadTask(UpdateLoop));
 		}
 	}
 }

@@ -13,7 +13,7 @@ namespace Melradex.Racing.Monster
     /// A particle lives while timeRatio runs from 0 to 1. These values are written by the updater
     /// thread and read by Draw.
     /// </summary>
-    struct P
+    struct Particle
     {
       private float timeRatio;
       private Vector3 pos;
@@ -72,8 +72,8 @@ namespace Melradex.Racing.Monster
           scale = MathHelper.Lerp(1, 2, timeRatio) * scaleStart;
           // Scale grows from 1x to 2x the start value, then shrinks to 0 over the last 10% of
           // life. At 0.95 the scale is halved.
-          float timeRatio2 = timeRatio < 0.9f ? 0 : (timeRatio-0.9f) / .1f;
-          scale = MathHelper.Lerp(scale, 0, timeRatio2);
+          float shrinkRatio = timeRatio < 0.9f ? 0 : (timeRatio-0.9f) / .1f;
+          scale = MathHelper.Lerp(scale, 0, shrinkRatio);
           pos += CollObject.Convert3D(velo);
           rotation += angularVelo;
           Transform = ComputeTransform;
@@ -98,7 +98,7 @@ namespace Melradex.Racing.Monster
     private readonly bool hotGas;
     private readonly float maxTime;
     private readonly Texture2D ColorTexture;
-    P[] particles;
+    Particle[] particles;
     int freeParticle;
     #endregion
 
@@ -111,7 +111,7 @@ namespace Melradex.Racing.Monster
       this.scale = scale;
       this.hotGas = hotGas;
       this.maxTime = maxTime;
-      particles = new P[maxInstances];
+      particles = new Particle[maxInstances];
       freeParticle = 0;
 
       // The updater thread is started only when the first system is created.
@@ -161,7 +161,7 @@ namespace Melradex.Racing.Monster
     /// </summary>
     private static void LoadUpdater()
     {
-      Threading.ManagedThread thread=new Melradex.Threading.ManagedThread(4);
+      Threading.ManagedThread thread=new Threading.ManagedThread(4);
       thread.AddTask(new Threading.ThreadTask(UpdateCB));
     }
 

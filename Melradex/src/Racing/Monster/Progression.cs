@@ -18,7 +18,7 @@ namespace Melradex.Racing.Monster
 
             // Opens if the previous level or any later one up to index 11 has a record, so one
             // record unlocks it and every level before it.
-            for (int i = level - 1; i < 12; i++)
+            for (int i = level - 1; i < Level.NbLevels; i++)
             {
                 if (GhostReplay.UserRecords[i].IsSet) return false;
             }
