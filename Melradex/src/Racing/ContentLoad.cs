@@ -18,7 +18,7 @@ namespace Melradex.Racing
         public static void Callback()
         {
             // Runs first, before any step that builds colours from ratios.
-            Melradex.Menus3D.Menu3DItemChoiceColor.CallbackColor.LoadContent(0.2f);
+            Menu3DItemChoiceColor.CallbackColor.LoadContent(0.2f);
 
             MelradexGame.ContentLoadString = "DECALS";
             Decals.LoadContent("Textures/Decals", 15, 0);
@@ -47,10 +47,10 @@ namespace Melradex.Racing
                 // The polygon budgets check only the first part of the first mesh: 1200 for the
                 // full wheel, 96 for the low-poly wheel. Exceeding a budget aborts loading.
                 if (wheelModel.Meshes[0].MeshParts[0].PrimitiveCount > 1200)
-                    throw new System.Exception("wheel has too much Faces/Polygons/Primitives");
+                    throw new Exception("wheel has too much Faces/Polygons/Primitives");
 
                 if (wheelLowPolyModel.Meshes[0].MeshParts[0].PrimitiveCount > 96)
-                    throw new System.Exception("wheel LOWPOLY has too much Faces/Polygons/Primitives");
+                    throw new Exception("wheel LOWPOLY has too much Faces/Polygons/Primitives");
 
                 Drawing3D_V2.ChangeEffectUsedByModel(wheelModel, toonEffect);
                 Drawing3D_V2.ChangeEffectUsedByModel(wheelLowPolyModel, toonEffect);
@@ -116,8 +116,8 @@ namespace Melradex.Racing
             Color[] customLeaderCounterColors = MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck ? new Color[] { Color.Red } :
                 new Color[]
                 {
-                    Melradex.Menus3D.Menu3DItemChoiceColor.CallbackColor.ColorByRatioStatic(0.3383f),
-                    Melradex.Menus3D.Menu3DItemChoiceColor.CallbackColor.ColorByRatioStatic(0.6887f),
+                    Menu3DItemChoiceColor.CallbackColor.ColorByRatioStatic(0.3383f),
+                    Menu3DItemChoiceColor.CallbackColor.ColorByRatioStatic(0.6887f),
                     Color.Red,
                     new Color(Vector3.One*0.2f),
                     Color.Green,
@@ -134,15 +134,15 @@ namespace Melradex.Racing
             EnvironmentObjects.LoadContent();
             // Forces a collection between heavy steps, so one step's garbage is reclaimed before
             // the next allocates.
-            System.GC.Collect();
+            GC.Collect();
 
             MelradexGame.ContentLoadString = "MENUS";
             UI.Menus.LoadContent();
-            System.GC.Collect();
+            GC.Collect();
 
             MelradexGame.ContentLoadString = "PROGRESSION";
             Progression.LoadContent();
-            System.GC.Collect();
+            GC.Collect();
 
             Menu3DManager.DeferredRender = true;
 
@@ -150,61 +150,61 @@ namespace Melradex.Racing
             {
                 MelradexGame.ContentLoadString = "COLLISIONS";
                 new CarCollisions();
-                System.GC.Collect();
+                GC.Collect();
             }
 
             if (RacingGame.IsThereActuallyRacing)
             {
                 MelradexGame.ContentLoadString = "BOT";
                 CarBot.LoadContent();
-                System.GC.Collect();
+                GC.Collect();
             }
 
             MelradexGame.ContentLoadString = "UI";
             UI.LoadContent();
-            System.GC.Collect();
+            GC.Collect();
 
             MelradexGame.ContentLoadString = "CAMERA";
             CameraRacing.Init();
-            System.GC.Collect();
+            GC.Collect();
 
             if (RacingGame.IsThereActuallyRacing)
             {
                 MelradexGame.ContentLoadString = "DRAFTING";
                 Drafting.LoadContent();
-                System.GC.Collect();
+                GC.Collect();
             }
 
             if (RacingGame.IsThereActuallyRacing)
             {
                 MelradexGame.ContentLoadString = "SKIDMARKS";
                 Skidmarks.LoadContent();
-                System.GC.Collect();
+                GC.Collect();
             }
 
             if (RacingGame.IsThereActuallyRacing)
             {
                 MelradexGame.ContentLoadString = "TOWER";
                 CounterTower.LoadContent(toonEffect);
-                System.GC.Collect();
+                GC.Collect();
             }
 
             if (RacingGame.IsThereActuallyRacing)
             {
                 MelradexGame.ContentLoadString = "TACHOMETER";
                 Tachometer.LoadContent(toonEffect);
-                System.GC.Collect();
+                GC.Collect();
             }
 
             MelradexGame.ContentLoadString = "UPDATE THREADS";
             // The update threads receive CameraRacing.Update, which relies on CameraRacing.Init
             // having run above.
             UpdateThread.LoadContent(CameraRacing.Update);
-            System.GC.Collect();
+            GC.Collect();
 
             MelradexGame.ContentLoadString = "LOAD SAVED DATA";
             SaveLoad.Load();
-            System.GC.Collect();
+            GC.Collect();
 
             MelradexGame.ContentLoadString = "MUSIC";
             CarAudio.LoadContent(GameSpecifics.Data.SongList);
@@ -232,7 +232,7 @@ namespace Melradex.Racing
 
             CarIcons.PlayerIconMustBeRedrawn = true;
 
-            System.GC.Collect();
+            GC.Collect();
 
             // Set last, so the flag is raised only after every step and the final collection.
             MelradexGame.ContentLoadFinished = true;

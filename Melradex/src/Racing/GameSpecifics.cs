@@ -161,7 +161,7 @@ namespace Melradex.Racing
             string BoneForBoundingBox, Vector3 BBoxScale)
 		{
 			// The instance is published before its fields are assigned.
-			GameSpecifics.Data               = this;
+			Data               = this;
 
 			GameID                           = gameID;
 

@@ -91,15 +91,15 @@ namespace Melradex.Racing {
                     isUnlocked[i] = false;
                     // The name is the title, three line breaks, then the five challenge lines.
                     // That makes 7 line breaks, which PreRenderCallback turns into 7 rows.
-                    prompts[i] = new Menu3DItem(-1, Progression.LockCondition.Title + Utils.newLine + Utils.newLine + Utils.newLine + GameSpecifics.Data.LockConditions[i].ChallengePrompt);
+                    prompts[i] = new Menu3DItem(-1, LockCondition.Title + Utils.newLine + Utils.newLine + Utils.newLine + GameSpecifics.Data.LockConditions[i].ChallengePrompt);
                     prompts[i].settings.RotateLeft = false;
                     prompts[i].settings.PosLeftMax = 0;
                     var scaling = 3.3f;
                     // A scaling of 3.3 turns a height of 100 into 330.
-                    prompts[i].settings.Height = (int)((float)prompts[i].settings.Height * scaling);
+                    prompts[i].settings.Height = (int)(prompts[i].settings.Height * scaling);
                     prompts[i].settings.Scale.Z *= scaling;
                     prompts[i].settings.CustomPreRenderCallback = PreRenderCallback;
-                    prompts[i].settings.ColorOverriden = Microsoft.Xna.Framework.Vector3.One;
+                    prompts[i].settings.ColorOverriden = Vector3.One;
                     prompts[i].PositionY = 0.33f;
                 }
             }
@@ -113,28 +113,28 @@ namespace Melradex.Racing {
             myself.copyBorderTexture(true);
             int numRows = CountLines(myself.Name);
             // CommonPrompt splits into 6 labels, so label i-1 exists for rows 1 to 6.
-            // chalCond[i+1] picks the track, laps, start, difficulty and caution lines for rows 2
+            // challengeLines[i+1] picks the track, laps, start, difficulty and caution lines for rows 2
             // to 6. Changing the line breaks in either string shifts these indices.
             var allLinesLockCondition = LockCondition.CommonPrompt.Split(Utils.newLineChar);
-            var chalCond = myself.Name.Split(Utils.newLineChar);
+            var challengeLines = myself.Name.Split(Utils.newLineChar);
             for (int i = 0; i < numRows; i++) {
                 var color = i == 0 ? Color.Red : (i == 1 ? Color.Gold : Color.White);
                 var s = i == 0 ? LockCondition.Title : allLinesLockCondition[i - 1];
                 var size = MelradexGame.Draw2D.Font.MeasureString(s);
                 // Rows are spread over three line spacings around 55% of the height. With 7 rows
                 // the factor runs from -0.5 for row 0 to about 0.36 for row 6.
-                var height = (myself.settings.Height) * 0.55f + MelradexGame.Draw2D.Font.LineSpacing * 3 * (((float)i - (float)numRows / 2) / numRows);
+                var rowY = (myself.settings.Height) * 0.55f + MelradexGame.Draw2D.Font.LineSpacing * 3 * (((float)i - (float)numRows / 2) / numRows);
                 var scale = 0.6f;
-                var leftmul = myself.settings.Width * 0.4f;
-                var widthmul = (i == 0 || i == 1) ? leftmul : (myself.settings.Width) * 0.1f + size.X * scale / 2;
-                    MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.Font, new Vector2(widthmul, height), color, scale);
+                var leftColumnX = myself.settings.Width * 0.4f;
+                var labelX = (i == 0 || i == 1) ? leftColumnX : (myself.settings.Width) * 0.1f + size.X * scale / 2;
+                    MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.Font, new Vector2(labelX, rowY), color, scale);
                 // Rows 0 and 1 are only headings. From row 2 on, the challenge value is drawn
                 // beside the label.
                 if (i < 2) continue;
-                s = chalCond[i + 1];
+                s = challengeLines[i + 1];
                 size = MelradexGame.Draw2D.Font.MeasureString(s);
-                MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.Font, new Vector2((i == 2) ? leftmul :
-                            ((myself.settings.Width / 2) + size.X * scale / 2), height), Color.Gold,scale);
+                MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.Font, new Vector2((i == 2) ? leftColumnX :
+                            ((myself.settings.Width / 2) + size.X * scale / 2), rowY), Color.Gold,scale);
             }
         }
         public bool IsLocked(int carSpecID) { return !isUnlocked[carSpecID]; }

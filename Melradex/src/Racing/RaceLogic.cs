@@ -61,17 +61,17 @@ namespace Melradex.Racing
             get
             {
                 // getting saveData is called from the main menu, so 'IsThereActualRacing' is NOT reliable to use here!
-                int x = MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck ? 1 : Car.NumberOfDifferentCarModels;
+                int modelCount = MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck ? 1 : Car.NumberOfDifferentCarModels;
                 // Each car model gets 6 bytes: number, roof decal, then a 4-byte float color. For
                 // example, 3 models give 18 bytes. The monster truck game stores a single model.
-                byte[] saveData = new byte[SizeOfEachPaintCustomsInBytes * x];
-                int u = 0;
-                for (int i = 0; i < x; i++)
+                byte[] saveData = new byte[SizeOfEachPaintCustomsInBytes * modelCount];
+                int offset = 0;
+                for (int i = 0; i < modelCount; i++)
                 {
-                    saveData[u++] = (byte)settingPlayerNumber[i].Value; 
-                    saveData[u++] = (byte)settingDecalRoof[i].Value; 
-                    // CopyAsBytes advances u past the 4 color bytes.
-                    Storage.CopyAsBytes<float>(settingPlayerColor[i].Value, saveData, u, out u);
+                    saveData[offset++] = (byte)settingPlayerNumber[i].Value; 
+                    saveData[offset++] = (byte)settingDecalRoof[i].Value; 
+                    // CopyAsBytes advances offset past the 4 color bytes.
+                    Storage.CopyAsBytes<float>(settingPlayerColor[i].Value, saveData, offset, out offset);
                 }
                 return saveData;
             }
@@ -83,21 +83,21 @@ namespace Melradex.Racing
             {
                 // The settings bytes are only applied when actually racing, so the settings array
                 // may be anything otherwise.
-                Garage.ValidatedChoice((int)settings[0]);
-                SettingGridPos.Value = (byte)settings[1];
-                SettingCautionFlags.Value = (byte)settings[2];
-                SettingDifficulty.Value = (byte)settings[3];
-                SettingLapCount.Value = (byte)settings[4];
+                Garage.ValidatedChoice(settings[0]);
+                SettingGridPos.Value = settings[1];
+                SettingCautionFlags.Value = settings[2];
+                SettingDifficulty.Value = settings[3];
+                SettingLapCount.Value = settings[4];
             }
-            int x = 0;
+            int offset = 0;
             // The number of entries restored comes from the data length, so the blob must hold
             // whole 6-byte records. It also must not hold more records than the paint arrays, or
             // the indexing throws.
             for (int i = 0; i < paintCustoms.Length / SizeOfEachPaintCustomsInBytes; i++)
             {
-                settingPlayerNumber[i].Value = paintCustoms[x++];
-                settingDecalRoof[i].Value = paintCustoms[x++];
-                settingPlayerColor[i].Value = Storage.ReadFromBytes<float>(paintCustoms, x, out x);
+                settingPlayerNumber[i].Value = paintCustoms[offset++];
+                settingDecalRoof[i].Value = paintCustoms[offset++];
+                settingPlayerColor[i].Value = Storage.ReadFromBytes<float>(paintCustoms, offset, out offset);
             }
         }
 
@@ -207,9 +207,9 @@ namespace Melradex.Racing
             // the Ranking/NamesChoices and reroll one or more names, this has to be accounted for.
             // Numbers MUST be duplicated so SplitAssets have something to match against!
             this.NamesAndNumbers = new List<NameAndNumber>(NamesAndNumbers.Count);
-            int x = 0;
-            foreach (NameAndNumber naN in NamesAndNumbers)
-                this.NamesAndNumbers.Add(new NameAndNumber(naN.Number, naN.Name, naN.Number == 3 ? 9 : (x++ % Decals.TexturesTop.Length), -1));
+            int nextRoofDecal = 0;
+            foreach (NameAndNumber nameAndNumber in NamesAndNumbers)
+                this.NamesAndNumbers.Add(new NameAndNumber(nameAndNumber.Number, nameAndNumber.Name, nameAndNumber.Number == 3 ? 9 : (nextRoofDecal++ % Decals.TexturesTop.Length), -1));
             // Every car needs its own name and number entry, so fewer entries than cars is
             // rejected.
             if (this.NamesAndNumbers.Count < Car.Items.Count)
@@ -345,7 +345,7 @@ namespace Melradex.Racing
             if (DeferredSwitchLevelOnly)
             {
                 DeferredSwitchLevelOnly = false;
-                RoadTrack.SwitchCurrent(RaceLogic.Instance.SettingRaceTrack.Value);
+                RoadTrack.SwitchCurrent(Instance.SettingRaceTrack.Value);
             }
             if (deferredReset == null)
                 return;
@@ -365,7 +365,7 @@ namespace Melradex.Racing
             ResetOnLap = startOfRace ? -1 : Car.PlayerCar0.Lap;
             if (startOfRace)
             {
-                RoadTrack.SwitchCurrent(RaceLogic.Instance.SettingRaceTrack.Value);
+                RoadTrack.SwitchCurrent(Instance.SettingRaceTrack.Value);
                 if (deferredResetHideMenus)
                     Menus3D.Menu3DManager.Instance.Active = false;
                 sortedIndexes.Clear();
@@ -436,7 +436,7 @@ namespace Melradex.Racing
 
         void DrawRaceInfoTextual(Point screenSize)
         {
-            Color stringInfo = Color.White;
+            Color textColor = Color.White;
 
             if (RollingStart)
             {
@@ -451,7 +451,7 @@ namespace Melradex.Racing
                     // ramping.
                     float scale = alpha < 1 ? 0 : (float)(rStartTimer.RemainingSeconds - (int)rStartTimer.RemainingSeconds);
                     MelradexGame.Draw2D.DrawStringOutlined(digits[roll],
-                        MelradexGame.Draw2D.FontTitle, new Vector2(screenSize.X / 2, screenSize.Y * 2f / 5f), stringInfo,
+                        MelradexGame.Draw2D.FontTitle, new Vector2(screenSize.X / 2, screenSize.Y * 2f / 5f), textColor,
                         scale * 2.0f, 3);
                 }
             }
@@ -461,7 +461,7 @@ namespace Melradex.Racing
                 return;
             if (RollingStart)
                 MelradexGame.Draw2D.DrawStringOutlined(StringRollingStart,
-                    MelradexGame.Draw2D.FontTitle, new Vector2(MathHelper.Lerp(-1.5f * StringRollingStartSize.X / 2, screenSize.X + 1.5f * StringRollingStartSize.X / 2, messageRatio.Ratio), screenSize.Y / 2), stringInfo,
+                    MelradexGame.Draw2D.FontTitle, new Vector2(MathHelper.Lerp(-1.5f * StringRollingStartSize.X / 2, screenSize.X + 1.5f * StringRollingStartSize.X / 2, messageRatio.Ratio), screenSize.Y / 2), textColor,
                     1.5f, 3);
             if (flags[yellowFlag].RenderThisFrame)
                 MelradexGame.Draw2D.DrawStringOutlined(StringCautionFlag,
@@ -473,7 +473,7 @@ namespace Melradex.Racing
                 // both lines slide together and share the same x.
                 float x = MathHelper.Lerp(1.5f * -StringWarningNoCautionSize.X / 2, screenSize.X + 1.5f * StringWarningNoCautionSize.X / 2, messageRatio.Ratio);
                 MelradexGame.Draw2D.DrawStringOutlined(StringLastLap,
-                    MelradexGame.Draw2D.FontTitle, new Vector2(x, screenSize.Y / 2), stringInfo,
+                    MelradexGame.Draw2D.FontTitle, new Vector2(x, screenSize.Y / 2), textColor,
                     1.5f, 3);
                 // Values below 2 are the OFTEN and SELDOM settings. Only then does the warning
                 // apply, because caution flags are suppressed on the final lap.
@@ -566,10 +566,10 @@ namespace Melradex.Racing
 
             if (sortedIndexes.Count == 0)
                 return;
-            int pc = Car.PlayerCar0.Rank;
-            if (pc > 0)
+            int playerRank = Car.PlayerCar0.Rank;
+            if (playerRank > 0)
             {
-                splitInfoUpdate.IDahead = sortedIndexes[pc - 1];
+                splitInfoUpdate.IDahead = sortedIndexes[playerRank - 1];
                 double diffTime = ComputeTimeDiff(Car.PlayerCar0.ID, splitInfoUpdate.IDahead);
                 // A gap is only accepted when it is between 0 and -10 seconds. Otherwise the
                 // previous gap stays shown.
@@ -582,9 +582,9 @@ namespace Melradex.Racing
                 splitInfoUpdate.Tahead = 0;
             }
             // This assumes sortedIndexes holds every car, so that rank plus one is a valid index.
-            if (pc < Car.Items.Count - 1)
+            if (playerRank < Car.Items.Count - 1)
             {
-                splitInfoUpdate.IDbehind = sortedIndexes[pc + 1];
+                splitInfoUpdate.IDbehind = sortedIndexes[playerRank + 1];
                 double diffTime = ComputeTimeDiff(splitInfoUpdate.IDbehind, Car.PlayerCar0.ID);
                 if (diffTime <= 0 && diffTime > -10)
                     splitInfoUpdate.Tbehind = -diffTime;
@@ -734,12 +734,12 @@ namespace Melradex.Racing
             public readonly int gear;
             public readonly float speed;
             public readonly Vector2 RatioLow, RatioHigh;
-            public RollingStartInfoT(int g, float s, Vector2 l, Vector2 h)
+            public RollingStartInfoT(int gear, float speed, Vector2 ratioLow, Vector2 ratioHigh)
             {
-                gear = g;
-                speed = s;
-                RatioLow = l;
-                RatioHigh = h;
+                this.gear = gear;
+                this.speed = speed;
+                RatioLow = ratioLow;
+                RatioHigh = ratioHigh;
             }
         };
         struct SplitInfo
@@ -760,14 +760,14 @@ namespace Melradex.Racing
             public readonly string Name;
             public int DecalRoof;
             public int DecalHood;
-            public NameAndNumber(int i, string n)
-                : this(i, n, 0, 0)
+            public NameAndNumber(int number, string name)
+                : this(number, name, 0, 0)
             {
             }
-            public NameAndNumber(int i, string n, int decalRoof, int decalHood)
+            public NameAndNumber(int number, string name, int decalRoof, int decalHood)
             {
-                Number = i;
-                Name = n;
+                Number = number;
+                Name = name;
                 DecalRoof = decalRoof;
                 DecalHood = decalHood;
             }
@@ -785,16 +785,16 @@ namespace Melradex.Racing
             /// while the ratio is below 0.66.
             /// </summary>
             public bool FinishedOrAlmostFinished { get { return !Playing || (state == State.TransOut && ratio < 0.66f); } }
-            Threading.ThreadTaskDelegate CB;
+            Threading.ThreadTaskDelegate callback;
 
             public Transition(double transHalfTime)
             {
                 this.transHalfTime = transHalfTime;
             }
 
-            public void Initiate(Threading.ThreadTaskDelegate CB)
+            public void Initiate(Threading.ThreadTaskDelegate callback)
             {
-                this.CB = CB;
+                this.callback = callback;
                 state = State.TransIn;
                 ratio = 0;
             }
@@ -821,8 +821,8 @@ namespace Melradex.Racing
                     state = State.WaitingMiddle;
                     // The callback runs when the screen is fully black, so the reset it requests
                     // is hidden.
-                    if (CB != null)
-                        CB();
+                    if (callback != null)
+                        callback();
                 }
                 if (state == State.TransOut && ratio < 0)
                 {

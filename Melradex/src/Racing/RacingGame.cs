@@ -102,8 +102,8 @@ namespace Melradex.Racing
 			normalDepthRenderTarget =	new RenderTarget2D
 			(
 				Draw2D.Device,
-				((Texture2D)SuperSamplingDynamic.SceneTarget).Width,
-				((Texture2D)SuperSamplingDynamic.SceneTarget).Height,
+				SuperSamplingDynamic.SceneTarget.Width,
+				SuperSamplingDynamic.SceneTarget.Height,
 				false,
 				presentationParameters.BackBufferFormat,
 				presentationParameters.DepthStencilFormat,
@@ -165,11 +165,11 @@ namespace Melradex.Racing
 
 				UpdateGameplay =	!Menu3DManager.Instance.Active ||
 									 Menu3DManager.Instance.ModeDemo ||
-									 Id == RacingGame.ID.Racing3MonsterTruck &&
+									 Id == ID.Racing3MonsterTruck &&
 									 RaceLogic.Instance.ShowingGarageOrPaintShop;
 
 				UpdateGameplay = UpdateGameplay && !(UI.ShowingUpSell && !Menu3DManager.Instance.ModeDemo) &&
-								 (Id != RacingGame.ID.Racing3MonsterTruck || Monster.Logic.UpdateGameplay);
+								 (Id != ID.Racing3MonsterTruck || Monster.Logic.UpdateGameplay);
 
 				if (Id == ID.Racing3MonsterTruck)
 					Monster.Logic.Update();
@@ -264,7 +264,7 @@ namespace Melradex.Racing
 			if (CarIcons.Instance != null && CarIcons.Instance.DeferredRender) CarIcons.Instance.Render();
 
 
-			if (Melradex.Menus3D.Menu3DManager.DeferredRender) Melradex.Menus3D.Menu3DManager.Instance.PreRender();
+			if (Menu3DManager.DeferredRender) Menu3DManager.Instance.PreRender();
 			if (Progression.DeferredRender) Progression.Instance.PreRender();
 
 			GraphicsDevice.Clear(Color.CornflowerBlue);
@@ -291,7 +291,7 @@ namespace Melradex.Racing
 
 				bool bCarShop =	MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck &&
 								!MelradexGame.UpdateGameplay &&
-								!Melradex.Racing.RaceLogic.Instance.ShowingGarageOrPaintShop;
+								!RaceLogic.Instance.ShowingGarageOrPaintShop;
 				if (!bCarShop)
 				{
 					SuperSamplingDynamic.Update(gameTime);
@@ -351,7 +351,7 @@ namespace Melradex.Racing
 					null,
 					null);
 
-				Draw2D.SpriteBatch.Draw((Texture2D)SuperSamplingDynamic.SceneTarget, screenDestRect, SuperSamplingDynamic.SourceRectangle, Color.White);
+				Draw2D.SpriteBatch.Draw(SuperSamplingDynamic.SceneTarget, screenDestRect, SuperSamplingDynamic.SourceRectangle, Color.White);
 
 				Draw2D.SpriteBatch.Draw(UIrenderTarget, screenDestRect, Color.White);
 				Draw2D.SpriteBatch.End();
@@ -405,9 +405,9 @@ namespace Melradex.Racing
 
 			//animation position
 			AvatarAnimation animation =		!renderIndex.HasValue ? AvatarCrowd.aAnim : AvatarCrowd.AnimClap;
-			int divide =	!renderIndex.HasValue ? 0 : renderIndex.Value;
+			int phaseIndex =	!renderIndex.HasValue ? 0 : renderIndex.Value;
 			animation.CurrentPosition =		TimeSpan.FromSeconds(
-												(MelradexGame.gameTime.TotalGameTime.TotalSeconds + ((float)divide/(float)AvatarCrowd.aRenders.Length)) %
+												(MelradexGame.gameTime.TotalGameTime.TotalSeconds + ((float)phaseIndex/(float)AvatarCrowd.aRenders.Length)) %
 												animation.Length.TotalSeconds);
 
 			avatar.Draw(animation);
@@ -448,7 +448,7 @@ namespace Melradex.Racing
 					DrawAvatar
 					(
 						i,
-						MathHelper.PiOver2 + (MathHelper.Pi * 2) * progress,
+						MathHelper.PiOver2 + MathHelper.TwoPi * progress,
 						Matrix.CreateTranslation
 						(
 							(Car.PlayerCar0.ShowingResultsTransform.Forward * Car.MaxLengthOfEveryCar * 0.35f) +
@@ -532,9 +532,9 @@ namespace Melradex.Racing
 				if (garnitureToDraw != null)
 					garnitureToDraw.Draw(techniqueColor);
 
-			foreach (MeshInstance garntureLowPoly in Car.DisplayData.CurrentDraw.GarnitureLowPolyOfEveryModel)
-				if (garntureLowPoly != null)
-					garntureLowPoly.Draw(techniqueColor);
+			foreach (MeshInstance garnitureLowPoly in Car.DisplayData.CurrentDraw.GarnitureLowPolyOfEveryModel)
+				if (garnitureLowPoly != null)
+					garnitureLowPoly.Draw(techniqueColor);
 			MelradexGame.Debug_TimeRuler_EndMark(TagGarniture);
 
 
@@ -588,7 +588,7 @@ namespace Melradex.Racing
 		void DrawEdges(Texture2D normalDepthTex, float edgeWidth, float depthThreshold)
 		{
 			EffectParameterCollection effectParameters = postProcessEdgesEffect.Parameters;
-			Vector2 screenResolution     =          new Vector2((float)normalDepthTex.Width, (float)normalDepthTex.Height);
+			Vector2 screenResolution     =          new Vector2(normalDepthTex.Width, normalDepthTex.Height);
 
 			effectParameters["EdgeWidth"].SetValue(edgeWidth);
 			effectParameters["ScreenResolution"].SetValue(screenResolution);

@@ -84,21 +84,21 @@ namespace Melradex.Racing
         {
             get
             {
-                bool b = MelradexGame.Input.PadIndexFound;
-                b = b && !RaceLogic.Instance.PlayingFadeToBlack;
+                bool shown = MelradexGame.Input.PadIndexFound;
+                shown = shown && !RaceLogic.Instance.PlayingFadeToBlack;
                 // Indicators stay visible under the pause menu but not under other menus.
-                b = b && (!Melradex.Menus3D.Menu3DManager.Instance.Active || UI.Menus.FocusIsOnPauseMenu);
+                shown = shown && (!Menu3DManager.Instance.Active || Menus.FocusIsOnPauseMenu);
                 // The monster truck mode skips the lap and rolling start checks.
                 if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
-                    return b;
-                if(b)
+                    return shown;
+                if(shown)
                 {
                     // After the player finishes, indicators stay only while the checkered flag is
                     // still drawn.
-                    b = !Car.PlayerCar0.FinishedRacingLaps || RaceLogic.Instance.CheckeredFlag.RenderThisFrame;
+                    shown = !Car.PlayerCar0.FinishedRacingLaps || RaceLogic.Instance.CheckeredFlag.RenderThisFrame;
                     // During a rolling start they hide while a message plays.
-                    b = b && (!RaceLogic.Instance.RollingStart || !RaceLogic.Instance.PlayingMessage);
-                    return b;
+                    shown = shown && (!RaceLogic.Instance.RollingStart || !RaceLogic.Instance.PlayingMessage);
+                    return shown;
                 }
                 return false;
             }
@@ -139,11 +139,11 @@ namespace Melradex.Racing
             // In menu overlay
             MelradexGame.Draw2D.SpriteBatch.Draw(Menu3DManager.Instance.Texture, Vector2.Zero, Color.White);
 
-            if (UI.Menus.GameLogoTransition.Transition > 0.0f)
+            if (Menus.GameLogoTransition.Transition > 0.0f)
             {
                 Color c = Color.White;
                 Vector2 pos = new Vector2(
-                    MathHelper.SmoothStep(-Menus.GameLogo.Width / 2, UISize.X * 0.5f, Utils.clampRatio(UI.Menus.GameLogoTransition.Transition * 1.1f)),
+                    MathHelper.SmoothStep(-Menus.GameLogo.Width / 2, UISize.X * 0.5f, Utils.clampRatio(Menus.GameLogoTransition.Transition * 1.1f)),
                     UISize.Y * 0.21f);
                 if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
                 {
@@ -212,15 +212,15 @@ namespace Melradex.Racing
             }
 
             // DEBUG
-            if (Racing.Monster.Car.Instance != null)
+            if (Monster.Car.Instance != null)
             {
-                Racing.Monster.AvatarCam.Instance.Draw();
-                Racing.Monster.Debug.Draw2D();
+                Monster.AvatarCam.Instance.Draw();
+                Monster.Debug.Draw2D();
             }
 
             // CHRONOMETER
             if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
-                Racing.Monster.Logic.DrawChronometer();
+                Monster.Logic.DrawChronometer();
             
             MelradexGame.Draw2D.SpriteBatch.End();
         }
@@ -303,28 +303,28 @@ namespace Melradex.Racing
 
             private static void MonsterResultsRenderCB(Menu3DItem myself)
             {
-                if (Racing.Monster.Level.CurrentIndex < 0)
+                if (Monster.Level.CurrentIndex < 0)
                     return;
 
                 MelradexGame.Draw2D.Device.Clear(Color.Transparent);
                 MelradexGame.Draw2D.SpriteBatch.Begin();
                 myself.copyBorderTexture(true);
 
-                TimeSpan current = Racing.Monster.GhostReplay.RecordingInstance.TotalTime;
-                TimeSpan? targetWithStars = Racing.Monster.Progression.Target(Racing.Monster.Level.CurrentIndex);
+                TimeSpan current = Monster.GhostReplay.RecordingInstance.TotalTime;
+                TimeSpan? targetWithStars = Monster.Progression.Target(Monster.Level.CurrentIndex);
 
                 MelradexGame.Draw2D.DrawStringOutlined("YOUR TIME  " + Utils.Format_TimeSpan(current), MelradexGame.Draw2D.FontTitle, new Vector2(MelradexGame.Draw2D.Device.Viewport.Width / 2, MelradexGame.Draw2D.Device.Viewport.Height * (targetWithStars == null ? 0.5f : 0.2f)), Color.White, 0.3f, 1);
                 if (targetWithStars != null)
                 {
                     MelradexGame.Draw2D.DrawStringOutlined("TARGET     " + Utils.Format_TimeSpan(targetWithStars.Value), MelradexGame.Draw2D.FontTitle, new Vector2(MelradexGame.Draw2D.Device.Viewport.Width / 2, MelradexGame.Draw2D.Device.Viewport.Height * 0.4f), Color.White, 0.3f, 1);
                     bool ahead;
-                    string s = "DIFF       " + Racing.Monster.Progression.DifferenceToTarget(Racing.Monster.GhostReplay.RecordingInstance.TotalTime, targetWithStars.Value, out ahead);
-                    MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.FontTitle, new Vector2(MelradexGame.Draw2D.Device.Viewport.Width / 2, MelradexGame.Draw2D.Device.Viewport.Height * 0.6f), Racing.Monster.Logic.ChooseLevel.TimeDiffColor(ahead), 0.3f, 1);
+                    string s = "DIFF       " + Monster.Progression.DifferenceToTarget(Monster.GhostReplay.RecordingInstance.TotalTime, targetWithStars.Value, out ahead);
+                    MelradexGame.Draw2D.DrawStringOutlined(s, MelradexGame.Draw2D.FontTitle, new Vector2(MelradexGame.Draw2D.Device.Viewport.Width / 2, MelradexGame.Draw2D.Device.Viewport.Height * 0.6f), Monster.Logic.ChooseLevel.TimeDiffColor(ahead), 0.3f, 1);
                 }
 
                 // stars
 
-                int stars = Racing.Monster.Progression.StarsForEachLevel(Racing.Monster.Level.CurrentIndex, Racing.Monster.GhostReplay.RecordingInstance);
+                int stars = Monster.Progression.StarsForEachLevel(Monster.Level.CurrentIndex, Monster.GhostReplay.RecordingInstance);
                 // Stars earned on this run are spread around the screen centre. With 1 star it
                 // sits at 0.5. With 2 stars they sit at 0.45 and 0.55. With 3 stars they sit at
                 // 0.4, 0.5 and 0.6.
@@ -339,10 +339,10 @@ namespace Melradex.Racing
                     Vector2 p = MelradexGame.ViewportSize * new Vector2(wantedStarsPosX, 0.8f);
                     // Spin angle at 4 radians per second, wrapped to one turn so the float stays
                     // small.
-                    float a = (float)(MelradexGame.gameTime.TotalGameTime.TotalSeconds * 4) % MathHelper.TwoPi;
+                    float angle = (float)(MelradexGame.gameTime.TotalGameTime.TotalSeconds * 4) % MathHelper.TwoPi;
                     float scale = MathHelper.Lerp(0.6f, 1, MelradexGame.PulsingRatioSmooth(MelradexGame.gameTime, 0.6f));
-                    MelradexGame.Draw2D.SpriteBatch.Draw(LevelStar, p, null, Color.White, a, new Vector2(LevelStar.Width / 2, LevelStar.Height / 2), scale, SpriteEffects.None, 0);
-                    MelradexGame.Draw2D.SpriteBatch.Draw(LevelStarBG, p, null, Color.White, a, new Vector2(LevelStar.Width / 2, LevelStar.Height / 2), scale, SpriteEffects.None, 0);
+                    MelradexGame.Draw2D.SpriteBatch.Draw(LevelStar, p, null, Color.White, angle, new Vector2(LevelStar.Width / 2, LevelStar.Height / 2), scale, SpriteEffects.None, 0);
+                    MelradexGame.Draw2D.SpriteBatch.Draw(LevelStarBG, p, null, Color.White, angle, new Vector2(LevelStar.Width / 2, LevelStar.Height / 2), scale, SpriteEffects.None, 0);
                 }
 
                 MelradexGame.Draw2D.SpriteBatch.End();
@@ -384,8 +384,8 @@ namespace Melradex.Racing
             private static void MonsterTargetRenderCB(Menu3DItem myself)
             {
                 MelradexGame.Draw2D.Device.Clear(Color.Transparent);
-                int stars = Racing.Monster.Progression.StarsForEachLevel(Racing.Monster.Level.CurrentIndex);
-                TimeSpan? target = Racing.Monster.Progression.Target(Racing.Monster.Level.CurrentIndex);
+                int stars = Monster.Progression.StarsForEachLevel(Monster.Level.CurrentIndex);
+                TimeSpan? target = Monster.Progression.Target(Monster.Level.CurrentIndex);
                 MelradexGame.Draw2D.SpriteBatch.Begin();
                 myself.copyBorderTexture(true);
 
@@ -405,9 +405,9 @@ namespace Melradex.Racing
                         for (int j = -1; j <= 1; ++j)
                             if (i != 0 || j != 0)
                             {
-                                MelradexGame.Draw2D.SpriteBatch.Draw(Racing.Monster.GhostReplay.MelradexPictureTexture, pos + new Vector2(i, j), null, Color.Black, 0, new Vector2(Racing.Monster.GhostReplay.MelradexPictureTexture.Width / 2, Racing.Monster.GhostReplay.MelradexPictureTexture.Height / 2), 1f, SpriteEffects.None, 0.0f);
+                                MelradexGame.Draw2D.SpriteBatch.Draw(Monster.GhostReplay.MelradexPictureTexture, pos + new Vector2(i, j), null, Color.Black, 0, new Vector2(Monster.GhostReplay.MelradexPictureTexture.Width / 2, Monster.GhostReplay.MelradexPictureTexture.Height / 2), 1f, SpriteEffects.None, 0.0f);
                             }
-                    MelradexGame.Draw2D.SpriteBatch.Draw(Racing.Monster.GhostReplay.MelradexPictureTexture, pos, null, Color.White, 0, new Vector2(Racing.Monster.GhostReplay.MelradexPictureTexture.Width / 2, Racing.Monster.GhostReplay.MelradexPictureTexture.Height / 2), 1f, SpriteEffects.None, 0.0f);
+                    MelradexGame.Draw2D.SpriteBatch.Draw(Monster.GhostReplay.MelradexPictureTexture, pos, null, Color.White, 0, new Vector2(Monster.GhostReplay.MelradexPictureTexture.Width / 2, Monster.GhostReplay.MelradexPictureTexture.Height / 2), 1f, SpriteEffects.None, 0.0f);
 
                     // One star means the next ghost to beat is the slow one. Two or more means the
                     // fast one.
@@ -434,10 +434,10 @@ namespace Melradex.Racing
 
                 MelradexGame.Draw2D.SpriteBatch.Draw(MelradexGame.splashTex, new Vector2(myself.settings.Width * 0.48f, myself.settings.Height * 0.22f), null, Color.White, 0, new Vector2(MelradexGame.splashTex.Width / 2, MelradexGame.splashTex.Height / 2), 0.77f, SpriteEffects.None, 0);
                 float pos = myself.settings.Height * 0.47f;
-                foreach (string debugString in new string[]{ "I'M A ONE-MAN TEAM", "FROM A SMALL TOWN, FRANCE", "", "EMAIL", "GAMES@STUDIO.EXAMPLE", "", "DON'T HESITATE TO", "CONTACT ME FOR", "FEEDBACK OR COMMENTS", "", "MUSIC : SAM MILLER", "@ MUSIC.EXAMPLE" })
+                foreach (string line in new string[]{ "I'M A ONE-MAN TEAM", "FROM A SMALL TOWN, FRANCE", "", "EMAIL", "GAMES@STUDIO.EXAMPLE", "", "DON'T HESITATE TO", "CONTACT ME FOR", "FEEDBACK OR COMMENTS", "", "MUSIC : SAM MILLER", "@ MUSIC.EXAMPLE" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), debugString == "GAMES@STUDIO.EXAMPLE" ? Color.Gold : Color.White, 0.7f, 2);
-                    pos += MelradexGame.Draw2D.Font.LineSpacing * (debugString.Length == 0 ? 0.3f : 0.5f);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), line == "GAMES@STUDIO.EXAMPLE" ? Color.Gold : Color.White, 0.7f, 2);
+                    pos += MelradexGame.Draw2D.Font.LineSpacing * (line.Length == 0 ? 0.3f : 0.5f);
                 }
             }
             private static void AboutOtherGame1PreRenderCallback(Menu3DItem myself)
@@ -445,15 +445,15 @@ namespace Melradex.Racing
                 myself.copyBorderTexture(true);
 
                 float pos = myself.settings.Height * 0.05f;
-                foreach (string debugString in new string[]{ "", "    GENTLEMEN", "START YOUR ENGIIINES" })
+                foreach (string line in new string[]{ "", "    GENTLEMEN", "START YOUR ENGIIINES" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.Gold, 0.7f, 2);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.Gold, 0.7f, 2);
                     pos += MelradexGame.Draw2D.Font.LineSpacing * 0.5f;
                 }
                 pos += MelradexGame.Draw2D.Font.LineSpacing * 0.6f;
-                foreach (string debugString in new string[]{ "AVAILABLE ON THE", "XBOX INDIES MARKETPLACE", "FOR 1 $ / Euro" })
+                foreach (string line in new string[]{ "AVAILABLE ON THE", "XBOX INDIES MARKETPLACE", "FOR 1 $ / Euro" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.White, 0.6f, 2);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.White, 0.6f, 2);
                     pos += MelradexGame.Draw2D.Font.LineSpacing * 0.5f;
                 }
             }
@@ -462,15 +462,15 @@ namespace Melradex.Racing
                 myself.copyBorderTexture(true);
 
                 float pos = myself.settings.Height * 0.05f;
-                foreach (string debugString in new string[]{ "", "", "DIRT TRACK RACER" })
+                foreach (string line in new string[]{ "", "", "DIRT TRACK RACER" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.Gold, 0.7f, 2);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.Gold, 0.7f, 2);
                     pos += MelradexGame.Draw2D.Font.LineSpacing * 0.5f;
                 }
                 pos += MelradexGame.Draw2D.Font.LineSpacing * 0.6f;
-                foreach (string debugString in new string[]{ "AVAILABLE ON THE", "XBOX INDIES MARKETPLACE", "FOR 1 $ / Euro" })
+                foreach (string line in new string[]{ "AVAILABLE ON THE", "XBOX INDIES MARKETPLACE", "FOR 1 $ / Euro" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.White, 0.6f, 2);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, pos), Color.White, 0.6f, 2);
                     pos += MelradexGame.Draw2D.Font.LineSpacing * 0.5f;
                 }
             }
@@ -479,9 +479,9 @@ namespace Melradex.Racing
                 myself.copyBorderTexture(true);
 
                 float pos = 0.33f;
-                foreach (string debugString in new string[]{ "WAITING FOR HOST", "TO START THE RACE", "", "THE RACE WILL", "START SOON", "", "B BUTTON", "TO QUIT GAME" })
+                foreach (string line in new string[]{ "WAITING FOR HOST", "TO START THE RACE", "", "THE RACE WILL", "START SOON", "", "B BUTTON", "TO QUIT GAME" })
                 {
-                    MelradexGame.Draw2D.DrawStringOutlined(debugString, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, myself.settings.Height * pos), pos < 0.39f ? Color.Gold : Color.White, 1, 2);
+                    MelradexGame.Draw2D.DrawStringOutlined(line, MelradexGame.Draw2D.Font, new Vector2(myself.settings.Width * 0.5f, myself.settings.Height * pos), pos < 0.39f ? Color.Gold : Color.White, 1, 2);
                     pos += 0.05f;
                 }
             }
@@ -561,7 +561,7 @@ namespace Melradex.Racing
                 // main menu
                 {
 
-                    List<Menu3DItem> l = new List<Menu3DItem>(
+                    List<Menu3DItem> items = new List<Menu3DItem>(
                     new Menu3DItem[]
                     {
                         Menu3DItem.Separator,
@@ -582,17 +582,17 @@ namespace Melradex.Racing
 
                     // The garage entry is dropped when there is only one car model to choose from.
                     if (Car.NumberOfDifferentCarModels <= 1)
-                        for (int i = 0; i < l.Count; ++i)
-                            if (l[i].CallbackID == (int)ItemID.MainGarage)
-                                l.RemoveAt(i);
+                        for (int i = 0; i < items.Count; ++i)
+                            if (items[i].CallbackID == (int)ItemID.MainGarage)
+                                items.RemoveAt(i);
 
                     // Index 8 comes after the six separators and the next two entries. With the
                     // garage present it lands before PAINT SHOP. With the garage removed it lands
                     // after PAINT SHOP. Removal must therefore happen first.
                     if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
-                        l.Insert(8, new Menu3DItem((int)ItemID.MainControls, "CONTROLS"));
+                        items.Insert(8, new Menu3DItem((int)ItemID.MainControls, "CONTROLS"));
 
-                    IDMain = Menu3DManager.Instance.NewMenu(l);
+                    IDMain = Menu3DManager.Instance.NewMenu(items);
                 }
 
                 // about
@@ -620,13 +620,13 @@ namespace Melradex.Racing
                 aboutOtherGame2Item.settings.CustomPreRenderCallback = new Menu3DItem.Settings.PreRenderCallback(AboutOtherGame2PreRenderCallback);
 
                 {
-                    Menu3DItem it2 = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "MELRADEX", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutMelradexRenderCallback), -1);
+                    Menu3DItem melradexEntry = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "MELRADEX", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutMelradexRenderCallback), -1);
 
-                    Menu3DItem it3 = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "GENTLEMEN ...", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutOtherGame1RenderCallback), -1);
+                    Menu3DItem otherGame1Entry = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "GENTLEMEN ...", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutOtherGame1RenderCallback), -1);
                     
-                    Menu3DItem it4 = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "DIRT TRACK ...", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutOtherGame2RenderCallback), -1);
+                    Menu3DItem otherGame2Entry = new Menu3DItemWithAdditionalDrawCallback((int)ItemID.AboutOK, "DIRT TRACK ...", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(AboutOtherGame2RenderCallback), -1);
                     
-                    IDAbout = Menu3DManager.Instance.NewMenu("ABOUT", new List<Menu3DItem>(new Menu3DItem[]{ it3, it4, it2, Menu3DItem.Separator, new Menu3DItem((int)ItemID.AboutOK, "BACK") }), IDMain);
+                    IDAbout = Menu3DManager.Instance.NewMenu("ABOUT", new List<Menu3DItem>(new Menu3DItem[]{ otherGame1Entry, otherGame2Entry, melradexEntry, Menu3DItem.Separator, new Menu3DItem((int)ItemID.AboutOK, "BACK") }), IDMain);
                 }
 
                 if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
@@ -652,14 +652,14 @@ namespace Melradex.Racing
                 // level end
                 if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
                 {
-                    List<Menu3DItem> l = new List<Menu3DItem>(new Menu3DItem[] {
+                    List<Menu3DItem> items = new List<Menu3DItem>(new Menu3DItem[] {
                         Menu3DItem.Separator,
                         new Menu3DItem((int)ItemID.EndLevelNext, "NEXT"),
                         new Menu3DItem((int)ItemID.EndLevelRestart, "RESTART"),
                         new Menu3DItem((int)ItemID.EndLevelMenu, "MENU")
                     });
 
-                    IDEndLevel = Menu3DManager.Instance.NewMenu("", l);
+                    IDEndLevel = Menu3DManager.Instance.NewMenu("", items);
                 }
 
 
@@ -669,7 +669,7 @@ namespace Melradex.Racing
                     {
                         // at 3D position 0 which is middle screen !
                         IDChooseLevelMonster = Menu3DManager.Instance.NewMenu("LEVEL", new List<Menu3DItem>(new Menu3DItem[] { }), IDMain);
-                        Menu3DManager.Instance.SetAdditionalHandleInput(IDChooseLevelMonster, Racing.Monster.Logic.ChooseLevel.HandleInput, Racing.Monster.Logic.ChooseLevel.HandleInputDirection);
+                        Menu3DManager.Instance.SetAdditionalHandleInput(IDChooseLevelMonster, Monster.Logic.ChooseLevel.HandleInput, Monster.Logic.ChooseLevel.HandleInputDirection);
                         // Sets the vertical position of the level menu in 3D space.
                         Menu3DManager.Instance.SetPositionY(IDChooseLevelMonster, 0.35f);
                         IDDeleteGhost = Menu3DManager.Instance.NewMenu("", new List<Menu3DItem>(new Menu3DItem[] { new Menu3DItem((int)ItemID.DeleteGhostOK, "DELETE"), new Menu3DItem((int)ItemID.DeleteGhostBack, "BACK") }), IDChooseLevelMonster);
@@ -746,23 +746,23 @@ namespace Melradex.Racing
                     MonsterTargetItem.PositionY = 0.12f;
 
                     // level picker
-                    MonsterChooseLevelItem = new IndicatorTextureCustom(0f, true, 800, 450, new Menu3DItem.Settings.PreRenderCallback(Racing.Monster.Logic.ChooseLevel.RenderScreenCB));
+                    MonsterChooseLevelItem = new IndicatorTextureCustom(0f, true, 800, 450, new Menu3DItem.Settings.PreRenderCallback(Monster.Logic.ChooseLevel.RenderScreenCB));
                     MonsterChooseLevelItem.settings.Scale.Z *= 1.8f;
                     MonsterChooseLevelItem.settings.Scale.X *= 1.8f;
                     MonsterChooseLevelItem.settings.PosLeftMax = 0.6f;
-                    MonsterChooseLevelLabelItem = new IndicatorTextureCustom(-0f, false, 400, 320, new Menu3DItem.Settings.PreRenderCallback(Racing.Monster.Logic.ChooseLevel.LabelRenderCB));
+                    MonsterChooseLevelLabelItem = new IndicatorTextureCustom(-0f, false, 400, 320, new Menu3DItem.Settings.PreRenderCallback(Monster.Logic.ChooseLevel.LabelRenderCB));
                     MonsterChooseLevelLabelItem.RenderThisFrame = true;
                     MonsterChooseLevelLabelItem.settings.Scale.Z *= 0.5f;
                     MonsterChooseLevelLabelItem.settings.Scale.X *= 0.5f;
                     MonsterChooseLevelLabelItem.settings.PosLeftMax = 1f;
 
                     // delete ghost
-                    IndicatorDeleteGhostPrompt = new IndicatorTextureCustom(-0.35f, false, 300, 70, new Menu3DItem.Settings.PreRenderCallback(Racing.Monster.Logic.ChooseLevel.DeleteGhostPromptRenderCB));
+                    IndicatorDeleteGhostPrompt = new IndicatorTextureCustom(-0.35f, false, 300, 70, new Menu3DItem.Settings.PreRenderCallback(Monster.Logic.ChooseLevel.DeleteGhostPromptRenderCB));
                     IndicatorDeleteGhostPrompt.settings.Scale.Z *= 0.5f;
                     IndicatorDeleteGhostPrompt.settings.Scale.X *= 0.5f;
                     IndicatorDeleteGhostPrompt.settings.PosLeftMax = 1f;
                     IndicatorDeleteGhostPrompt.RenderThisFrame = true;
-                    IndicatorDeleteGhostLabel = new IndicatorTextureCustom(0.2f, false, 300, 110, new Menu3DItem.Settings.PreRenderCallback(Racing.Monster.Logic.ChooseLevel.DeleteGhostLabelRenderCB));
+                    IndicatorDeleteGhostLabel = new IndicatorTextureCustom(0.2f, false, 300, 110, new Menu3DItem.Settings.PreRenderCallback(Monster.Logic.ChooseLevel.DeleteGhostLabelRenderCB));
                     IndicatorDeleteGhostLabel.settings.Scale.Z *= 0.75f;
                     IndicatorDeleteGhostLabel.settings.Scale.X *= 0.75f;
                     IndicatorDeleteGhostLabel.settings.PosLeftMax = 1.05f;
@@ -815,7 +815,7 @@ namespace Melradex.Racing
                 // paint shop
                 {
                     string decalName = MelradexGame.Id == MelradexGame.ID.StockCar ? "ROOF" : MelradexGame.Id == MelradexGame.ID.Racing2 ? "HOOD" : "TODO";
-                    List<Menu3DItem> l = new List<Menu3DItem>(new Menu3DItem[] {
+                    List<Menu3DItem> items = new List<Menu3DItem>(new Menu3DItem[] {
                         new Menu3DItemChoiceColor(-1, "COLOR", 0.35f, new Menu3DItemChoiceColor.DynamicCallbackColor(RaceLogic.Instance.SettingPlayerColor)),
                         new Menu3DItemChoiceList(-1, "NUMBER", 0.35f, true, 1f, new Menu3DItemChoiceList.DynamicCallback(RaceLogic.Instance.SettingPlayerNumber)),
                         new Menu3DItemChoiceList(-1, decalName, 0.35f, false, 1f, new Menu3DItemChoiceList.DynamicCallback(RaceLogic.Instance.SettingDecalRoof)),
@@ -825,27 +825,27 @@ namespace Melradex.Racing
 
                     // Monster truck has no decal option, so that entry is removed by name.
                     if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
-                        for (int i = 0; i < l.Count; ++i)
-                            if (l[i].Name == decalName)
-                                l.RemoveAt(i);
+                        for (int i = 0; i < items.Count; ++i)
+                            if (items[i].Name == decalName)
+                                items.RemoveAt(i);
 
-                    IDPaintShop = Menu3DManager.Instance.NewMenu("PAINT SHOP", l, IDEmptyNoDemo);
+                    IDPaintShop = Menu3DManager.Instance.NewMenu("PAINT SHOP", items, IDEmptyNoDemo);
                     Garage.Choice = 0;
                     Menu3DManager.Instance.SetModeDemo(IDPaintShop, false);
                 }
 
                 // garage
                 {
-                    List<Menu3DItem> l = new List<Menu3DItem>(new Menu3DItem[] {
+                    List<Menu3DItem> items = new List<Menu3DItem>(new Menu3DItem[] {
                         new Menu3DItemWithAdditionalDrawCallback((int)ItemID.GarageNext, "NEXT", new Menu3DItemWithAdditionalDrawCallback.AdditionalDrawCallback(Progression.RenderCallback), -1),
                         new Menu3DItem((int)ItemID.GaragePrevious, "PREVIOUS"),
                         Menu3DItem.Separator,
                         Menu3DItem.Separator,
                         Menu3DItem.Separator
                     });
-                    l.Add(new Menu3DItemIndexedName((int)ItemID.GarageUseThisCar, new List<string>(new string[] { "USE THIS CAR", "UNLOCK" }), new Menu3DItemIndexedName.CallbackIndex(GarageButtonCallback), -1));
+                    items.Add(new Menu3DItemIndexedName((int)ItemID.GarageUseThisCar, new List<string>(new string[] { "USE THIS CAR", "UNLOCK" }), new Menu3DItemIndexedName.CallbackIndex(GarageButtonCallback), -1));
 
-                    IDGarage = Menu3DManager.Instance.NewMenu("GARAGE", l, IDEmptyNoDemo);
+                    IDGarage = Menu3DManager.Instance.NewMenu("GARAGE", items, IDEmptyNoDemo);
                     Menu3DManager.Instance.SetModeDemo(IDGarage, false);
                 }
             }
@@ -877,7 +877,7 @@ namespace Melradex.Racing
             public static bool FocusIsOnPauseMenu { get { return Menu3DManager.Instance.FocusID == IDPause; } }
 
             static double driftChangingTime = -1;
-            static int dritfPrevious = -1;
+            static int driftPrevious = -1;
 
             public static void Update()
             {
@@ -912,14 +912,14 @@ namespace Melradex.Racing
                     {
                         // add levels when you complete them
                         if (Menu3DManager.Instance.Active && Menu3DManager.Instance.FocusID == IDEndLevel)
-                            Menu3DManager.Instance.SetVisible(IDEndLevel, (int)ItemID.EndLevelNext, Racing.Monster.Progression.IsNextLevelUnlocked && Racing.Monster.Level.CurrentIndex + 1 <= Racing.Monster.Logic.ChooseLevel.MaxLevelAllowed);
+                            Menu3DManager.Instance.SetVisible(IDEndLevel, (int)ItemID.EndLevelNext, Monster.Progression.IsNextLevelUnlocked && Monster.Level.CurrentIndex + 1 <= Monster.Logic.ChooseLevel.MaxLevelAllowed);
                         // new record
-                        IndicatorNewRecord.Shown = Racing.Monster.GhostReplay.NewRecordNeedsSaving;
+                        IndicatorNewRecord.Shown = Monster.GhostReplay.NewRecordNeedsSaving;
                         // results
-                        MonsterResultsItem.Shown = Racing.Monster.Logic.ReachedEndLevel && !RaceLogic.Instance.PlayingFadeToBlack;
-                        MonsterResultsItem.RenderThisFrame = Racing.Monster.Logic.ReachedEndLevel && !RaceLogic.Instance.PlayingFadeToBlack;
+                        MonsterResultsItem.Shown = Monster.Logic.ReachedEndLevel && !RaceLogic.Instance.PlayingFadeToBlack;
+                        MonsterResultsItem.RenderThisFrame = Monster.Logic.ReachedEndLevel && !RaceLogic.Instance.PlayingFadeToBlack;
                         // target
-                        MonsterTargetItem.Shown = Racing.Monster.Level.CurrentIndex >= 0 && !Menu3DManager.Instance.Active && (MelradexGame.CurrentFrame - Racing.Monster.Car.Instance.ResetOnFrame) * MelradexGame.Instance.TargetElapsedTime.TotalSeconds < 3d;
+                        MonsterTargetItem.Shown = Monster.Level.CurrentIndex >= 0 && !Menu3DManager.Instance.Active && (MelradexGame.CurrentFrame - Monster.Car.Instance.ResetOnFrame) * MelradexGame.Instance.TargetElapsedTime.TotalSeconds < 3d;
                         // level picker
                         bool chooseLevel = Menu3DManager.Instance.Active && Menu3DManager.Instance.FocusID == IDChooseLevelMonster;
                         // not in trial
@@ -928,19 +928,19 @@ namespace Melradex.Racing
                         // the notice hidden.
                         MonsterNotInTrialChooseLevel.Shown = chooseLevel && MelradexGame.CurrentFrame < NotInTrialChooseLevelUntil;
                         // U turn prompt
-                        MonsterUturnPrompt.Shown = Racing.Monster.Level.CurrentIndex == 1 && !Menu3DManager.Instance.Active && Racing.Monster.Car.Instance.Position2D.X > 498;
+                        MonsterUturnPrompt.Shown = Monster.Level.CurrentIndex == 1 && !Menu3DManager.Instance.Active && Monster.Car.Instance.Position2D.X > 498;
                         // level picker item
                         MonsterChooseLevelItem.Shown = chooseLevel;
                         MonsterChooseLevelItem.RenderThisFrame = chooseLevel;
                         MonsterChooseLevelLabelItem.Shown = chooseLevel;
                         // Del ghost
-                        IndicatorDeleteGhostPrompt.Shown = chooseLevel && Racing.Monster.GhostReplay.UserRecords[Racing.Monster.Logic.ChooseLevel.Selection].IsSet && !MonsterNotInTrialChooseLevel.Shown;
+                        IndicatorDeleteGhostPrompt.Shown = chooseLevel && Monster.GhostReplay.UserRecords[Monster.Logic.ChooseLevel.Selection].IsSet && !MonsterNotInTrialChooseLevel.Shown;
                         IndicatorDeleteGhostLabel.Shown = Menu3DManager.Instance.Active && Menu3DManager.Instance.FocusID == IDDeleteGhost;
                         if (Menu3DManager.Instance.Active && Menu3DManager.Instance.FocusID == IDPause)
                         {
                             // Once the level end is reached, pause offers only resume, because
                             // restart and main menu go through the end level menu.
-                            bool cont = !Racing.Monster.Logic.ReachedEndLevel;
+                            bool cont = !Monster.Logic.ReachedEndLevel;
                             Menu3DManager.Instance.SetVisible(IDPause, (int)ItemID.PauseMainMenu, cont);
                             Menu3DManager.Instance.SetVisible(IDPause, (int)ItemID.PauseRestart, cont);
                         }
@@ -956,10 +956,10 @@ namespace Melradex.Racing
                         IndicatorCurrentCar.Shown = menuShown && Menu3DManager.Instance.FocusID == IDMain;
 
                         // Draft and drift indicators
-                        bool indiShown = !Menu3DManager.Instance.Active && UI.GameplayUItransition.Shown;
+                        bool indicatorsShown = !Menu3DManager.Instance.Active && GameplayUItransition.Shown;
                         // Draft counts as active only at 1 or more, since values are truncated to
                         // int for display.
-                        IndicatorDraft.Update(indiShown, Car.PlayerCar0.DraftCurrent >= 1f, (int)Car.PlayerCar0.DraftCurrent, (int)Car.PlayerCar0.DraftMax);
+                        IndicatorDraft.Update(indicatorsShown, Car.PlayerCar0.DraftCurrent >= 1f, (int)Car.PlayerCar0.DraftCurrent, (int)Car.PlayerCar0.DraftMax);
                         int driftNow = (int)Car.PlayerCar0.DriftCurrent;
                         // The drift indicator is kept up for 1 second after it last changed, even
                         // when the current drift has dropped to 0.
@@ -971,12 +971,12 @@ namespace Melradex.Racing
                             // While held, a drift of 0 is replaced by the last positive value, so
                             // the indicator keeps showing the final score instead of 0.
                             if (driftNow == 0)
-                                driftNow = dritfPrevious;
+                                driftNow = driftPrevious;
                         }
 
-                        IndicatorDrift.Update(indiShown, drifting, driftNow, (int)Car.PlayerCar0.DriftMax);
+                        IndicatorDrift.Update(indicatorsShown, drifting, driftNow, (int)Car.PlayerCar0.DriftMax);
                         if (driftNow > 0)
-                            dritfPrevious = driftNow;
+                            driftPrevious = driftNow;
                     }
                 }
             }
@@ -989,23 +989,23 @@ namespace Melradex.Racing
                 switch ((ItemID)itemID)
                 {
                     case ItemID.EndLevelRestart:
-                        Racing.Monster.GhostReplay.SaveIfNeeded();
+                        Monster.GhostReplay.SaveIfNeeded();
                         Menu3DManager.Instance.Active = false;
-                        Racing.Monster.Car.Instance.Reset();
+                        Monster.Car.Instance.Reset();
                         break;
                     case ItemID.EndLevelMenu:
                         if (!RaceLogic.Instance.PlayingFadeToBlack)
                         {
-                            Racing.Monster.GhostReplay.SaveIfNeeded();
+                            Monster.GhostReplay.SaveIfNeeded();
                             RaceLogic.Instance.FadeToBlack.Initiate(CallMainMenuAfterTransition);
                         }
                         break;
                     case ItemID.EndLevelNext:
                         if (!RaceLogic.Instance.PlayingFadeToBlack)
                         {
-                            Racing.Monster.GhostReplay.SaveIfNeeded();
-                            Racing.Monster.Logic.StartRaceDeferredLevel = Racing.Monster.Level.CurrentIndex + 1;
-                            RaceLogic.Instance.FadeToBlack.Initiate(Racing.Monster.Logic.StartRace);
+                            Monster.GhostReplay.SaveIfNeeded();
+                            Monster.Logic.StartRaceDeferredLevel = Monster.Level.CurrentIndex + 1;
+                            RaceLogic.Instance.FadeToBlack.Initiate(Monster.Logic.StartRace);
                         }
                         break;
 
@@ -1014,8 +1014,8 @@ namespace Melradex.Racing
                     case ItemID.DeleteGhostOK:
                         // Deletes only if a record exists, then reuses the BACK handling to leave
                         // the menu.
-                        if (Racing.Monster.GhostReplay.UserRecords[Racing.Monster.Logic.ChooseLevel.Selection].IsSet)
-                            Racing.Monster.GhostReplay.UserRecords[Racing.Monster.Logic.ChooseLevel.Selection].ResetAndDelete();
+                        if (Monster.GhostReplay.UserRecords[Monster.Logic.ChooseLevel.Selection].IsSet)
+                            Monster.GhostReplay.UserRecords[Monster.Logic.ChooseLevel.Selection].ResetAndDelete();
                         // pretty hackish
                         ItemActivatedCallback((int)ItemID.DeleteGhostBack);
                         break;
@@ -1102,7 +1102,7 @@ namespace Melradex.Racing
                             // Monster truck restarts in place by resetting the car without a fade.
                             // Other games fade and restart the race.
                             Menu3DManager.Instance.Active = false;
-                            Racing.Monster.Car.Instance.Reset();
+                            Monster.Car.Instance.Reset();
                         }
                         else
                         {
@@ -1224,45 +1224,45 @@ namespace Melradex.Racing
                 ResultsScreen.AlignLeft[3] = true; ResultsScreen.AlignLeft[4] = true;
 
                 // mandatory section : create before using
-                foreach (List<string> l in ResultsScreen.Data)
-                    l.Clear();
+                foreach (List<string> column in ResultsScreen.Data)
+                    column.Clear();
 
                 // First rank shown in the results window, so the player sits near the middle of
                 // maxLines rows. Example with 20 cars, 18 lines and player rank 12: Max(0, 12 − 9)
                 // = 3, Min(20 − 18, 3) = 2, so ranks 2 to 19 are listed.
-                int min = Math.Min(
+                int firstRank = Math.Min(
                     Car.Items.Count - ResultsScreen.maxLines,
                     Math.Max(0, Car.PlayerCar0.Rank - ResultsScreen.maxLines / 2)
                 );
 
                 for (int i = 0; i < ResultsScreen.maxLines; ++i)
                 {
-                    int j = min + i;
+                    int rank = firstRank + i;
                     // The highlighted row is the player's own row within the window, not their
                     // absolute rank.
-                    if (j == Car.PlayerCar0.Rank)
+                    if (rank == Car.PlayerCar0.Rank)
                         ResultsScreen.Selection = i;
 
-                    Car ca = Car.Items[RaceLogic.Instance.CarAtRank(j)];
+                    Car car = Car.Items[RaceLogic.Instance.CarAtRank(rank)];
 
                     if (i < ResultsScreen.maxLines)
                     {
-                        ResultsScreen.Data[0].Add((j + 1).ToString("0"));
-                        if (ca.FinishedRacingLaps)
+                        ResultsScreen.Data[0].Add((rank + 1).ToString("0"));
+                        if (car.FinishedRacingLaps)
                         {
-                            ResultsScreen.Data[1].Add(((int)ca.ID).ToString("0"));
-                            ResultsScreen.Data[2].Add("#" + ca.DriverNumber.ToString("0"));
+                            ResultsScreen.Data[1].Add(car.ID.ToString("0"));
+                            ResultsScreen.Data[2].Add("#" + car.DriverNumber.ToString("0"));
                             string fullname;
-                            if (ca.ID == Car.PlayerCarIDs.X)
+                            if (car.ID == Car.PlayerCarIDs.X)
                                 fullname = PlayerNames.PlayerName;
                             else
-                                fullname = ca.DriverName;
+                                fullname = car.DriverName;
                             // Names are cut to at most 10 characters to fit the name column.
                             // Shorter names are copied whole.
                             char[] c = new char[Math.Min(10, fullname.Length)];
                             fullname.CopyTo(0, c, 0, c.Length);
                             ResultsScreen.Data[3].Add(new string(c));
-                            ResultsScreen.Data[4].Add(ca.FinishGap);
+                            ResultsScreen.Data[4].Add(car.FinishGap);
                         }
                         else
                         {
@@ -1308,7 +1308,7 @@ namespace Melradex.Racing
                 if (RaceLogic.Instance.GarageOrPaintShop == RaceLogic.GaragePaintShop.Garage)
                     Garage.OnShown();
                 else if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
-                    Racing.Monster.Level.Load(Racing.Monster.Level.PaintShopIndex);
+                    Monster.Level.Load(Monster.Level.PaintShopIndex);
                 Menu3DManager.Instance.ChangeFocus(newID);
             }
 
@@ -1322,7 +1322,7 @@ namespace Melradex.Racing
 
                     // visibility toggles
                     if (GameSpecifics.Data.SupportMultiPlayer)
-                        Menu3DManager.Instance.SetVisible(IDPause, (int)ItemID.PauseRestart, Melradex.Networking.Utils.IsHost || !Melradex.Networking.Utils.SessionOK);
+                        Menu3DManager.Instance.SetVisible(IDPause, (int)ItemID.PauseRestart, Networking.Utils.IsHost || !Networking.Utils.SessionOK);
                 }
             }
 
@@ -1332,8 +1332,8 @@ namespace Melradex.Racing
             {
                 if (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck)
                 {
-                    Racing.Monster.Level.Load(Racing.Monster.Level.MenuIndex);
-                    Racing.Monster.Car.Instance.Reset();
+                    Monster.Level.Load(Monster.Level.MenuIndex);
+                    Monster.Car.Instance.Reset();
                 }
                 // Resets the track choice to the first track.
                 RaceLogic.Instance.SettingRaceTrack.Value = 0;
@@ -1392,7 +1392,7 @@ namespace Melradex.Racing
             public static void CallStartRaceMonster()
             {
                 Menu3DManager.Instance.ChangeFocus(IDEmptyDemo);
-                RaceLogic.Instance.FadeToBlack.Initiate(Racing.Monster.Logic.StartRace);
+                RaceLogic.Instance.FadeToBlack.Initiate(Monster.Logic.StartRace);
             }
             public static void CallDeleteGhostMenu()
             {
