@@ -78,7 +78,7 @@ namespace Melradex.Racing
         public static void LoadPlayerAvatars()
         {
             // Counts pending asynchronous avatar fetches; each callback decrements it.
-            aRendersWaiting = Gamer.SignedInGamers.Count;
+            playerRendersWaiting = Gamer.SignedInGamers.Count;
             int index;
             foreach (SignedInGamer gamer in Gamer.SignedInGamers)
             {
@@ -93,23 +93,23 @@ namespace Melradex.Racing
         /// <summary>
         /// Runs on the async completion, off the main thread.
         /// </summary>
-        static void BuildPlayerAvatar(object syncResult)
+        static void BuildPlayerAvatar(object asyncResult)
         {
-            int index = (int)((IAsyncResult)syncResult).AsyncState;
+            int index = (int)((IAsyncResult)asyncResult).AsyncState;
             try
             {
-                playerRenders[index] = new AvatarRenderer(AvatarDescription.EndGetFromGamer((IAsyncResult)syncResult), false);
+                playerRenders[index] = new AvatarRenderer(AvatarDescription.EndGetFromGamer((IAsyncResult)asyncResult), false);
             }
             catch (Exception e)
             {
                 Utils.DebugOut(e);
             }
-            Interlocked.Decrement(ref aRendersWaiting);
+            Interlocked.Decrement(ref playerRendersWaiting);
         }
         static AvatarRenderer[] playerRenders = new AvatarRenderer[4];
         static IAsyncResult[] asyncResults = new IAsyncResult[4];
-        static int aRendersWaiting = 0;
-        public static bool PlayerAvatarsReady { get { return aRendersWaiting == 0; } }
+        static int playerRendersWaiting = 0;
+        public static bool PlayerAvatarsReady { get { return playerRendersWaiting == 0; } }
 
         public static void LoadContent(int width,int avatarPerRowCount)
         {

@@ -55,9 +55,9 @@ namespace Melradex.Racing {
                     // s. The start is offset by 18/42, giving a ratio of about 0.571 at time 0.
                     // With fewer than 18 points the result can be negative, because % keeps the
                     // sign.
-                    var roundsCount = 18f / RoadTrack.CameraPath.SplinePointsTop.Length;
+                    var startOffsetRatio = 18f / RoadTrack.CameraPath.SplinePointsTop.Length;
                     var totalTimeOneRound = (15f / 42) * RoadTrack.CameraPath.SplinePointsTop.Length;
-                    var ratio = ((float)TotalTime / totalTimeOneRound + 1 - roundsCount) % 1;
+                    var ratio = ((float)TotalTime / totalTimeOneRound + 1 - startOffsetRatio) % 1;
                     return ratio;
                 }
             }
@@ -121,7 +121,7 @@ namespace Melradex.Racing {
                 horzSin++; horzSin /= 2;
                 var garageTransform = RacingGame.IsThereActuallyRacing ?
                     Car.PlayerCar0.GarageTransform
-                    : Melradex.Racing.Monster.Logic.GarageTransform;
+                    : Monster.Logic.GarageTransform;
                 var lookAt = garageTransform.Translation + Vector3.Up * distance * 0.5f
                     * (MelradexGame.Id == MelradexGame.ID.Racing3MonsterTruck ? 1.3f : 1);
                 var camPos = lookAt + Vector3.Normalize(garageTransform.Forward) * p.X + Vector3.Normalize(garageTransform.Right) * p.Y
@@ -134,7 +134,7 @@ namespace Melradex.Racing {
                 return new Camera3D.PosLookAtUp(camPos, lookAt);
             }
             // The Monster camera takes priority over results and demo, but not over the garage.
-            if (type == Type.Monster) return Melradex.Racing.Monster.Camera.Update();
+            if (type == Type.Monster) return Monster.Camera.Update();
 
             if (RaceLogic.Instance.ShowingResults) {
                 float sin = (float)Math.Sin(CamResultsRotRatio * MathHelper.TwoPi);
@@ -151,7 +151,7 @@ namespace Melradex.Racing {
             if (Menu3DManager.Instance.ModeDemo) {
                 if (!Demo.Started) Demo.Start();
                 Demo.Update();
-                var pLookAt = Vector3.Zero; var pPos = Vector3.Zero; var vUp = Vector3.Zero; var updadeRatio = 0f;
+                var pLookAt = Vector3.Zero; var pPos = Vector3.Zero; var vUp = Vector3.Zero; var ratioLowAverage = 0f;
                 var totalRatioInFront = 0f; int count = 0;
                 // Up to 20 cars around the middle rank are averaged. Their weights fall linearly
                 // from 1 at the middle rank; with 30 cars, ranks 5 to 24 are used, and rank 5 gets
@@ -169,22 +169,22 @@ namespace Melradex.Racing {
                     pLookAt += Car.DisplayData.CurrentUpdate.Positions[id];
                     pPos += Car.DisplayData.CurrentUpdate.WorldNotSuspended[id].Forward * currRatio;
                     vUp += Car.DisplayData.CurrentUpdate.WorldNotSuspended[id].Up * currRatio;
-                    updadeRatio += Car.Items[id].RatioLow * currRatio;
+                    ratioLowAverage += Car.Items[id].RatioLow * currRatio;
                     count++; rank++;
                 }
                 // Positions are averaged equally, while directions and the ratio are averaged by
                 // weight.
                 pLookAt /= count;
-                updadeRatio /= totalRatioInFront;
+                ratioLowAverage /= totalRatioInFront;
                 pPos /= totalRatioInFront;
                 vUp /= totalRatioInFront;
                 pPos.Normalize();
                 vUp.Normalize();
-                var camPos = Vector3.Normalize(Vector3.Cross(pPos, vUp));
+                var sideDir = Vector3.Normalize(Vector3.Cross(pPos, vUp));
                 pLookAt += vUp * 0.2f;
-                // (0.5 - updadeRatio + 0.5) equals 1 - updadeRatio.
-                pLookAt += camPos * (1-Demo.RatioLeft) * 0.85f * (0.5f - updadeRatio + 0.5f) * Vector3.Distance(RoadTrack.Instance.GetArea(0).splineLow.GetByRatio(0), RoadTrack.Instance.GetArea(0).splineTop.GetByRatio(0));
-                return new Camera3D.PosLookAtUp(pLookAt - pPos, pLookAt - camPos * 1.5f * MathHelper.Lerp(1f, 0.4f, Demo.RatioLeft) - vUp * Car.MaxLengthOfEveryCar * 1f, vUp);
+                // (0.5 - ratioLowAverage + 0.5) equals 1 - ratioLowAverage.
+                pLookAt += sideDir * (1-Demo.RatioLeft) * 0.85f * (0.5f - ratioLowAverage + 0.5f) * Vector3.Distance(RoadTrack.Instance.GetArea(0).splineLow.GetByRatio(0), RoadTrack.Instance.GetArea(0).splineTop.GetByRatio(0));
+                return new Camera3D.PosLookAtUp(pLookAt - pPos, pLookAt - sideDir * 1.5f * MathHelper.Lerp(1f, 0.4f, Demo.RatioLeft) - vUp * Car.MaxLengthOfEveryCar * 1f, vUp);
             }
             int id0 = Car.FocusOfCameraCar.ID;
             var playerCarPos = Car.DisplayData.CurrentUpdate.Positions[id0];
@@ -193,9 +193,9 @@ namespace Melradex.Racing {
             var forward = transform.Forward;
             switch (type) {
                 case Type.CarShoulder:
-                    var carShoulderLookAt = playerCarPos + transform.Right * Car.MaxLengthOfEveryCar * 0.40f + transform.Up * Car.MaxLengthOfEveryCar * 0.35f
+                    var carShoulderPos = playerCarPos + transform.Right * Car.MaxLengthOfEveryCar * 0.40f + transform.Up * Car.MaxLengthOfEveryCar * 0.35f
                         + forward * Car.MaxLengthOfEveryCar * -0.40f;
-                    return new Camera3D.PosLookAtUp(carShoulderLookAt, carShoulderLookAt + transform.Forward + (transform.Left * 0.2f), transform.Up);
+                    return new Camera3D.PosLookAtUp(carShoulderPos, carShoulderPos + transform.Forward + (transform.Left * 0.2f), transform.Up);
                 case Type.Chase1:
                 case Type.ChaseHigh:
                     var posRatio = CameraControlValue;

@@ -19,7 +19,7 @@ namespace Melradex.Racing {
 		private RenderTarget2D targetNormalDepth, targetScene;
 		public readonly Texture2D Background;
 		private readonly Matrix view, proj;
-		private static readonly Matrix rotMat = Matrix.CreateRotationX(-(float)Math.PI/2) * Matrix.CreateRotationY(-0.23561947f);
+		private static readonly Matrix rotMat = Matrix.CreateRotationX(-MathHelper.PiOver2) * Matrix.CreateRotationY(-0.23561947f);
 		/// <summary>
 		/// With CarCountMax 16 there are 16 rows, and OffsetIfFewerThanMax shifts them by (22 - 16)
 		/// / 2 * 0.07 = 0.21 along Forward to centre them.
@@ -56,8 +56,8 @@ namespace Melradex.Racing {
 			// back, inside the 1-10 depth range.
 			this.proj = Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(45), (float)this.targetScene.Width / this.targetScene.Height, 1, 10);
 			this.view = Matrix.CreateLookAt(Vector3.Backward * 2.5f, Vector3.Zero, Vector3.Up);
-			VertexPositionNormalTexture[] VTmesh = new VertexPositionNormalTexture[this.meshTower.MeshParts[0].NumVertices];
-			this.meshTower.MeshParts[0].VertexBuffer.GetData(VTmesh);
+			VertexPositionNormalTexture[] towerVertices = new VertexPositionNormalTexture[this.meshTower.MeshParts[0].NumVertices];
+			this.meshTower.MeshParts[0].VertexBuffer.GetData(towerVertices);
 			// Sized from Car.Items at construction. Callers fill it with car indexes in rank
 			// order, first place at index 0.
 			this.SortedIndexes = new int[Car.Items.Count];
@@ -91,7 +91,7 @@ namespace Melradex.Racing {
 			float tZ = -0.124f;
 			float tX = -0.585f;
 			float tSep = 0.044f;
-			int totalTourCount = RaceLogic.Instance.LapCount;
+			int totalLapCount = RaceLogic.Instance.LapCount;
 			// Ones digit at Left*0.06, tens at Left*0.125. lapCount must stay below 100 because
 			// lapCount / 10 indexes a 10-entry array.
 			this.DrawMesh(this.digitsArial[this.lapCount % 10].mesh, scaleArial * rot * Matrix.CreateTranslation(rotMat.Left * 0.06f + rotMat.Forward * -0.745f + rotMat.Up * -0.218f));
@@ -100,9 +100,9 @@ namespace Melradex.Racing {
 			}
 			// Total laps use the Arial digits at the smaller pixel scale, with the same below-100
 			// rule.
-			this.DrawMesh(this.digitsArial[totalTourCount % 10].mesh, scalePixel * rot * Matrix.CreateTranslation(rotMat.Left * -0.13f + rotMat.Forward * -0.745f + rotMat.Up * -0.218f));
-			if(totalTourCount >= 10) {
-				this.DrawMesh(this.digitsArial[totalTourCount / 10].mesh, scalePixel * rot * Matrix.CreateTranslation(rotMat.Left * -0.07f + rotMat.Forward * -0.745f + rotMat.Up * -0.218f));
+			this.DrawMesh(this.digitsArial[totalLapCount % 10].mesh, scalePixel * rot * Matrix.CreateTranslation(rotMat.Left * -0.13f + rotMat.Forward * -0.745f + rotMat.Up * -0.218f));
+			if(totalLapCount >= 10) {
+				this.DrawMesh(this.digitsArial[totalLapCount / 10].mesh, scalePixel * rot * Matrix.CreateTranslation(rotMat.Left * -0.07f + rotMat.Forward * -0.745f + rotMat.Up * -0.218f));
 			}
 			foreach(MeshInstance meshInstance in this.digitsArial) {
 				meshInstance.StartFrame();
@@ -122,14 +122,14 @@ namespace Melradex.Racing {
 				Matrix trMat = Matrix.CreateTranslation(rotMat.Left * (tSep - 0.02f) + rotMat.Forward * (tX + (i-1) * 0.07f) + rotMat.Up * tZ);
 				trMat *= this.OffsetIfFewerThanMax;
 				Matrix modelMatrix = rot * trMat;
-				Matrix modelMatrix_DecinePart = rot * trMat * Matrix.CreateTranslation(rotMat.Left * 0.05f);
+				Matrix modelMatrix_TensDigit = rot * trMat * Matrix.CreateTranslation(rotMat.Left * 0.05f);
 				// playerRank is zero-based while rank is one-based.
 				if(this.playerRank == rank - 1) {
 					effect.Parameters["AmbientLight"].SetValue(Color.Red.ToVector3());
 					effect.Parameters["DiffuseLight"].SetValue(Color.Red.ToVector3());
 					DrawMesh(this.digitsPixel[rank % 10].mesh, modelMatrix);
 					if(rank >= 10) {
-						DrawMesh(this.digitsPixel[rank/10].mesh, modelMatrix_DecinePart);
+						DrawMesh(this.digitsPixel[rank/10].mesh, modelMatrix_TensDigit);
 					}
 					effect.Parameters["AmbientLight"].SetValue(ambient);
 					effect.Parameters["DiffuseLight"].SetValue(diffuse);
@@ -138,7 +138,7 @@ namespace Melradex.Racing {
 					// not the player
 					DrawMesh(this.digitsPixel[rank % 10].mesh, modelMatrix);
 					if(rank >= 10) {
-						DrawMesh(this.digitsPixel[rank/10].mesh, modelMatrix_DecinePart);
+						DrawMesh(this.digitsPixel[rank/10].mesh, modelMatrix_TensDigit);
 					}
 				}
 			}
@@ -153,13 +153,13 @@ namespace Melradex.Racing {
 				Matrix trMat = Matrix.CreateTranslation(rotMat.Left * (-tSep - 0.04f) + rotMat.Forward * (tX + (i-1) * 0.07f) + rotMat.Up * tZ);
 				trMat *= this.OffsetIfFewerThanMax;
 				Matrix modelMatrix = rot * trMat;
-				Matrix modelMatrix_DecinePart = rot * trMat * Matrix.CreateTranslation(rotMat.Left * 0.04f);
+				Matrix modelMatrix_TensDigit = rot * trMat * Matrix.CreateTranslation(rotMat.Left * 0.04f);
 				if(carIsPlayer) {
 					effect.Parameters["AmbientLight"].SetValue(Color.Red.ToVector3());
 					effect.Parameters["DiffuseLight"].SetValue(Color.Red.ToVector3());
 					DrawMesh(this.digitsArial[carIndex % 10].mesh, modelMatrix);
 					if(carIndex >= 10) {
-						DrawMesh(this.digitsArial[carIndex/10].mesh, modelMatrix_DecinePart);
+						DrawMesh(this.digitsArial[carIndex/10].mesh, modelMatrix_TensDigit);
 					}
 					// Goes back to the column tint rather than the saved ambient, so the rows
 					// after the player stay tinted.
@@ -170,7 +170,7 @@ namespace Melradex.Racing {
 					// not the player
 					DrawMesh(this.digitsArial[carIndex % 10].mesh, modelMatrix);
 					if(carIndex >= 10) {
-						DrawMesh(this.digitsArial[carIndex/10].mesh, modelMatrix_DecinePart);
+						DrawMesh(this.digitsArial[carIndex/10].mesh, modelMatrix_TensDigit);
 					}
 				}
 			}

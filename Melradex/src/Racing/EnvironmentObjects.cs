@@ -226,9 +226,9 @@ namespace Melradex.Racing
                 // the circle.
                 for (int i = 0; i < 6; i++)
                 {
-                    Vector2 planesTransform = Utils.MoveInCircle(i / 6f) * 250;
+                    Vector2 cloudOffset = Utils.MoveInCircle(i / 6f) * 250;
 
-                    DrawInField(cloud, Matrix.CreateTranslation(Vector3.Up * 60 + Vector3.UnitX * planesTransform.X + Vector3.UnitZ * planesTransform.Y));
+                    DrawInField(cloud, Matrix.CreateTranslation(Vector3.Up * 60 + Vector3.UnitX * cloudOffset.X + Vector3.UnitZ * cloudOffset.Y));
                 }
                 return;
             }

@@ -63,8 +63,7 @@ namespace Melradex.Racing
 					{
 						// Positions run from -50 to 49 and are divided by 5, giving -10 to 9.8 on
 						// each axis. UVs run from 0 to 1.
-						VertexPositionNormalTexture Tvp =  new VertexPositionNormalTexture(new Vector3(x-resolution/2, y-resolution/2, 0)/5, Vector3.Forward, new Vector2(x / (float)(resolution - 1), y / (float)(resolution - 1)));
-						verticesTemp[vertexCount++] = Tvp;
+						verticesTemp[vertexCount++] = new VertexPositionNormalTexture(new Vector3(x-resolution/2, y-resolution/2, 0)/5, Vector3.Forward, new Vector2(x / (float)(resolution - 1), y / (float)(resolution - 1)));
 						
 						// vertexCount - 1 is the vertex (x, y). Subtracting resolution gives
 						// column x - 1 and subtracting 1 gives row y - 1, so each cell is built

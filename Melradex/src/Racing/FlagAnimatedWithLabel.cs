@@ -75,29 +75,29 @@ namespace Melradex.Racing
             }
         }
 
-        private Renderer labeledTextured;
+        private Renderer labelRenderer;
 
         public void DrawLabel(string label, string labelSmall, Color labelColor)
         {
-            labeledTextured.DrawLabel(label, labelSmall, labelColor);
+            labelRenderer.DrawLabel(label, labelSmall, labelColor);
         }
 
         public override void Draw2D(Vector2 centerPos, float transition)
         {
             // Skipping the draw until the label texture exists means an unlabelled flag is never
             // shown.
-            if (labeledTextured.UpToDate)
+            if (labelRenderer.UpToDate)
                 base.Draw2D(centerPos, transition);
         }
 
         /// <summary>
         /// Falls back to the plain flag texture until the labelled one has been rendered.
         /// </summary>
-        protected override Texture2D FlagTex { get { return labeledTextured.UpToDate ? labeledTextured.Texture : base.FlagTex; } }
+        protected override Texture2D FlagTex { get { return labelRenderer.UpToDate ? labelRenderer.Texture : base.FlagTex; } }
 
         public FlagAnimatedWithLabel(Texture2D flagTex, double lifetime, int width, int height) : base(flagTex, lifetime, width, height)
         {
-            labeledTextured = new Renderer(flagTex, width, height);
+            labelRenderer = new Renderer(flagTex, width, height);
         }
     }
 }

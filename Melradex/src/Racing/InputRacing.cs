@@ -49,9 +49,9 @@ namespace Melradex.Racing
 
             #region Menu3D?
 
-            if(Melradex.Menus3D.Menu3DManager.Instance.Active)
+            if(Menus3D.Menu3DManager.Instance.Active)
             {
-                Melradex.Menus3D.Menu3DManager.Instance.HandleInput(b, pressOrRelease);
+                Menus3D.Menu3DManager.Instance.HandleInput(b, pressOrRelease);
                 return;
             }
 
@@ -94,7 +94,7 @@ namespace Melradex.Racing
                 CarNumber.Ready == false)
                 return;
 
-            if (Melradex.Menus3D.Menu3DManager.ReadyForInput == false)
+            if (Menus3D.Menu3DManager.ReadyForInput == false)
                 return;
 
             #endregion
@@ -117,9 +117,9 @@ namespace Melradex.Racing
 
             #region Menu3D?
 
-            if (Melradex.Menus3D.Menu3DManager.Instance.Active)
+            if (Menus3D.Menu3DManager.Instance.Active)
             {
-                Melradex.Menus3D.Menu3DManager.Instance.HandleInput(MergeSticks(StickLeft, DPad));
+                Menus3D.Menu3DManager.Instance.HandleInput(MergeSticks(StickLeft, DPad));
                 return;
             }
 

@@ -53,7 +53,7 @@ namespace Melradex.Racing
 		{
 			// Cars fill rows of three. The row decides how far back along the track the car sits,
 			// and Rank % 3 decides its lateral slot.
-			int rowCrowded = Rank / 3;  //3 cars per row   
+			int row = Rank / 3;  //3 cars per row   
 			// A rolling start begins in the last area, just behind the start line. Otherwise the
 			// grid begins at area 0.
 			int index = (RaceLogic.Instance.HasRollingStart ? AreaCount - 1 : 0);
@@ -66,7 +66,7 @@ namespace Melradex.Racing
 			// This walks backwards one row at a time. When the remaining ratio in this area is too
 			// small, the leftover distance is carried into the previous area, wrapping from 0 to
 			// the last area.
-			for (int i = 0; i < rowCrowded; i++)
+			for (int i = 0; i < row; i++)
 			{
 				float ratioSize = distance / Areas[index].LengthMinSide;
 				if (ratio > ratioSize) { ratio -= ratioSize; }
@@ -83,10 +83,10 @@ namespace Melradex.Racing
 
 			Vector3 lowPos = Areas[index].splineLow.GetByRatio(ratio);
 			Vector3 toppos = Areas[index].splineTop.GetByRatio(ratio);
-			Vector3 T = Areas[index].splineLow.Tangente(ratio, 0.001f);
+			Vector3 tangent = Areas[index].splineLow.Tangente(ratio, 0.001f);
 
 			orientation = Matrix.Identity;
-			orientation.Forward = Vector3.Normalize(T);
+			orientation.Forward = Vector3.Normalize(tangent);
 			orientation.Right = Vector3.Normalize(toppos - lowPos);
 			orientation.Up = Vector3.Normalize(Vector3.Cross(orientation.Forward, orientation.Left));
 
@@ -143,14 +143,14 @@ namespace Melradex.Racing
 				AvatarCrowd.SetPositions(CrowdVerticesForOneGradin, Instance.GradinPositionsRotations);
 				// The path gets the last area first and areas 0 and 1 again at the end, giving the
 				// spline neighbours around the closing point.
-				RoadTrack.CameraPath.Reset();
-				RoadTrack.CameraPath.Add(Instance.Areas[Instance.AreaCount - 1]);
+				CameraPath.Reset();
+				CameraPath.Add(Instance.Areas[Instance.AreaCount - 1]);
 				foreach (AreaSpline area in Instance.Areas)
 				{
-					RoadTrack.CameraPath.Add(area);
+					CameraPath.Add(area);
 				}
-				RoadTrack.CameraPath.Add(Instance.Areas[0]);
-				RoadTrack.CameraPath.Add(Instance.Areas[1]);
+				CameraPath.Add(Instance.Areas[0]);
+				CameraPath.Add(Instance.Areas[1]);
 				CameraPath.Finish(Instance.Areas);
 				Car.ResetSplitData();
 				Skidmarks.Reset();
@@ -161,7 +161,7 @@ namespace Melradex.Racing
 		/// This needs SwitchCurrent to have run first. While trackIndex is -1, indexing Instances
 		/// throws.
 		/// </summary>
-		public static RoadTrack Instance { get { return RoadTrack.Instances[trackIndex]; } }
+		public static RoadTrack Instance { get { return Instances[trackIndex]; } }
 
 
         public Vector3 ResultsPosition =
@@ -368,7 +368,7 @@ namespace Melradex.Racing
 		{
 			get
 			{
-				List<VertexPositionNormalTexture> CrowdVerticesForOneGradin = new List<VertexPositionNormalTexture>();
+				List<VertexPositionNormalTexture> vertices = new List<VertexPositionNormalTexture>();
 
 				Vector3 norm = Vector3.UnitZ;
 				float distance_between_rows_for_firstLastPass = 0.1f;
@@ -376,15 +376,15 @@ namespace Melradex.Racing
 					= 3.686f * GameSpecifics.Data.GradinLengthFactor //empirical, size is mysterious here
 					;
 				
-				Vector2 center = (Vector2.UnitX * 2f * areaPerpendicularSpacing);
+				Vector2 size = (Vector2.UnitX * 2f * areaPerpendicularSpacing);
 				// The row height follows the avatar row ratio, so the crowd texture is not
 				// stretched.
-				center.Y = center.X / AvatarCrowd.RowRatio / GameSpecifics.Data.GradinLengthFactor;
+				size.Y = size.X / AvatarCrowd.RowRatio / GameSpecifics.Data.GradinLengthFactor;
 
 				Vector3 A = new Vector3(-areaPerpendicularSpacing, 0.271f, -0.116f);
 				Vector3 B = new Vector3(areaPerpendicularSpacing, 0.271f, -0.116f);
-				Vector3 C = new Vector3(-areaPerpendicularSpacing, 0.271f + center.Y, -0.116f);
-				Vector3 D = new Vector3(areaPerpendicularSpacing, 0.271f + center.Y, -0.116f);
+				Vector3 C = new Vector3(-areaPerpendicularSpacing, 0.271f + size.Y, -0.116f);
+				Vector3 D = new Vector3(areaPerpendicularSpacing, 0.271f + size.Y, -0.116f);
 
 				// There are ten passes, 18 down to 0 in steps of 2. Each pass is lifted by 0.1 *
 				// pass and pushed back by the same amount, which stacks the rows like steps.
@@ -411,24 +411,24 @@ namespace Melradex.Racing
 					// Each pass adds two quads of six vertices each, split at A2/B2. The first
 					// runs u from 1 - UVprogress to 1, and the second from 0 to 1 - UVprogress, so
 					// together they wrap the texture once.
-					CrowdVerticesForOneGradin.Add(a);
-					CrowdVerticesForOneGradin.Add(a2);
-					CrowdVerticesForOneGradin.Add(c);
-					CrowdVerticesForOneGradin.Add(a2);
-					CrowdVerticesForOneGradin.Add(c);
-					CrowdVerticesForOneGradin.Add(b2);
+					vertices.Add(a);
+					vertices.Add(a2);
+					vertices.Add(c);
+					vertices.Add(a2);
+					vertices.Add(c);
+					vertices.Add(b2);
 
 					a2.TextureCoordinate = new Vector2(0f, 1);
 					b2.TextureCoordinate = new Vector2(0f, 0);
 
-					CrowdVerticesForOneGradin.Add(a2);
-					CrowdVerticesForOneGradin.Add(b);
-					CrowdVerticesForOneGradin.Add(b2);
-					CrowdVerticesForOneGradin.Add(b);
-					CrowdVerticesForOneGradin.Add(b2);
-					CrowdVerticesForOneGradin.Add(d);
+					vertices.Add(a2);
+					vertices.Add(b);
+					vertices.Add(b2);
+					vertices.Add(b);
+					vertices.Add(b2);
+					vertices.Add(d);
 				}
-				return CrowdVerticesForOneGradin;
+				return vertices;
 			}
 		}
 
@@ -451,21 +451,21 @@ namespace Melradex.Racing
 			
 			while (remainingLength > 0)
 			{				
-				float remainingTopLength = 1 - currentAreaRatio;
-				float currentAreaRemainingTopLength = Areas[currentAreasIndex].splineTop.Length * remainingTopLength;
+				float remainingAreaRatio = 1 - currentAreaRatio;
+				float currentAreaRemainingTopLength = Areas[currentAreasIndex].splineTop.Length * remainingAreaRatio;
 
 				//fill in the remaining length of this area
 				if (currentAreaRemainingTopLength > remainingLength)
 				{
 					currentAreaRatio += remainingLength / Areas[currentAreasIndex].splineTop.Length;
 					
-					float remainingTopLength2 = Areas[currentAreasIndex].splineTop.Length * (1 - currentAreaRatio);
+					float remainingCircuitTopLength = Areas[currentAreasIndex].splineTop.Length * (1 - currentAreaRatio);
 					for (int i = currentAreasIndex + 1; i < AreaCount; i++)
 					{
-						remainingTopLength2 += Areas[i].splineTop.Length;
+						remainingCircuitTopLength += Areas[i].splineTop.Length;
 					}
 
-                    if (remainingTopLength2 > lengthFilled) //if we can continue
+                    if (remainingCircuitTopLength > lengthFilled) //if we can continue
                     {
 						bool added = AddGradin(currentAreasIndex, currentAreaRatio);
                         // If AddGradin refused because of a bend, it tries again after a tenth of
@@ -527,19 +527,19 @@ namespace Melradex.Racing
 		/// </summary>
 		private bool AddGradin(int areaI, float areaRatio)
         {
-			Vector3 rotAnglePos = Areas[areaI].splineTop.Tangente(areaRatio, 0.001f);
-			Vector3 rotAngleArea0 = Areas[areaI].splineTop.Tangente(0, 0.001f);
-			float signedRotation = MyMath.AngleRadSigned_BetweenVectors(rotAngleArea0, rotAnglePos, Vector3.Up);
+			Vector3 tangentAtRatio = Areas[areaI].splineTop.Tangente(areaRatio, 0.001f);
+			Vector3 tangentAtAreaStart = Areas[areaI].splineTop.Tangente(0, 0.001f);
+			float signedRotation = MyMath.AngleRadSigned_BetweenVectors(tangentAtAreaStart, tangentAtRatio, Vector3.Up);
 			if (signedRotation > MathHelper.ToRadians(5.0f)){
 				return false;
 			}
 
-			Vector3 pp = Areas[areaI].splineTop.GetByRatio(areaRatio);
+			Vector3 topPoint = Areas[areaI].splineTop.GetByRatio(areaRatio);
 			
 			// XYZ holds the position, pushed 0.52 sideways off the top edge with its height scaled
 			// by 0.8. W holds the yaw, π minus the tangent's heading in the XZ plane.
-			GradinPositionsRotations.Add(new Vector4(pp * new Vector3(1,0.8f,1) + Vector3.Normalize(Vector3.Cross(rotAnglePos, Vector3.Up)) * 0.52f, 
-				(float)(Math.PI - MyMath.AngleRadFromVectorNorm(Vector2.Normalize(new Vector2(rotAnglePos.X, rotAnglePos.Z)))))
+			GradinPositionsRotations.Add(new Vector4(topPoint * new Vector3(1,0.8f,1) + Vector3.Normalize(Vector3.Cross(tangentAtRatio, Vector3.Up)) * 0.52f, 
+				(float)(Math.PI - MyMath.AngleRadFromVectorNorm(Vector2.Normalize(new Vector2(tangentAtRatio.X, tangentAtRatio.Z)))))
 			);
 			return true;
 		}
@@ -658,18 +658,18 @@ namespace Melradex.Racing
 			}
 
 			//back sides
-			int vequals = 12 * 2;
+			int verticesPerBarrierStep = 12 * 2;
 			// The count is taken before any back-side vertices are appended, so both loops below
 			// only index the original step blocks.
-			int verticeCount = barrierVertices.Count / vequals;
+			int barrierStepCount = barrierVertices.Count / verticesPerBarrierStep;
 			{
-				for (int i = 1; i < verticeCount; i++)
+				for (int i = 1; i < barrierStepCount; i++)
 				{
-					// vequals - 1 + k * vequals is the last vertex of step k's top barrier.
+					// verticesPerBarrierStep - 1 + k * verticesPerBarrierStep is the last vertex of step k's top barrier.
 					// Flattening y to 0 drops a wall from it down to the ground.
-					Vector3 A = barrierVertices[vequals - 1 + (i - 1) * vequals].Position;
+					Vector3 A = barrierVertices[verticesPerBarrierStep - 1 + (i - 1) * verticesPerBarrierStep].Position;
 					Vector3 A2 = A * new Vector3(1, 0, 1);
-					Vector3 B = barrierVertices[vequals - 1 + i * vequals].Position;
+					Vector3 B = barrierVertices[verticesPerBarrierStep - 1 + i * verticesPerBarrierStep].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
 
 					Vector3 norm = -Vector3.Normalize(Vector3.Cross(A2 - B2, Vector3.Up));
@@ -689,13 +689,13 @@ namespace Melradex.Racing
 				}
 
 				// inside
-				for (int i = 1; i < verticeCount; i++)
+				for (int i = 1; i < barrierStepCount; i++)
 				{
-					// vequals / 2 - 1 + k * vequals is the last vertex of step k's low barrier.
+					// verticesPerBarrierStep / 2 - 1 + k * verticesPerBarrierStep is the last vertex of step k's low barrier.
 					// The triangle winding is reversed compared with the top wall.
-					Vector3 A = barrierVertices[vequals / 2 - 1 + (i - 1) * vequals].Position;
+					Vector3 A = barrierVertices[verticesPerBarrierStep / 2 - 1 + (i - 1) * verticesPerBarrierStep].Position;
 					Vector3 A2 = A * new Vector3(1, 0, 1);
-					Vector3 B = barrierVertices[vequals / 2 - 1 + i * vequals].Position;
+					Vector3 B = barrierVertices[verticesPerBarrierStep / 2 - 1 + i * verticesPerBarrierStep].Position;
 					Vector3 B2 = B * new Vector3(1, 0, 1);
 					Vector3 norm = Vector3.Normalize(Vector3.Cross(A2 - B2, Vector3.Up));
 
@@ -762,11 +762,11 @@ namespace Melradex.Racing
 		/// bends back by 40% of the height and out again, has another lip, then drops the full
 		/// height.
 		/// </summary>
-		private static void BuildBarrierVerticesIndices(Vector3 vertice0, Vector3 vertice1, Vector3 forward,
+		private static void BuildBarrierVerticesIndices(Vector3 vertex0, Vector3 vertex1, Vector3 forward,
 			List<VertexPositionNormalTexture> barrierVertices, List<int> barrierIndices, bool isTop)
 		{
-			Vector3 start = vertice0;
-			Vector3 end = vertice1;
+			Vector3 start = vertex0;
+			Vector3 end = vertex1;
 			Vector3 height = end - start;
 			Vector3 firstNormal;
 			Vector3 normal;
@@ -965,7 +965,7 @@ namespace Melradex.Racing
 		/// </summary>
 		private void DrawInstanceAsMenu(int index, float parentTransition, float itemTransition, Vector3 selectedColor)
 		{
-			DepthStencilState backupBuffer = MelradexGame.Draw2D.Device.DepthStencilState;
+			DepthStencilState depthStencilStateBackup = MelradexGame.Draw2D.Device.DepthStencilState;
 			MelradexGame.Draw2D.Device.DepthStencilState = DepthStencilState.None;
 
 			Matrix preMatrix = Matrix.CreateRotationX(MathHelper.PiOver4);
@@ -990,7 +990,7 @@ namespace Melradex.Racing
 			effect.Parameters["Projection"].SetValue(Matrix.CreateOrthographic(60.0f, 60f * 16 / 9, 1, 50.0f)); 
 
 			effect.Parameters["Texture"].SetValue(MelradexGame.Draw2D.BlankTex);
-			effect.CurrentTechnique = effect.Techniques[RoadTrack.menuDrawTechnique];
+			effect.CurrentTechnique = effect.Techniques[menuDrawTechnique];
 			effect.CurrentTechnique.Passes[0].Apply();
 
 			MelradexGame.Draw2D.Device.SetVertexBuffer(this.TrackVertexBuffer);
@@ -1002,7 +1002,7 @@ namespace Melradex.Racing
 			MelradexGame.Draw2D.Device.DrawIndexedPrimitives(PrimitiveType.TriangleList, 0, 0,
 				this.BarrierVerticesCount, 0, this.BarrierPrimitivesCount);
 
-			MelradexGame.Draw2D.Device.DepthStencilState = backupBuffer;
+			MelradexGame.Draw2D.Device.DepthStencilState = depthStencilStateBackup;
 			effect.Parameters["AmbientLight"].SetValue(ambientLightBackup);
 		}
 		#endregion

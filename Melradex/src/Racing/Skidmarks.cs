@@ -188,9 +188,9 @@ namespace Melradex.Racing
         /// Before the start the result is negative, because C# % keeps the sign.
         /// </summary>
         static float PeriodRatio { get {
-                var coe = 10f * 60;
-                var time = (MelradexGame.gameTime.TotalGameTime.TotalSeconds - RaceLogic.Instance.RaceStartTime) / coe;
-                float ret = (float)time % 1f; return ret; } }
+                var periodSeconds = 10f * 60;
+                var time = (MelradexGame.gameTime.TotalGameTime.TotalSeconds - RaceLogic.Instance.RaceStartTime) / periodSeconds;
+                return (float)time % 1f; } }
 
         #region Skidmarks Info class
 
@@ -234,7 +234,7 @@ namespace Melradex.Racing
             Frame[] frames = new Frame[nbFrames];            
 
             float LenFrontAxis { get { return car.Specs.Offset_CenterModel_to_FrontAxisPivot; } }
-            float WheelWidth { get { return Car.DisplayData.WheelWidth / 2f; } }
+            float HalfWheelWidth { get { return Car.DisplayData.WheelWidth / 2f; } }
             Vector2 LenLateral { get { return car.Specs.Offset_Lateral_Wheel; } }
 
             public bool Ready { get { return ready; } }
@@ -283,10 +283,10 @@ namespace Melradex.Racing
                 float y = ((wheelID % 2 == 0 ? 1 : -1) * (wheelID < 2 ? LenLateral.X : LenLateral.Y)) / 1.05f;
                 int sign = vertexID % 2 == 0 ? 1 : -1; 
 
-                // WheelWidth is half the display width, so the ±WheelWidth spread gives a
+                // The ±HalfWheelWidth spread gives a
                 // full-width strip. StockCar also pushes each mark outward by that half width, but
                 // not when y is 0.
-                return f.Pos + f.Forward * x + f.RightDir * ( y + ( MelradexGame.Id == MelradexGame.ID.StockCar ? WheelWidth : 0 ) * Math.Sign(y) )  + f.VeloOrtho * WheelWidth * sign;
+                return f.Pos + f.Forward * x + f.RightDir * ( y + ( MelradexGame.Id == MelradexGame.ID.StockCar ? HalfWheelWidth : 0 ) * Math.Sign(y) )  + f.VeloOrtho * HalfWheelWidth * sign;
             }
 
             public float AlphaCurrent { get { return frames[(index - 2 + nbFrames) % nbFrames].SkidRatio; } }

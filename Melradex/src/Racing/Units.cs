@@ -6,22 +6,22 @@ namespace Melradex.Racing
         /// Miles per game unit. Speeds are in game units per 1/60 s, which is why the factor 60 *
         /// 3600 appears below.
         /// </summary>
-        const float Game2MphFactor = 0.015782828f;
+        const float MilesPerGameUnit = 0.015782828f;
 
         public static float Miles2Game(float miles)
         {
-            return miles / Game2MphFactor;
+            return miles / MilesPerGameUnit;
         }
 
         public static float Game2Miles(float game)
         {
-            return game * Game2MphFactor;
+            return game * MilesPerGameUnit;
         }
 
-        public static float GameSpeed2MPH(float gameDistance)
+        public static float GameSpeed2MPH(float gameSpeed)
         {
             // For example, 0.0622 units per tick converts to about 212 mph.
-            return Game2Miles(gameDistance) * 60 * 3600;
+            return Game2Miles(gameSpeed) * 60 * 3600;
         }
 
         public static float MPH2GameSpeed(float mph)

@@ -45,10 +45,9 @@ namespace Melradex.Racing
 
                 CarsSortedByDistanceToCam = new List<CarWithDrawInfo>(Car.Items.Count);
 
-                UpdateThread ut;
-                ut = new UpdateThread(1, new Threading.ThreadTaskDelegate(UpdateWorldCallback));
-                ut = new UpdateThread(4, new Threading.ThreadTaskDelegate(UpdateCarsSub0));
-                ut = new UpdateThread(3, new Threading.ThreadTaskDelegate(UpdateCarsSub1));
+                new UpdateThread(1, new Threading.ThreadTaskDelegate(UpdateWorldCallback));
+                new UpdateThread(4, new Threading.ThreadTaskDelegate(UpdateCarsSub0));
+                new UpdateThread(3, new Threading.ThreadTaskDelegate(UpdateCarsSub1));
             }
 
             previousFrameWasUpdateGameplay = MelradexGame.UpdateGameplay;
@@ -256,11 +255,11 @@ namespace Melradex.Racing
             public int ID;
             public bool visible;
             public float distance;
-            public CarWithDrawInfo(int i, bool v, float d)
+            public CarWithDrawInfo(int carID, bool isVisible, float distanceToCam)
             {
-                ID = i;
-                visible = v;
-                distance = d;
+                ID = carID;
+                visible = isVisible;
+                distance = distanceToCam;
             }
         }
 
