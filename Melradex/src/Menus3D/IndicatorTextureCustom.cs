@@ -33,7 +33,7 @@ namespace Melradex.Menus3D
             PositionY = positionY;
 
             settings.ScaleSelected = 0f;
-            settings.ColorOverriden = Color.White.ToVector3();
+            settings.ColorOverridden = Color.White.ToVector3();
             settings.GapPixelStartX = 0;
             settings.RotateLeft = !isRight;
 

@@ -40,7 +40,7 @@ namespace Melradex.Menus3D
             public float OffsetBackwardProjPlane;
             public float Alpha;
             public Matrix? CustomTransform;
-            public Vector3? ColorOverriden;
+            public Vector3? ColorOverridden;
             public PreRenderCallback CustomPreRenderCallback;
         }
         /// <summary>
@@ -78,15 +78,15 @@ namespace Melradex.Menus3D
         public virtual bool Selectable { get { return !Empty; } }
         public virtual Texture2D DrawnTexture { get { return texture; } }
         /// <summary>
-        /// Blends from white to gold as Transition goes from 0 to 1, unless ColorOverriden is set.
+        /// Blends from white to gold as Transition goes from 0 to 1, unless ColorOverridden is set.
         /// </summary>
         protected virtual Vector3 DiffuseColor { get
         {
-            if (!settings.ColorOverriden.HasValue)
+            if (!settings.ColorOverridden.HasValue)
             {
                 return Vector3.Lerp(Vector3.One, SelectedColor, Transition);
             }
-            return settings.ColorOverriden.Value;
+            return settings.ColorOverridden.Value;
         } }
         protected RenderTarget2D texture;
         public Settings settings;
@@ -117,7 +117,7 @@ namespace Melradex.Menus3D
             settings.OffsetBackwardProjPlane = 0;
             settings.Alpha = 1;
             settings.CustomPreRenderCallback = null;
-            settings.ColorOverriden = null;
+            settings.ColorOverridden = null;
         }
 
         public Menu3DItem(int callbackID, string name) : this(0.1f, callbackID, name)

@@ -99,7 +99,7 @@ namespace Melradex.Racing {
                     prompts[i].settings.Height = (int)(prompts[i].settings.Height * scaling);
                     prompts[i].settings.Scale.Z *= scaling;
                     prompts[i].settings.CustomPreRenderCallback = PreRenderCallback;
-                    prompts[i].settings.ColorOverriden = Vector3.One;
+                    prompts[i].settings.ColorOverridden = Vector3.One;
                     prompts[i].PositionY = 0.33f;
                 }
             }

@@ -731,7 +731,7 @@ namespace Melradex.Racing
                     // new record
                     IndicatorNewRecord = new GameplayPrompt.Callback(-1, "NEW RECORD", MelradexGame.Draw2D.BlankTex, (Buttons)(-1));
                     GameplayPrompt newRecordPrompt = new GameplayPrompt(0.1f, IndicatorNewRecord);
-                    newRecordPrompt.settings.ColorOverriden = Color.Red.ToVector3();
+                    newRecordPrompt.settings.ColorOverridden = Color.Red.ToVector3();
                     newRecordPrompt.settings.RotateLeft = false;
                     newRecordPrompt.settings.PosLeftMax = -0.12f;
 
@@ -806,7 +806,7 @@ namespace Melradex.Racing
                     {
                         notInTrialPrompt.settings.PosLeftMax = 0.95f;
                     }
-                    notInTrialPrompt.settings.ColorOverriden = Color.Red.ToVector3();
+                    notInTrialPrompt.settings.ColorOverridden = Color.Red.ToVector3();
                     // Shortens the left gap to a quarter for this prompt.
                     notInTrialPrompt.settings.GapPixelStartX /= 4;
                 }
