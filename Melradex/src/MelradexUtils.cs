@@ -268,7 +268,7 @@ namespace Melradex
 		/// positive to the right: the dot of a with the right of b, times π/2, so a right angle
 		/// gives π/2; past a right angle (a against b) it goes on up to ±π.
 		/// </summary>
-		public static float DotProducts_MultiplyedByPiOver2_BetweenVectors(Vector3 a, Vector3 b)
+		public static float DotProducts_MultipliedByPiOver2_BetweenVectors(Vector3 a, Vector3 b)
 		{
 			a = Vector3.Normalize(a);
 			b = Vector3.Normalize(b);

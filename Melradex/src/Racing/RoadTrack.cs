@@ -317,7 +317,7 @@ namespace Melradex.Racing
 					GetInfo((aIndex - 1 + this.AreaCount) % this.AreaCount, aRatio, out pPrevPoint, out throwaway);
 					GetInfo((aIndex + 1) % this.AreaCount, aRatio, out pNextPoint, out throwaway);
 
-					signedAngle_TurnSharpness = MyMath.DotProducts_MultiplyedByPiOver2_BetweenVectors(pNextPoint - lowX, lowX - pPrevPoint);
+					signedAngle_TurnSharpness = MyMath.DotProducts_MultipliedByPiOver2_BetweenVectors(pNextPoint - lowX, lowX - pPrevPoint);
 				} else {
 					AdvanceIndexRatio(ref aIndex, ref aRatio, distanceAhead);
 					this.GetInfo(aIndex, aRatio, out lowX, out topX);
